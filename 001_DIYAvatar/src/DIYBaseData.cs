@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace DIYAvatar
+{
+    public class DIYBaseData : DIYObject
+    {
+
+    }
+}
