@@ -3,8 +3,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
-using DataDefine;
-using DataUtils;
 using Newtonsoft.Json;
 using UnityEngine.AddressableAssets;
 

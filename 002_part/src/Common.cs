@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using Amazon.S3;
-using CK.Glb;
-using CK.Plugins;
 using DG.Tweening;
 using DIYAvatar;
 using Newtonsoft.Json;

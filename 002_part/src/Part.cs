@@ -207,7 +207,7 @@ public class Part : MonoBehaviour
         layerNames.Clear();
 
         maskBeFollow.Image.sprite = alphaSprite;
-        innerLineBeFollow.image.sprite = alphaSprite;
+        innerLineBeFollow.Image.sprite = alphaSprite;
         aoBeFollow.Image.sprite = alphaSprite;
     }
     public void AddLayer(Texture2D tex, string imageRelativePath, string layerName = "")

@@ -8,8 +8,6 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using DG.Tweening;
 using Microsoft.Win32;
-using ResourceCheck;
-using ReverseXMLAnalysis;
 using TMPro;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -17,7 +15,6 @@ using UnityEngine.Networking;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
 using UnityGLTF;
-using static RecordDropPicker;
 
 public class UIManager : MonoBehaviour
 {
@@ -310,13 +307,13 @@ public class UIManager : MonoBehaviour
         {
             // If a file with this name already exists, the user must confirm the overwrite before
             // saving.
-            if (File.Exists(Path.Combine(Common.ExportDralatixPath, xmlName + ".xml")))
+            if (File.Exists(Path.Combine(Common.ExportAhcirePath, xmlName + ".xml")))
             {
                 UIPopBase<UIPopPanel>.Instance.Show(b =>
                 {
                     if (b)
                         SaveAction(xmlName);
-                }, null, Language.GetTips("SameNameResource"), PopType: PopType.SaveCancel);
+                }, null, Language.GetTips("SameNameResource"), popType: PopType.SaveCancel);
 
             }
             else
@@ -422,13 +419,13 @@ public class UIManager : MonoBehaviour
                                 UIPopBase<UISaveXMLPanel>.Instance.Close();
                             }
                         };
-                        if (File.Exists(Path.Combine(Common.ExportDralatixPath, xmlName + ".xml")))
+                        if (File.Exists(Path.Combine(Common.ExportAhcirePath, xmlName + ".xml")))
                         {
                             UIPopBase<UIPopPanel>.Instance.Show(c =>
                             {
                                 if (c)
                                     SaveAction(xmlName);
-                            }, null, Language.GetTips("SameNameResource"), PopType: PopType.SaveCancel);
+                            }, null, Language.GetTips("SameNameResource"), popType: PopType.SaveCancel);
 
                         }
                         else
@@ -553,13 +550,13 @@ public class UIManager : MonoBehaviour
         };
         Action<string> OverrideAction = (xmlName) =>
         {
-            if (File.Exists(Path.Combine(Common.ExportDralatixPath, xmlName + ".xml")))
+            if (File.Exists(Path.Combine(Common.ExportAhcirePath, xmlName + ".xml")))
             {
                 UIPopBase<UIPopPanel>.Instance.Show(b =>
                 {
                     if (b)
                         SaveAction(xmlName);
-                }, null, Language.GetTips("SameNameResource"), PopType: PopType.SaveCancel);
+                }, null, Language.GetTips("SameNameResource"), popType: PopType.SaveCancel);
 
             }
             else
@@ -710,13 +707,13 @@ public class UIManager : MonoBehaviour
         };
         Func<string, Task> OverrideAction = async (xmlName) =>
         {
-            if (File.Exists(Path.Combine(Common.ExportDralatixPath, xmlName + ".xml")))
+            if (File.Exists(Path.Combine(Common.ExportAhcirePath, xmlName + ".xml")))
             {
                 UIPopBase<UIPopPanel>.Instance.Show(async b =>
                 {
                     if (b)
                         await SaveAction(xmlName);
-                }, null, Language.GetTips("SameNameResource"), PopType: PopType.SaveCancel);
+                }, null, Language.GetTips("SameNameResource"), popType: PopType.SaveCancel);
 
             }
             else

@@ -293,7 +293,7 @@ public class UIUploadPanel : UIPopBase<UIUploadPanel>
                         commonResult.errMeg += s3CResult.errMsg;
                         if (gResult.isNew)
                         {
-                            var dResult = await UserData.Instance.DeleteAvatar(gResult.avatarId);
+                            await UserData.Instance.DeleteAvatar(gResult.avatarId);
                         }
                     }
                 }

@@ -4,16 +4,6 @@ using UnityEngine.UI;
 
 public class UIUploadPopPanel : UIPopBase<UIUploadPopPanel>
 {
-    public enum PopType
-    {
-        None = 0,
-        SaveCancel = 1,
-        /// <summary>
-        /// SaveCancelNo is 3, so it overlaps the SaveCancel bit; SaveNo uses a separate bit.
-        /// </summary>
-        SaveCancelNo = 3,
-        SaveNo = 1 << 2,
-    }
     public string msg = "Do you want to save your current project?";
 
     public Text tips;

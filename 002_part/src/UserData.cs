@@ -4,7 +4,6 @@ using System.Text;
 using Amazon;
 using Amazon.Runtime;
 using System.Collections.Generic;
-using CustomerizationSDK;
 using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

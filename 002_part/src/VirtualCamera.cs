@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using Cinemachine;
-using ConfigData;
 using UnityEngine.UI;
 
 /// <summary>

@@ -1,0 +1,45 @@
+using System;
+using UnityEngine;
+
+namespace DIYAvatar
+{
+    /// <summary>
+    /// One editable slot of the avatar under the editor root, keyed by its part type. SetData only
+    /// stores the data; Apply puts it on the character.
+    /// </summary>
+    public abstract class DIYEntityBase : MonoBehaviour
+    {
+        [SerializeField] private DIYPartType m_partType;
+
+        public DIYPartType PartType
+        {
+            get => m_partType;
+            set => m_partType = value;
+        }
+
+        /// <summary>
+        /// Section of the avatar data this entity is saved in.
+        /// </summary>
+        public abstract DIYPartDataType PartDataType { get; }
+
+        /// <summary>
+        /// Only enabled entities are exported and hold assets.
+        /// </summary>
+        public bool Enabled => enabled;
+
+        public abstract void SetData(string data);
+
+        public abstract string GetData();
+
+        public abstract bool IsEmpty();
+
+        public abstract void ClearPart();
+
+        /// <summary>
+        /// immediately is true for a single edit (a change, a preset, a default colour) and false
+        /// inside a batch pass. The callback runs exactly once, now or later, even when there is
+        /// nothing to do.
+        /// </summary>
+        public abstract void Apply(bool immediately, Action<DIYEntityBase, bool> callback);
+    }
+}

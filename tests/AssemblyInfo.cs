@@ -1,0 +1,4 @@
+using Xunit;
+
+// The engine stand-in keeps static state (the scene, settings paths, the Common singleton).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
