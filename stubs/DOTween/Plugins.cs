@@ -11,7 +11,7 @@ namespace DG.Tweening.Plugins
         internal readonly T endValue;
         // Unclamped interpolation from a to b at t (0..1 after easing).
         internal readonly Func<T, T, float, T> lerp;
-        // Read through the getter when the tween first runs.
+        // Read through the getter when the tween first moves off its start.
         internal T startValue;
         internal bool started;
 
@@ -23,6 +23,23 @@ namespace DG.Tweening.Plugins
             this.duration = duration;
             this.lerp = lerp;
             this.target = target;
+        }
+
+        // DOTween's default ease, OutQuad: fast at first, slowing to the end value. A tween of no
+        // length always shows its end value.
+        internal override void Render(float p)
+        {
+            if (!started)
+            {
+                if (p <= 0f && duration > 0f)
+                {
+                    return;
+                }
+                startValue = getter();
+                started = true;
+            }
+            float t = duration > 0f ? p / duration : 1f;
+            setter(lerp(startValue, endValue, t * (2f - t)));
         }
     }
 }

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Events (Unity engine, not rebuilt here): UnityEvent and UnityAction, a
-// list of runtime listeners called in order; scene-wired listeners are added by the host.
+// Stand-in for UnityEngine.Events (Unity engine, not rebuilt here): UnityEvent and UnityAction.
+// Listeners added while the host builds the scene or a prefab are the scene's persistent ones: they
+// are copied by Instantiate and kept by RemoveAllListeners, as in Unity; the others are runtime ones.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -10,13 +11,14 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        readonly List<System.Delegate> listeners = new List<System.Delegate>();
+        List<System.Delegate> persistent = new List<System.Delegate>();
+        [System.NonSerialized] readonly List<System.Delegate> listeners = new List<System.Delegate>();
 
         protected void AddCall(System.Delegate call)
         {
             if (call != null)
             {
-                listeners.Add(call);
+                (StandIn.Scene.Building ? persistent : listeners).Add(call);
             }
         }
 
@@ -26,7 +28,12 @@ namespace UnityEngine.Events
         }
 
         // A listener added or removed while the event runs takes effect from the next Invoke.
-        protected System.Delegate[] Calls() => listeners.ToArray();
+        protected System.Delegate[] Calls()
+        {
+            var calls = new List<System.Delegate>(persistent);
+            calls.AddRange(listeners);
+            return calls.ToArray();
+        }
 
         public void RemoveAllListeners()
         {

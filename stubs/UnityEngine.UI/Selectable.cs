@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI Selectable, SpriteState, Button, Toggle and InputField (Unity UI
-// package, not rebuilt here): their plain state and events; selection needs the EventSystem.
+// package, not rebuilt here): their plain state, events and the selected object.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -17,9 +17,12 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
         public SpriteState spriteState { get; set; }
 
+        /// <summary>The selected object of the event system.</summary>
+        public static Selectable currentSelected { get; private set; }
+
         public virtual void Select()
         {
-            throw new NotImplementedException("[2/8]");
+            currentSelected = this;
         }
     }
 

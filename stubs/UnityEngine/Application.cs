@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.Application, Time, Screen, PlayerPrefs and SystemInfo (Unity engine, not
 // rebuilt here). The host sets the company, product and version, and the folders.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Newtonsoft.Json;
 
 namespace UnityEngine
 {
@@ -93,16 +95,32 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>Kept in a JSON file under persistentDataPath, written by Save.</summary>
     public static class PlayerPrefs
     {
-        public static bool HasKey(string key) => throw new NotImplementedException("[2/8]");
-        public static string GetString(string key) => throw new NotImplementedException("[2/8]");
-        public static string GetString(string key, string defaultValue) => throw new NotImplementedException("[2/8]");
-        public static void SetString(string key, string value) => throw new NotImplementedException("[2/8]");
-        public static int GetInt(string key, int defaultValue = 0) => throw new NotImplementedException("[2/8]");
-        public static void SetInt(string key, int value) => throw new NotImplementedException("[2/8]");
-        public static void DeleteKey(string key) => throw new NotImplementedException("[2/8]");
-        public static void Save() => throw new NotImplementedException("[2/8]");
+        static Dictionary<string, string> values;
+
+        static string File => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
+
+        static Dictionary<string, string> Values
+        {
+            get
+            {
+                if (values == null)
+                {
+                    values = System.IO.File.Exists(File)
+                        ? JsonConvert.DeserializeObject<Dictionary<string, string>>(System.IO.File.ReadAllText(File))
+                        : new Dictionary<string, string>();
+                }
+                return values;
+            }
+        }
+
+        public static bool HasKey(string key) => Values.ContainsKey(key);
+        public static string GetString(string key) => GetString(key, "");
+        public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) ? v : defaultValue;
+        public static void SetString(string key, string value) => Values[key] = value;
+        public static void Save() => System.IO.File.WriteAllText(File, JsonConvert.SerializeObject(Values));
     }
 
     public static class SystemInfo

@@ -8,7 +8,8 @@ namespace UnityEngine
 {
     public class Component : Object
     {
-        internal GameObject gameObjectInternal;
+        [NonSerialized] internal GameObject gameObjectInternal;
+        [NonSerialized] internal bool awoken;
 
         public GameObject gameObject => gameObjectInternal;
         public Transform transform => gameObjectInternal.transform;
@@ -28,12 +29,13 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
     }
 
     public class Behaviour : Component
     {
         bool enabled_ = true;
+        [NonSerialized] internal bool enableSent;
+        [NonSerialized] internal bool started;
 
         public bool enabled
         {
@@ -45,7 +47,7 @@ namespace UnityEngine
                     return;
                 }
                 enabled_ = value;
-                StandIn.Messages.EnabledChanged(this);
+                StandIn.Messages.Refresh(this);
             }
         }
 
@@ -54,39 +56,20 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-
-        public Coroutine StartCoroutine(IEnumerator routine)
-        {
-            throw new NotImplementedException("[2/8]");
-        }
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            throw new NotImplementedException("[2/8]");
-        }
+        public Coroutine StartCoroutine(IEnumerator routine) => StandIn.Player.StartCoroutine(this, routine);
 
         public void StopCoroutine(Coroutine routine)
         {
-            throw new NotImplementedException("[2/8]");
+            if (routine != null)
+            {
+                routine.stopped = true;
+            }
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            throw new NotImplementedException("[2/8]");
-        }
+        public void StopCoroutine(IEnumerator routine) => StandIn.Player.StopCoroutines(this, routine);
 
-        public void StopAllCoroutines()
-        {
-            throw new NotImplementedException("[2/8]");
-        }
+        public void StopAllCoroutines() => StandIn.Player.StopCoroutines(this, null);
 
-        public void Invoke(string methodName, float time)
-        {
-            throw new NotImplementedException("[2/8]");
-        }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -103,8 +86,14 @@ namespace UnityEngine
 
     public sealed class Coroutine : YieldInstruction
     {
+        internal MonoBehaviour owner;
         internal IEnumerator routine;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal object waitingFor;
+        internal float resumeTime;
+        internal int stepFrame;
         internal bool stopped;
+        internal bool done;
     }
 
     public class YieldInstruction

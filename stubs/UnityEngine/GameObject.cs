@@ -7,15 +7,24 @@ namespace UnityEngine
 {
     public sealed class GameObject : Object
     {
-        internal readonly List<Component> components = new List<Component>();
+        [NonSerialized] internal readonly List<Component> components = new List<Component>();
+        [NonSerialized] internal bool isAsset;
         bool activeSelf_ = true;
 
         public GameObject() : this("New Game Object") { }
 
-        public GameObject(string name)
+        public GameObject(string name) : this(name, true)
+        {
+        }
+
+        internal GameObject(string name, bool withTransform)
         {
             this.name = name;
-            AddComponentInternal(typeof(Transform));
+            if (withTransform)
+            {
+                AddComponentInternal(typeof(Transform));
+                StandIn.Scene.Roots.Add(transform);
+            }
         }
 
         public GameObject(string name, params Type[] components) : this(name)
@@ -39,9 +48,15 @@ namespace UnityEngine
             {
                 return;
             }
+            bool wasActive = activeInHierarchy;
             activeSelf_ = value;
-            StandIn.Messages.ActiveChanged(this);
+            if (wasActive != activeInHierarchy)
+            {
+                StandIn.Messages.Refresh(this);
+            }
         }
+
+        internal void SetActiveSilently(bool value) => activeSelf_ = value;
 
         internal Component AddComponentInternal(Type type)
         {
@@ -214,16 +229,6 @@ namespace UnityEngine
                 }
             }
             return list.ToArray();
-        }
-
-        public static GameObject Find(string name)
-        {
-            throw new NotImplementedException("[2/8]");
-        }
-
-        public void SendMessage(string methodName)
-        {
-            throw new NotImplementedException("[2/8]");
         }
     }
 }

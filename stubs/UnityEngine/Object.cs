@@ -9,7 +9,7 @@ namespace UnityEngine
     {
         static int nextInstanceID = 1;
         readonly int instanceID = nextInstanceID++;
-        internal bool destroyed;
+        [NonSerialized] internal bool destroyed;
 
         public string name { get; set; }
         public HideFlags hideFlags { get; set; }
@@ -37,56 +37,34 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Destroy(obj, 0f);
 
-        public static void Destroy(Object obj, float t)
-        {
-            throw new NotImplementedException("[2/8]");
-        }
+        /// <summary>Destroys at the end of the frame, or after t seconds of game time.</summary>
+        public static void Destroy(Object obj, float t) => StandIn.Player.DestroyLater(obj, t);
 
-        public static void DestroyImmediate(Object obj)
-        {
-            throw new NotImplementedException("[2/8]");
-        }
+        public static void DestroyImmediate(Object obj) => StandIn.Messages.DestroyNow(obj);
 
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            throw new NotImplementedException("[2/8]");
-        }
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            throw new NotImplementedException("[2/8]");
-        }
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, true);
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
 
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object
         {
-            throw new NotImplementedException("[2/8]");
+            return StandIn.Cloner.Clone(original, parent, instantiateInWorldSpace, null);
         }
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            throw new NotImplementedException("[2/8]");
-        }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Instantiate(original, position, rotation, null);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            throw new NotImplementedException("[2/8]");
+            return StandIn.Cloner.Clone(original, parent, true, t =>
+            {
+                t.position = position;
+                t.rotation = rotation;
+            });
         }
 
         public static Object Instantiate(Object original) => Instantiate<Object>(original);
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            throw new NotImplementedException("[2/8]");
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            throw new NotImplementedException("[2/8]");
-        }
     }
 
     [Flags]

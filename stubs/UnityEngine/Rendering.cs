@@ -173,7 +173,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public static Camera main => throw new NotImplementedException("[2/8]");
         public RenderTexture targetTexture { get; set; }
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -188,7 +187,14 @@ namespace UnityEngine
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public float aspect => (float)pixelWidth / pixelHeight;
 
-        public void Render() => throw new NotImplementedException("[2/8]");
+        /// <summary>No renderer is rebuilt: the target texture is cleared to the background colour.</summary>
+        public void Render()
+        {
+            if (targetTexture != null)
+            {
+                Array.Fill(targetTexture.pixels, (Color32)backgroundColor);
+            }
+        }
         public Ray ScreenPointToRay(Vector3 position) => throw new NotImplementedException("[3/8]");
     }
 

@@ -38,9 +38,9 @@ namespace UnityEngine
                 texture.LoadImage(File.ReadAllBytes(file + ".png"));
                 asset = type == typeof(Sprite) ? Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)) : texture;
             }
-            if (asset == null && type.IsAssignableFrom(typeof(GameObject)))
+            if (asset == null && type.IsAssignableFrom(typeof(GameObject)) && StandIn.Prefabs.TryGet(path, out var prefab))
             {
-                throw new NotImplementedException("[2/8]");
+                return prefab;
             }
             if (asset != null)
             {
@@ -48,8 +48,7 @@ namespace UnityEngine
             }
             return asset;
         }
-        public static T[] LoadAll<T>(string path) where T : Object => throw new NotImplementedException("[2/8]");
-        public static AsyncOperation UnloadUnusedAssets() => throw new NotImplementedException("[2/8]");
+        public static T[] LoadAll<T>(string path) where T : Object => throw new NotImplementedException("[6/8]");
     }
 
     public class TextAsset : Object

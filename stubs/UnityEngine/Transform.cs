@@ -9,8 +9,8 @@ namespace UnityEngine
 {
     public class Transform : Component, IEnumerable
     {
-        internal Transform parentInternal;
-        internal readonly List<Transform> children = new List<Transform>();
+        [NonSerialized] internal Transform parentInternal;
+        [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
         Vector3 localPosition_;
         Quaternion localRotation_ = Quaternion.identity;
         Vector3 localScale_ = Vector3.one;
@@ -21,9 +21,11 @@ namespace UnityEngine
             localRotation_ = old.localRotation_;
             localScale_ = old.localScale_;
             parentInternal = old.parentInternal;
-            if (parentInternal != null)
+            var siblings = parentInternal != null ? parentInternal.children : StandIn.Scene.Roots;
+            int index = siblings.IndexOf(old);
+            if (index >= 0)
             {
-                parentInternal.children[parentInternal.children.IndexOf(old)] = this;
+                siblings[index] = this;
             }
             children.AddRange(old.children);
             foreach (var child in children)
