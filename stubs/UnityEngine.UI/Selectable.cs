@@ -52,28 +52,61 @@ namespace UnityEngine.UI
         }
 
         bool isOn_;
+        ToggleGroup group_;
 
         public ToggleEvent onValueChanged = new ToggleEvent();
+
+        public ToggleGroup group
+        {
+            get => group_;
+            set
+            {
+                group_?.toggles.Remove(this);
+                group_ = value;
+                group_?.toggles.Add(this);
+            }
+        }
 
         // Setting a new value raises onValueChanged with it; setting the same value does nothing.
         public bool isOn
         {
             get => isOn_;
-            set
-            {
-                if (isOn_ == value)
-                {
-                    return;
-                }
-                isOn_ = value;
-                onValueChanged.Invoke(value);
-            }
+            set => Set(value, true);
         }
 
-        public void SetIsOnWithoutNotify(bool value)
+        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+
+        // In an active group, turning on turns the others off first, and the last one on stays on.
+        void Set(bool value, bool notify)
         {
+            if (isOn_ == value)
+            {
+                return;
+            }
             isOn_ = value;
+            if (group_ != null && group_.isActiveAndEnabled && isActiveAndEnabled && (isOn_ || !group_.allowSwitchOff && !group_.toggles.Exists(t => t.isOn_)))
+            {
+                isOn_ = true;
+                foreach (var other in group_.toggles.ToArray())
+                {
+                    if (other != this)
+                    {
+                        other.Set(false, notify);
+                    }
+                }
+            }
+            if (notify)
+            {
+                onValueChanged.Invoke(isOn_);
+            }
         }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        [NonSerialized] internal readonly System.Collections.Generic.List<Toggle> toggles = new System.Collections.Generic.List<Toggle>();
+
+        public bool allowSwitchOff { get; set; }
     }
 
     public class InputField : Selectable

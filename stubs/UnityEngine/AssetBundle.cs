@@ -3,6 +3,7 @@
 // bundle's name. Caching keeps downloaded bundle versions in a folder.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -55,8 +56,48 @@ namespace UnityEngine
 
     public static class Caching
     {
-        public static bool IsVersionCached(CachedAssetBundle cachedBundle) => throw new NotImplementedException("[2/8]");
-        public static void GetCachedVersions(string assetBundleName, List<Hash128> outCachedVersions) => throw new NotImplementedException("[2/8]");
-        public static bool ClearCache() => throw new NotImplementedException("[6/8]");
+        // Stand-in only: the cache is the folder UnityCache under persistentDataPath, one folder a
+        // bundle name, one sub-folder a cached hash, holding the bundle file "__data".
+        internal static string Folder => Path.Combine(Application.persistentDataPath, "UnityCache");
+        internal static string VersionFolder(string name, Hash128 hash) => Path.Combine(Folder, name, hash.ToString());
+        internal static string DataFile(string name, Hash128 hash) => Path.Combine(VersionFolder(name, hash), "__data");
+
+        public static bool IsVersionCached(CachedAssetBundle cachedBundle)
+        {
+            return !string.IsNullOrEmpty(cachedBundle.name) && cachedBundle.hash.isValid && File.Exists(DataFile(cachedBundle.name, cachedBundle.hash));
+        }
+
+        public static void GetCachedVersions(string assetBundleName, List<Hash128> outCachedVersions)
+        {
+            outCachedVersions.Clear();
+            var folder = Path.Combine(Folder, assetBundleName);
+            if (string.IsNullOrEmpty(assetBundleName) || !Directory.Exists(folder))
+            {
+                return;
+            }
+            foreach (var version in Directory.GetDirectories(folder))
+            {
+                if (File.Exists(Path.Combine(version, "__data")))
+                {
+                    outCachedVersions.Add(Hash128.Parse(Path.GetFileName(version)));
+                }
+            }
+        }
+
+        public static bool ClearCache()
+        {
+            try
+            {
+                if (Directory.Exists(Folder))
+                {
+                    Directory.Delete(Folder, true);
+                }
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
     }
 }

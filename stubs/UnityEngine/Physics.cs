@@ -27,31 +27,68 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) => throw new NotImplementedException("[3/8]");
+        /// <summary>The nearest enabled collider of the scene, on a layer of the mask, whose world bounds the ray meets.</summary>
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default;
+            bool hit = false;
+            foreach (var root in StandIn.Scene.Roots.ToArray())
+            {
+                foreach (var collider in root.GetComponentsInChildren<Collider>())
+                {
+                    if (collider.enabled && (layerMask & (1 << collider.gameObject.layer)) != 0
+                        && collider.bounds.IntersectRay(ray, out float distance) && distance >= 0f && distance <= maxDistance
+                        && (!hit || distance < hitInfo.distance))
+                    {
+                        hit = true;
+                        hitInfo = new RaycastHit { collider = collider, distance = distance, point = ray.GetPoint(distance) };
+                    }
+                }
+            }
+            return hit;
+        }
     }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public virtual Bounds bounds => throw new NotImplementedException("[3/8]");
+        public Bounds bounds => WorldBounds(LocalBounds);
+
+        internal virtual Bounds LocalBounds => new Bounds(Vector3.zero, Vector3.zero);
+
+        Bounds WorldBounds(Bounds local)
+        {
+            var matrix = transform.localToWorldMatrix;
+            var world = new Bounds(matrix.MultiplyPoint3x4(local.center), Vector3.zero);
+            for (int i = 0; i < 8; i++)
+            {
+                var corner = local.center + Vector3.Scale(local.extents, new Vector3((i & 1) == 0 ? -1 : 1, (i & 2) == 0 ? -1 : 1, (i & 4) == 0 ? -1 : 1));
+                world.Encapsulate(matrix.MultiplyPoint3x4(corner));
+            }
+            return world;
+        }
     }
 
     public class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
+
+        internal override Bounds LocalBounds => new Bounds(center, size);
     }
 
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
+
+        internal override Bounds LocalBounds => sharedMesh != null ? sharedMesh.bounds : base.LocalBounds;
     }
 
     public struct LayerMask
     {
         /// <summary>The project's layers, as its tag manager names them.</summary>
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "3DModel" };
+        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "3DModel", "ForExport" };
 
         public int value { get; set; }
 

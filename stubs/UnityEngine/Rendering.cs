@@ -195,7 +195,20 @@ namespace UnityEngine
                 Array.Fill(targetTexture.pixels, (Color32)backgroundColor);
             }
         }
-        public Ray ScreenPointToRay(Vector3 position) => throw new NotImplementedException("[3/8]");
+        /// <summary>The ray from the near plane through a screen point, perspective or orthographic.</summary>
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            float x = 2f * position.x / pixelWidth - 1f;
+            float y = 2f * position.y / pixelHeight - 1f;
+            if (orthographic)
+            {
+                var local = new Vector3(x * orthographicSize * aspect, y * orthographicSize, nearClipPlane);
+                return new Ray(transform.TransformPoint(local), transform.forward);
+            }
+            float tan = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            var direction = transform.rotation * new Vector3(x * tan * aspect, y * tan, 1f);
+            return new Ray(transform.position + direction * nearClipPlane, direction);
+        }
     }
 
     public enum CameraClearFlags

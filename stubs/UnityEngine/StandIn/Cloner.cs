@@ -29,7 +29,7 @@ namespace UnityEngine.StandIn
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var root = CopyTree(sourceObject, map);
             root.name = sourceObject.name + "(Clone)";
-            foreach (var pair in map)
+            foreach (var pair in new List<KeyValuePair<object, object>>(map))
             {
                 if (pair.Key is Component from)
                 {
