@@ -18,6 +18,7 @@ namespace UnityEngine.AddressableAssets
     {
         static readonly List<IResourceLocator> locators = new List<IResourceLocator>();
         static Operation<IResourceLocator> initialization;
+        static string initializedFor;
         static string localHash;
 
         // Applied to each location's InternalId before it is loaded.
@@ -33,8 +34,11 @@ namespace UnityEngine.AddressableAssets
 
         public static AsyncOperationHandle<IResourceLocator> InitializeAsync(bool autoReleaseHandle)
         {
-            if (initialization == null)
+            // Another data or persistent folder is another installation: its catalog is read anew.
+            var folders = Application.dataPath + "|" + Application.persistentDataPath;
+            if (initialization == null || initializedFor != folders)
             {
+                initializedFor = folders;
                 initialization = Operation<IResourceLocator>.Start("InitializeAsync", op => Task.FromResult(LoadCatalog()));
             }
             return new AsyncOperationHandle<IResourceLocator>(initialization);

@@ -86,7 +86,7 @@ namespace UnityEngine.StandIn
         /// </summary>
         static bool Serialized(FieldInfo field)
         {
-            if (field.IsNotSerialized || field.IsInitOnly && field.DeclaringType.Assembly != standIn)
+            if (field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly && field.DeclaringType.Assembly != standIn)
             {
                 return false;
             }

@@ -24,6 +24,16 @@ namespace UnityEngine.StandIn
             }
         }
 
+        /// <summary>Destroys every object of the scene, as loading another scene does.</summary>
+        public static void Unload()
+        {
+            foreach (var root in Roots.ToArray())
+            {
+                Object.DestroyImmediate(root.gameObject);
+            }
+            Roots.Clear();
+        }
+
         internal static int RootIndex(Transform transform) => Roots.IndexOf(transform);
 
         internal static void ParentChanged(Transform transform, bool wasActive)
