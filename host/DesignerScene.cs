@@ -493,7 +493,7 @@ namespace Host
             {
                 var scaler = Ui("Scale" + i, assistObject.transform, corners[i].x * 60f, corners[i].y * 60f, 16f, 16f);
                 AddImage(scaler, white);
-                scaler.AddComponent<Scaler>();
+                scaler.AddComponent<Scaler>().direction = corners[i];
             }
             return assist;
         }

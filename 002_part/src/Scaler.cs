@@ -1,24 +1,59 @@
-using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 /// <summary>
-/// A scale handle of ScaleAndRotateAssist: dragging it resizes the layer.
+/// A scale handle of ScaleAndRotateAssist: dragging it resizes the layer, the opposite side staying
+/// in place. direction is the handle's side, e.g. (1, 1) the top-right corner, (-1, 0) the left edge.
 /// </summary>
 public class Scaler : MonoBehaviour, IPointerDownHandler, IDragHandler, IEndDragHandler
 {
-    public void OnPointerDown(PointerEventData eventData)
+    public Vector2 direction = Vector2.one;
+
+    private ScaleAndRotateAssist assist;
+    private RectTransform panelRectTransform;
+    private RectTransform caculateRectTransform;
+
+    private Vector2 originalLocalPointerPosition;
+    private Vector2 originalAnchoredPosition;
+    private Vector2 originalSizeDelta;
+
+    private void Awake()
     {
-        throw new NotImplementedException("[3/8]");
+        assist = transform.parent.GetComponent<ScaleAndRotateAssist>();
+        caculateRectTransform = assist.caculater.GetComponent<RectTransform>();
+        panelRectTransform = transform.parent.GetComponent<RectTransform>();
     }
 
-    public void OnDrag(PointerEventData eventData)
+    public void OnPointerDown(PointerEventData data)
     {
-        throw new NotImplementedException("[3/8]");
+        originalAnchoredPosition = panelRectTransform.anchoredPosition;
+        originalSizeDelta = panelRectTransform.sizeDelta;
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(caculateRectTransform, data.position, data.pressEventCamera, out originalLocalPointerPosition);
     }
 
-    public void OnEndDrag(PointerEventData eventData)
+    /// <summary>
+    /// The pointer's move in the layer's own (rotated) space grows the side it pulls; with the ratio
+    /// locked the height follows the width. The size stays above the frame's extend.
+    /// </summary>
+    public void OnDrag(PointerEventData data)
     {
-        throw new NotImplementedException("[3/8]");
+        Vector2 localPointerPosition;
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(caculateRectTransform, data.position, data.pressEventCamera, out localPointerPosition);
+        var delta = Vector2.Scale(localPointerPosition - originalLocalPointerPosition, direction);
+        var size = originalSizeDelta + delta;
+        if (Common.Instance.LockRatio)
+        {
+            size.y = (size.x - assist.extend) / Common.Instance.AspectRatioForScale + assist.extend;
+        }
+        size = Vector2.Max(size, Vector2.one * (assist.extend + 1));
+        var moved = Vector2.Scale((size - originalSizeDelta) / 2, direction);
+        var position = originalAnchoredPosition + (Vector2)(panelRectTransform.localRotation * moved);
+        assist.SetRectTransform(position, size);
+        assist.CaculateAssist();
+    }
+
+    public void OnEndDrag(PointerEventData data)
+    {
+        assist.FollowTarget();
     }
 }

@@ -1,9 +1,9 @@
-using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
 /// <summary>
-/// Shows the move cursor while the pointer is over a draggable layer; enabled with the move tool.
+/// Shows the move cursor while the pointer is over a draggable layer; enabled with the move tool,
+/// and the event system skips it while it is disabled.
 /// </summary>
 public class SetCursor : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 {
@@ -12,16 +12,16 @@ public class SetCursor : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
 
     public void OnPointerEnter(PointerEventData eventData)
     {
-        throw new NotImplementedException("[3/8]");
+        Cursor.SetCursor(cursor, hotspot, CursorMode.Auto);
     }
 
     public void OnPointerExit(PointerEventData eventData)
     {
-        throw new NotImplementedException("[3/8]");
+        Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
     }
 
     private void OnDisable()
     {
-        throw new NotImplementedException("[3/8]");
+        Cursor.SetCursor(null, Vector2.zero, CursorMode.Auto);
     }
 }
