@@ -32,10 +32,15 @@ namespace Host
         static readonly string[] PointerKinds = { "down", "drag", "up", "enter", "exit" };
 
         readonly TextWriter output;
+        // The cursor last told: a command that changes it prints the new one, as the user sees it.
+        Texture2D cursor;
+        Vector2 hotspot;
 
         public Commands(TextWriter output)
         {
             this.output = output;
+            cursor = Cursor.StandInTexture;
+            hotspot = Cursor.StandInHotspot;
         }
 
         /// <summary>Set when the application quits: the host reads no further command.</summary>
@@ -65,6 +70,21 @@ namespace Host
                 // event system does.
                 Debug.LogException(e);
             }
+            TellCursor();
+        }
+
+        void TellCursor()
+        {
+            var texture = Cursor.StandInTexture;
+            if (texture == cursor && Cursor.StandInHotspot == hotspot)
+            {
+                return;
+            }
+            cursor = texture;
+            hotspot = Cursor.StandInHotspot;
+            Write(texture != null
+                ? "cursor: " + texture.name + ", hotspot (" + hotspot.x.ToString(CultureInfo.InvariantCulture) + ", " + hotspot.y.ToString(CultureInfo.InvariantCulture) + ")"
+                : "cursor: the system's");
         }
 
         void Execute(string command, List<string> words, string line)
@@ -254,7 +274,7 @@ namespace Host
                 throw new CommandError("pointer takes down, drag, up, enter or exit");
             }
             var target = Find(words[2]);
-            Pointer.Deliver(kind, target, new Vector2(Number(words[3]), Number(words[4])));
+            Note(Pointer.Deliver(kind, target, new Vector2(Number(words[3]), Number(words[4]))));
         }
 
         void MouseCommand(List<string> words)
@@ -268,7 +288,15 @@ namespace Host
             {
                 throw new CommandError("mouse takes down or up");
             }
-            Pointer.Deliver("mouse " + kind, null, new Vector2(Number(words[1]), Number(words[2])));
+            Note(Pointer.Deliver("mouse " + kind, null, new Vector2(Number(words[1]), Number(words[2]))));
+        }
+
+        void Note(string note)
+        {
+            if (note != null)
+            {
+                Write(note);
+            }
         }
 
         static float Number(string word)
@@ -341,7 +369,7 @@ namespace Host
             return same.Count > 1 ? transform.name + "#" + same.IndexOf(transform) : transform.name;
         }
 
-        static string Describe(GameObject go)
+        internal static string Describe(GameObject go)
         {
             var names = new List<string>();
             for (var t = go.transform; t != null; t = t.parent)
@@ -481,13 +509,357 @@ namespace Host
         }
     }
 
-    /// <summary>Delivers pointer and mouse input to the scene, as Unity's event system and Input do.</summary>
+    /// <summary>
+    /// Delivers pointer and mouse input to the scene, as Unity's event system and Input do. A pointer
+    /// event goes to the typed object when a raycast could hit it there; its handlers are found as
+    /// the event system finds them: the nearest object at or above it with an enabled component of
+    /// the handler's interface, every such component of that object being called. One pointer (the
+    /// left button) is kept between commands: what was pressed, what drags, what is hovered.
+    /// </summary>
     public static class Pointer
     {
-        /// <summary>kind: down, drag, up, enter, exit (to target's handlers) or "mouse move|down|up".</summary>
-        public static void Deliver(string kind, GameObject target, Vector2 screenPoint)
+        static PointerEventData data;
+        static bool pressing;
+        static bool dragging;
+        // The object that took the press (its pointer-down handler, else its click handler), and the
+        // object whose drag handler drags.
+        static GameObject press;
+        static GameObject drag;
+        static GameObject hovered;
+
+        /// <summary>Forgets the pointer's state (a new scene).</summary>
+        public static void Reset()
         {
-            throw new NotImplementedException("[3/8]");
+            EndPress();
+            hovered = null;
         }
+
+        /// <summary>
+        /// kind: down, drag, up, enter, exit (to target's handlers) or "mouse move|down|up" (the mouse
+        /// position and Fire1 that Input reports; target unused). Returns a note for the user when the
+        /// event found nothing to go to, else null.
+        /// </summary>
+        public static string Deliver(string kind, GameObject target, Vector2 screenPoint)
+        {
+            switch (kind)
+            {
+                case "mouse move":
+                case "mouse down":
+                case "mouse up":
+                    Input.mousePosition = new Vector3(screenPoint.x, screenPoint.y, 0f);
+                    if (kind == "mouse down")
+                    {
+                        Input.StandInPress();
+                    }
+                    else if (kind == "mouse up")
+                    {
+                        Input.StandInRelease();
+                    }
+                    return null;
+                case "down":
+                    return Down(target, screenPoint);
+                case "drag":
+                    return Drag(target, screenPoint);
+                case "up":
+                    return Up(target, screenPoint);
+                case "enter":
+                    return Enter(target, screenPoint);
+                case "exit":
+                    return Exit(target, screenPoint);
+                default:
+                    throw new ArgumentException("unknown pointer event '" + kind + "'", nameof(kind));
+            }
+        }
+
+        static string Down(GameObject target, Vector2 point)
+        {
+            EndPress();
+            var camera = EventCamera(target);
+            var miss = Miss(target, point, camera);
+            if (miss != null)
+            {
+                return "nothing was hit at " + Where(point) + ": " + Path(target) + " " + miss;
+            }
+            data = new PointerEventData
+            {
+                position = point,
+                button = PointerEventData.InputButton.Left,
+                pressEventCamera = camera,
+                pointerEnter = target,
+            };
+            pressing = true;
+            press = ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data)) ?? Handler<IPointerClickHandler>(target);
+            drag = Handler<IDragHandler>(target);
+            if (press == null && drag == null)
+            {
+                return "no pointer-down, click or drag handler at or above " + Path(target);
+            }
+            return null;
+        }
+
+        static string Drag(GameObject target, Vector2 point)
+        {
+            if (!pressing)
+            {
+                return "no press to drag (pointer down first)";
+            }
+            data.position = point;
+            data.pointerEnter = target;
+            if (drag == null)
+            {
+                return "nothing to drag: no drag handler at or above the pressed object";
+            }
+            if (!dragging)
+            {
+                dragging = true;
+                Execute<IBeginDragHandler>(drag, h => h.OnBeginDrag(data));
+                // A drag taken by another object than the press ends the press there and then.
+                if (press != null && press != drag)
+                {
+                    Execute<IPointerUpHandler>(press, h => h.OnPointerUp(data));
+                    press = null;
+                }
+            }
+            Execute<IDragHandler>(drag, h => h.OnDrag(data));
+            return null;
+        }
+
+        static string Up(GameObject target, Vector2 point)
+        {
+            if (!pressing)
+            {
+                return "no press to release (pointer down first)";
+            }
+            var miss = Miss(target, point, data.pressEventCamera);
+            var over = miss == null ? target : null;
+            data.position = point;
+            data.pointerEnter = over;
+            if (press != null)
+            {
+                Execute<IPointerUpHandler>(press, h => h.OnPointerUp(data));
+                if (!dragging && over != null && Handler<IPointerClickHandler>(over) == press)
+                {
+                    Execute<IPointerClickHandler>(press, h => h.OnPointerClick(data));
+                }
+            }
+            if (dragging && drag != null)
+            {
+                Execute<IEndDragHandler>(drag, h => h.OnEndDrag(data));
+            }
+            EndPress();
+            return miss != null ? "released off " + Path(target) + " (" + miss + ")" : null;
+        }
+
+        static string Enter(GameObject target, Vector2 point)
+        {
+            var camera = EventCamera(target);
+            var miss = Miss(target, point, camera);
+            if (miss != null)
+            {
+                return "nothing was hit at " + Where(point) + ": " + Path(target) + " " + miss;
+            }
+            var eventData = HoverData(point, camera);
+            var common = hovered != null ? CommonAncestor(hovered.transform, target.transform) : null;
+            if (hovered != null && hovered != target)
+            {
+                // Leaving the old object: it and its parents up to the one both share.
+                eventData.pointerEnter = hovered;
+                for (var t = hovered.transform; t != null && t != common; t = t.parent)
+                {
+                    Execute<IPointerExitHandler>(t.gameObject, h => h.OnPointerExit(eventData));
+                }
+            }
+            if (hovered != target)
+            {
+                eventData.pointerEnter = target;
+                for (var t = target.transform; t != null && t != common; t = t.parent)
+                {
+                    Execute<IPointerEnterHandler>(t.gameObject, h => h.OnPointerEnter(eventData));
+                }
+                hovered = target;
+            }
+            return null;
+        }
+
+        static string Exit(GameObject target, Vector2 point)
+        {
+            // The pointer leaves the object and its parents for empty space.
+            var eventData = HoverData(point, EventCamera(target));
+            eventData.pointerEnter = target;
+            for (var t = target.transform; t != null; t = t.parent)
+            {
+                Execute<IPointerExitHandler>(t.gameObject, h => h.OnPointerExit(eventData));
+            }
+            hovered = null;
+            return null;
+        }
+
+        static PointerEventData HoverData(Vector2 point, Camera camera)
+        {
+            return new PointerEventData
+            {
+                position = point,
+                button = PointerEventData.InputButton.Left,
+                pressEventCamera = pressing ? data.pressEventCamera : camera,
+            };
+        }
+
+        static void EndPress()
+        {
+            data = null;
+            pressing = false;
+            dragging = false;
+            press = null;
+            drag = null;
+        }
+
+        static Transform CommonAncestor(Transform a, Transform b)
+        {
+            for (var t = a; t != null; t = t.parent)
+            {
+                if (b == t || b.IsChildOf(t))
+                {
+                    return t;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Why a raycast at the point would not hit the object, or null when it would: an inactive
+        /// object or canvas is not hit; a Graphic is hit only when enabled, a raycast target, under
+        /// the point and inside every enabled Mask above it. An object with no Graphic is taken as
+        /// hit (the host's shortcut).
+        /// </summary>
+        static string Miss(GameObject target, Vector2 point, Camera camera)
+        {
+            if (!target.activeInHierarchy)
+            {
+                return "is not active";
+            }
+            for (var t = target.transform; t != null; t = t.parent)
+            {
+                var canvas = t.GetComponent<Canvas>();
+                if (canvas != null && !canvas.enabled)
+                {
+                    return "is on a disabled canvas";
+                }
+            }
+            var graphic = target.GetComponent<Graphic>();
+            if (graphic == null)
+            {
+                return null;
+            }
+            if (!graphic.enabled)
+            {
+                return "has its " + graphic.GetType().Name + " disabled";
+            }
+            if (!graphic.raycastTarget)
+            {
+                return "has raycastTarget off";
+            }
+            if (!RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, point, camera))
+            {
+                // On an overlay canvas world units are screen pixels: the rect's screen area is told.
+                return "is not under the point" + (camera == null ? " (it covers " + ScreenRect(graphic.rectTransform) + ")" : "");
+            }
+            for (var t = target.transform; t != null; t = t.parent)
+            {
+                var mask = t.GetComponent<Mask>();
+                if (mask != null && mask.isActiveAndEnabled && !RectTransformUtility.RectangleContainsScreenPoint((RectTransform)t, point, camera))
+                {
+                    return "is masked there by " + Path(t.gameObject);
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The camera of the canvas the object is drawn by: null for an overlay canvas.</summary>
+        static Camera EventCamera(GameObject target)
+        {
+            Canvas root = null;
+            for (var t = target.transform; t != null; t = t.parent)
+            {
+                var canvas = t.GetComponent<Canvas>();
+                if (canvas != null)
+                {
+                    root = canvas;
+                }
+            }
+            if (root == null || root.renderMode == RenderMode.ScreenSpaceOverlay)
+            {
+                return null;
+            }
+            return root.worldCamera;
+        }
+
+        /// <summary>The nearest object at or above go with an enabled handler of T.</summary>
+        static GameObject Handler<T>(GameObject go) where T : class, IEventSystemHandler
+        {
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                if (t.gameObject.GetComponents<T>().Any(Enabled))
+                {
+                    return t.gameObject;
+                }
+            }
+            return null;
+        }
+
+        static GameObject ExecuteHierarchy<T>(GameObject go, Action<T> call) where T : class, IEventSystemHandler
+        {
+            var handler = Handler<T>(go);
+            if (handler != null)
+            {
+                Execute(handler, call);
+            }
+            return handler;
+        }
+
+        /// <summary>Calls every enabled handler of T on go; an exception is logged and the rest go on.</summary>
+        static void Execute<T>(GameObject go, Action<T> call) where T : class, IEventSystemHandler
+        {
+            if (go == null)
+            {
+                return;
+            }
+            foreach (var handler in go.GetComponents<T>())
+            {
+                if (!Enabled(handler))
+                {
+                    continue;
+                }
+                try
+                {
+                    call(handler);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
+
+        static bool Enabled<T>(T handler)
+        {
+            return handler is Behaviour behaviour ? behaviour.isActiveAndEnabled : handler is Component component && component.gameObject.activeInHierarchy;
+        }
+
+        static string ScreenRect(RectTransform rect)
+        {
+            var corners = new Vector3[4];
+            rect.GetWorldCorners(corners);
+            float xMin = corners.Min(c => c.x);
+            float xMax = corners.Max(c => c.x);
+            float yMin = corners.Min(c => c.y);
+            float yMax = corners.Max(c => c.y);
+            return "x " + F(xMin) + ".." + F(xMax) + ", y " + F(yMin) + ".." + F(yMax);
+        }
+
+        static string Where(Vector2 point) => "(" + F(point.x) + ", " + F(point.y) + ")";
+
+        static string F(float value) => value.ToString("0.#", CultureInfo.InvariantCulture);
+
+        static string Path(GameObject go) => Commands.Describe(go);
     }
 }

@@ -106,11 +106,11 @@ namespace Host
             nodeTree.innerLineM = new Material(Shader.Find("UI/Default")) { name = "InnerLine" };
             modelGenerater.rt_camera = rtCamera;
 
-            // The canvas: an overlay canvas of 1920x1080 whose centre is the screen's centre.
+            // The canvas: an overlay canvas over the whole screen (1920x1080).
             var canvasObject = Ui("Canvas", null, 0f, 0f, 1920f, 1080f);
-            canvasObject.transform.localPosition = new Vector3(960f, 540f, 0f);
             var canvas = canvasObject.AddComponent<Canvas>();
             canvas.renderMode = RenderMode.ScreenSpaceOverlay;
+            PlaceOverlay(canvas);
             canvasObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920f, 1080f);
             var c = canvasObject.transform;
             nodeTree.ui_canvas = canvas;
@@ -452,7 +452,6 @@ namespace Host
             picker.xInput = TmpInput(pickerObject.transform, "X", -100f, 0f, 100f, 50f);
             picker.yInput = TmpInput(pickerObject.transform, "Y", 20f, 0f, 100f, 50f);
             picker.lockRatio = MakeToggle(pickerObject.transform, "Lock", 120f, 0f, 50f, 50f, null, null);
-            pickerObject.SetActive(false);
             return picker;
         }
 
@@ -471,6 +470,16 @@ namespace Host
         /// The frame with rotate and scale handles around the current layer, in the layers' space (under
         /// the parts' root), and the calculator that follows the layer's rect for the handles' maths.
         /// </summary>
+        /// <summary>Anchors a handle at a corner of the frame, so that it follows the frame's size.</summary>
+        static GameObject Corner(GameObject handle, Vector2 corner)
+        {
+            var rect = (RectTransform)handle.transform;
+            var anchored = rect.anchoredPosition;
+            rect.anchorMin = rect.anchorMax = (corner + Vector2.one) / 2;
+            rect.anchoredPosition = anchored;
+            return handle;
+        }
+
         static ScaleAndRotateAssist BuildAssist(Transform parts, RotatePicker rotatePicker)
         {
             var calculator = Ui("Calculator", parts, 0f, 0f, 100f, 100f);
@@ -483,7 +492,7 @@ namespace Host
             var corners = new[] { new Vector2(-1f, 1f), new Vector2(1f, 1f), new Vector2(1f, -1f), new Vector2(-1f, -1f) };
             for (int i = 0; i < corners.Length; i++)
             {
-                var rotater = Ui("Rotate" + i, assistObject.transform, corners[i].x * 70f, corners[i].y * 70f, 24f, 24f);
+                var rotater = Corner(Ui("Rotate" + i, assistObject.transform, corners[i].x * 10f, corners[i].y * 10f, 24f, 24f), corners[i]);
                 AddImage(rotater, white).color = new Color(1f, 1f, 1f, 0f);
                 var cursor = Ui("Cursor", rotater.transform, 0f, 0f, 32f, 32f);
                 AddImage(cursor, white);
@@ -491,7 +500,7 @@ namespace Host
             }
             for (int i = 0; i < corners.Length; i++)
             {
-                var scaler = Ui("Scale" + i, assistObject.transform, corners[i].x * 60f, corners[i].y * 60f, 16f, 16f);
+                var scaler = Corner(Ui("Scale" + i, assistObject.transform, 0f, 0f, 16f, 16f), corners[i]);
                 AddImage(scaler, white);
                 scaler.AddComponent<Scaler>().direction = corners[i];
             }

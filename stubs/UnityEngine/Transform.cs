@@ -91,7 +91,13 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 point) => localToWorldMatrix.MultiplyPoint3x4(point);
-        public Vector3 InverseTransformPoint(Vector3 point) => worldToLocalMatrix.MultiplyPoint3x4(point);
+        /// <summary>Level by level, as Unity does: a zero scale component gives 0 on that axis only.</summary>
+        public Vector3 InverseTransformPoint(Vector3 point)
+        {
+            var local = parentInternal == null ? point : parentInternal.InverseTransformPoint(point);
+            local = Quaternion.Inverse(localRotation_) * (local - localPosition_);
+            return new Vector3(Divide(local.x, localScale_.x, 0f), Divide(local.y, localScale_.y, 0f), Divide(local.z, localScale_.z, 0f));
+        }
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
@@ -130,12 +136,12 @@ namespace UnityEngine
                 position = worldPosition;
                 rotation = worldRotation;
                 var parentScale = parentInternal == null ? Vector3.one : parentInternal.lossyScale;
-                localScale_ = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
+                localScale_ = new Vector3(Divide(worldScale.x, parentScale.x, worldScale.x), Divide(worldScale.y, parentScale.y, worldScale.y), Divide(worldScale.z, parentScale.z, worldScale.z));
             }
             StandIn.Scene.ParentChanged(this, wasActive);
         }
 
-        static float Divide(float a, float b) => b == 0f ? a : a / b;
+        static float Divide(float a, float b, float byZero) => b == 0f ? byZero : a / b;
 
         public Transform GetChild(int index) => children[index];
 
