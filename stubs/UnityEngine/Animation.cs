@@ -49,13 +49,132 @@ namespace UnityEngine
         RightEye = 22,
     }
 
+    /// <summary>Plays its clip over the frames: curves on the Transform's local position, events by name.</summary>
     public class Animation : Behaviour
     {
+        static readonly List<Animation> playing = new List<Animation>();
+        [NonSerialized] float time;
+
         public WrapMode wrapMode { get; set; }
-        public bool isPlaying => throw new NotImplementedException("[6/8]");
-        public bool Play() => throw new NotImplementedException("[6/8]");
-        public bool Play(string animation) => throw new NotImplementedException("[6/8]");
-        public void Stop() => throw new NotImplementedException("[6/8]");
+        public AnimationClip clip { get; set; }
+
+        public bool Play()
+        {
+            if (clip == null)
+            {
+                return false;
+            }
+            time = 0f;
+            if (!playing.Contains(this))
+            {
+                playing.Add(this);
+            }
+            Sample(-1f, 0f);
+            return true;
+        }
+
+        internal static void StandInUpdate(float deltaTime)
+        {
+            foreach (var animation in playing.ToArray())
+            {
+                if (animation == null)
+                {
+                    playing.Remove(animation);
+                }
+                else if (animation.isActiveAndEnabled)
+                {
+                    animation.Advance(deltaTime);
+                }
+            }
+        }
+
+        void Advance(float deltaTime)
+        {
+            float from = time;
+            time += deltaTime;
+            float length = clip.length;
+            if (time >= length && (wrapMode == WrapMode.Loop || clip.wrapMode == WrapMode.Loop) && length > 0f)
+            {
+                Sample(from, length);
+                time -= length;
+                from = -1f;
+            }
+            else if (time >= length)
+            {
+                time = length;
+                playing.Remove(this);
+            }
+            Sample(from, time);
+        }
+
+        /// <summary>Applies the curves at `to` and sends the events in (from, to].</summary>
+        void Sample(float from, float to)
+        {
+            foreach (var (path, property, curve) in clip.curves)
+            {
+                var target = path == "" ? transform : transform.Find(path);
+                if (target != null)
+                {
+                    var position = target.localPosition;
+                    position[property[property.Length - 1] - 'x'] = curve.Evaluate(to);
+                    target.localPosition = position;
+                }
+            }
+            foreach (var animationEvent in clip.events)
+            {
+                if (animationEvent.time > from && animationEvent.time <= to)
+                {
+                    foreach (var behaviour in GetComponents<MonoBehaviour>())
+                    {
+                        var method = behaviour.GetType().GetMethod(animationEvent.functionName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                        method?.Invoke(behaviour, null);
+                    }
+                }
+            }
+        }
+    }
+
+    /// <summary>A clip of Transform local-position curves ("localPosition.x|y|z") and named events.</summary>
+    public sealed class AnimationClip : Object
+    {
+        internal readonly List<(string, string, AnimationCurve)> curves = new List<(string, string, AnimationCurve)>();
+        internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
+
+        public WrapMode wrapMode { get; set; }
+
+        public float length
+        {
+            get
+            {
+                float length = 0f;
+                foreach (var (_, _, curve) in curves)
+                {
+                    length = Mathf.Max(length, curve.keys.Length > 0 ? curve.keys[curve.keys.Length - 1].time : 0f);
+                }
+                foreach (var animationEvent in events)
+                {
+                    length = Mathf.Max(length, animationEvent.time);
+                }
+                return length;
+            }
+        }
+
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            if (type != typeof(Transform) || !propertyName.StartsWith("localPosition."))
+            {
+                throw new NotSupportedException("the stand-in animates Transform localPosition only");
+            }
+            curves.Add((relativePath, propertyName, curve));
+        }
+
+        public void AddEvent(AnimationEvent evt) => events.Add(evt);
+    }
+
+    public sealed class AnimationEvent
+    {
+        public float time { get; set; }
+        public string functionName { get; set; }
     }
 
     public enum WrapMode
@@ -77,6 +196,8 @@ namespace UnityEngine
 
         public float time { get; set; }
         public float value { get; set; }
+        public float inTangent { get; set; }
+        public float outTangent { get; set; }
     }
 
     [Serializable]
@@ -89,6 +210,30 @@ namespace UnityEngine
             this.keys = keys;
         }
 
-        public float Evaluate(float time) => throw new NotImplementedException("[8/8]");
+        /// <summary>Hermite between keys with their tangents, clamped to the first and last key.</summary>
+        public float Evaluate(float time)
+        {
+            if (keys == null || keys.Length == 0)
+            {
+                return 0f;
+            }
+            if (time <= keys[0].time)
+            {
+                return keys[0].value;
+            }
+            for (int i = 1; i < keys.Length; i++)
+            {
+                var a = keys[i - 1];
+                var b = keys[i];
+                if (time <= b.time)
+                {
+                    float dt = b.time - a.time;
+                    float t = dt > 0f ? (time - a.time) / dt : 1f;
+                    float t2 = t * t, t3 = t2 * t;
+                    return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * dt * a.outTangent + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * dt * b.inTangent;
+                }
+            }
+            return keys[keys.Length - 1].value;
+        }
     }
 }

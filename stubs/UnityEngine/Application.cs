@@ -56,9 +56,20 @@ namespace UnityEngine
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
 
+        /// <summary>Asks every wantsToQuit handler; the first that answers false cancels. Else quitting is raised.</summary>
         public static void Quit()
         {
-            throw new NotImplementedException("[6/8]");
+            if (wantsToQuit != null)
+            {
+                foreach (Func<bool> handler in wantsToQuit.GetInvocationList())
+                {
+                    if (!handler())
+                    {
+                        return;
+                    }
+                }
+            }
+            quitting?.Invoke();
         }
 
         public static void OpenURL(string url) => Debug.Log("OpenURL " + url);

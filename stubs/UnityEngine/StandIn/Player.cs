@@ -119,6 +119,7 @@ namespace UnityEngine.StandIn
             }
             Send("Update");
             context.Pump();
+            Animation.StandInUpdate(Time.deltaTime);
             RunCoroutines(false);
             DG.Tweening.DOTween.StandInUpdate(Time.deltaTime);
             Send("LateUpdate");
