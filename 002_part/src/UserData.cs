@@ -138,12 +138,10 @@ public class UserData
             if (www.result == UnityWebRequest.Result.Success)
             {
                 SecretKey = securt_key;
-                // isLogin is set once the transport succeeds, before the response code is checked,
-                // so it is already true when the server returns a non-zero code.
-                isLogin = true;
                 var result = JsonConvert.DeserializeObject(www.downloadHandler.text);
                 if (int.Parse((result as JContainer)["code"].ToString()) == 0)
                 {
+                    isLogin = true;
                     var data = (result as JContainer)["data"];
                     userName = data["name"].ToString();
                     head_img = data["head_img"].ToString();

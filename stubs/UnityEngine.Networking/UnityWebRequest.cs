@@ -1,9 +1,17 @@
 // Stand-in for UnityEngine.Networking (Unity engine's web requests, not rebuilt here): UnityWebRequest,
 // its async operation, the upload and download handlers, and the texture and asset-bundle request
-// helpers, with the members this project calls. The request's plain data (url, method, headers,
-// handlers, timeout) is real; sending is the job of issue [5/8], reading an asset bundle that of [7/8].
+// helpers, with the members this project calls. A request is sent on HttpClient (http/https) or read
+// from disk (file:// URLs and local paths) off the player thread; its completion (result, error, the
+// handler's data, isDone, the completed event) is seen on the player thread, as in Unity, and every
+// send is tracked by UnityEngine.StandIn.Player. Reading an asset bundle is the job of issue [7/8].
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
@@ -11,7 +19,13 @@ namespace UnityEngine.Networking
     {
         public const string kHttpVerbPOST = "POST";
 
-        internal readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
+        static readonly HttpClient client = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
+
+        internal readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        UnityWebRequestAsyncOperation operation;
+        CancellationTokenSource cancel;
+        bool aborted;
+        bool disposed;
 
         public UnityWebRequest(string url)
         {
@@ -43,16 +57,181 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri) { downloadHandler = new DownloadHandlerBuffer() };
         }
 
-        public static UnityWebRequest Post(string uri, WWWForm formData) => throw new NotImplementedException("[5/8]");
+        /// <summary>A POST of the form's encoded fields, with the form's Content-Type.</summary>
+        public static UnityWebRequest Post(string uri, WWWForm formData)
+        {
+            var request = new UnityWebRequest(uri) { method = kHttpVerbPOST, downloadHandler = new DownloadHandlerBuffer() };
+            request.uploadHandler = new UploadHandlerRaw(formData.Encode(out string contentType)) { contentType = contentType };
+            return request;
+        }
 
         public void SetRequestHeader(string name, string value)
         {
             requestHeaders[name] = value;
         }
 
-        public UnityWebRequestAsyncOperation SendWebRequest() => throw new NotImplementedException("[5/8]");
-        public void Abort() => throw new NotImplementedException("[5/8]");
-        public void Dispose() => throw new NotImplementedException("[5/8]");
+        /// <summary>
+        /// Starts the transfer. Its end is posted to the SynchronizationContext of the caller (the
+        /// player's, when called from the player thread), where the result is set and the operation
+        /// completes.
+        /// </summary>
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            if (disposed)
+            {
+                throw new ObjectDisposedException(nameof(UnityWebRequest));
+            }
+            if (operation != null)
+            {
+                throw new InvalidOperationException("UnityWebRequest has already been sent; its request cannot be sent again.");
+            }
+            operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            cancel = new CancellationTokenSource();
+            if (timeout > 0)
+            {
+                cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
+            }
+            var player = SynchronizationContext.Current;
+            var seen = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            StandIn.Player.Track(seen.Task);
+            var transfer = Task.Run(() => Transfer(cancel.Token));
+            transfer.ContinueWith(done =>
+            {
+                if (player != null)
+                {
+                    player.Post(_ => Finish(done, seen), null);
+                }
+                else
+                {
+                    Finish(done, seen);
+                }
+            }, TaskScheduler.Default);
+            return operation;
+        }
+
+        sealed class Answer
+        {
+            public long status;
+            public string reason;
+            public byte[] body;
+        }
+
+        async Task<Answer> Transfer(CancellationToken token)
+        {
+            string local = LocalPath(url);
+            if (local != null)
+            {
+                return new Answer { body = await File.ReadAllBytesAsync(local, token) };
+            }
+            using (var message = new HttpRequestMessage(new HttpMethod(method), url))
+            {
+                if (uploadHandler != null)
+                {
+                    message.Content = new ByteArrayContent(uploadHandler.payload);
+                }
+                foreach (var header in requestHeaders)
+                {
+                    if (header.Key.StartsWith("Content-", StringComparison.OrdinalIgnoreCase))
+                    {
+                        message.Content ??= new ByteArrayContent(Array.Empty<byte>());
+                        message.Content.Headers.Remove(header.Key);
+                        message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
+                    else
+                    {
+                        message.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
+                }
+                if (message.Content != null && message.Content.Headers.ContentType == null)
+                {
+                    message.Content.Headers.TryAddWithoutValidation("Content-Type", uploadHandler?.contentType ?? "application/octet-stream");
+                }
+                using (var response = await client.SendAsync(message, HttpCompletionOption.ResponseContentRead, token))
+                {
+                    return new Answer
+                    {
+                        status = (long)response.StatusCode,
+                        reason = response.ReasonPhrase,
+                        body = await response.Content.ReadAsByteArrayAsync(token),
+                    };
+                }
+            }
+        }
+
+        /// <summary>The file a file:// URL or a local path names; null for other URLs.</summary>
+        static string LocalPath(string url)
+        {
+            if (Uri.TryCreate(url, UriKind.Absolute, out var uri) && uri.IsFile)
+            {
+                return uri.LocalPath;
+            }
+            if (url.StartsWith("/", StringComparison.Ordinal))
+            {
+                return url;
+            }
+            return null;
+        }
+
+        /// <summary>On the player thread: sets the result and the handler's data, then completes the operation.</summary>
+        void Finish(Task<Answer> transfer, TaskCompletionSource<bool> seen)
+        {
+            try
+            {
+                if (transfer.IsCompletedSuccessfully)
+                {
+                    var answer = transfer.Result;
+                    downloadHandler?.Receive(answer.body);
+                    if (answer.status >= 400)
+                    {
+                        result = Result.ProtocolError;
+                        error = "HTTP/1.1 " + answer.status + " " + answer.reason;
+                    }
+                    else if (downloadHandler != null && !downloadHandler.Process())
+                    {
+                        result = Result.DataProcessingError;
+                        error = "Data Processing Error, see Download Handler error";
+                    }
+                    else
+                    {
+                        result = Result.Success;
+                    }
+                }
+                else
+                {
+                    result = Result.ConnectionError;
+                    error = aborted ? "Request aborted"
+                        : transfer.IsCanceled ? "Request timeout"
+                        : "Cannot connect to destination host";
+                }
+                operation.Complete();
+            }
+            finally
+            {
+                seen.TrySetResult(true);
+            }
+        }
+
+        public void Abort()
+        {
+            if (operation != null && !operation.isDone && !aborted)
+            {
+                aborted = true;
+                cancel.Cancel();
+            }
+        }
+
+        /// <summary>Aborts a request in flight and disposes the handlers.</summary>
+        public void Dispose()
+        {
+            if (disposed)
+            {
+                return;
+            }
+            disposed = true;
+            Abort();
+            uploadHandler?.Dispose();
+            downloadHandler?.Dispose();
+        }
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -66,10 +245,15 @@ namespace UnityEngine.Networking
 
         internal UploadHandler(byte[] payload)
         {
-            this.payload = payload;
+            this.payload = payload ?? Array.Empty<byte>();
         }
 
-        public void Dispose() => throw new NotImplementedException("[5/8]");
+        // Sent as the request's Content-Type unless the request sets that header itself.
+        internal string contentType { get; set; }
+
+        public void Dispose()
+        {
+        }
     }
 
     public sealed class UploadHandlerRaw : UploadHandler
@@ -79,13 +263,40 @@ namespace UnityEngine.Networking
         }
     }
 
-    public class DownloadHandler
+    public class DownloadHandler : IDisposable
     {
+        internal byte[] data;
+        bool disposed;
+
         internal DownloadHandler()
         {
         }
 
-        public string text => throw new NotImplementedException("[5/8]");
+        /// <summary>The received bytes as UTF-8 text; empty before anything arrived.</summary>
+        public string text
+        {
+            get
+            {
+                if (disposed)
+                {
+                    throw new ObjectDisposedException(GetType().Name);
+                }
+                return data == null ? "" : Encoding.UTF8.GetString(data);
+            }
+        }
+
+        internal void Receive(byte[] bytes)
+        {
+            data = bytes;
+        }
+
+        /// <summary>Turns the received bytes into the handler's content; false when they cannot be.</summary>
+        internal virtual bool Process() => true;
+
+        public void Dispose()
+        {
+            disposed = true;
+        }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
@@ -97,13 +308,34 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerTexture : DownloadHandler
     {
+        Texture2D content;
+
         public DownloadHandlerTexture()
         {
         }
 
-        public Texture2D texture => throw new NotImplementedException("[5/8]");
+        /// <summary>The decoded image; null until a successful request delivered one.</summary>
+        public Texture2D texture => content;
 
-        public static Texture2D GetContent(UnityWebRequest www) => throw new NotImplementedException("[5/8]");
+        internal override bool Process()
+        {
+            var decoded = new Texture2D(2, 2);
+            if (!decoded.LoadImage(data))
+            {
+                return false;
+            }
+            content = decoded;
+            return true;
+        }
+
+        public static Texture2D GetContent(UnityWebRequest www)
+        {
+            if (!(www.downloadHandler is DownloadHandlerTexture handler))
+            {
+                throw new InvalidOperationException("The request's download handler is not a DownloadHandlerTexture.");
+            }
+            return handler.texture;
+        }
     }
 
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
