@@ -84,6 +84,11 @@ namespace Host
             modelGenerater.previewRoot = Go("Preview", modelRoot.transform).transform;
             modelGenerater.partRoot = Go("Part", modelRoot.transform).transform;
             modelGenerater.exportRoot = Go("Export", modelRoot.transform).transform;
+            // The backdrop behind the models: the ray of RayCheck lands on it off the model.
+            var plane = Go("PlaneBg", null);
+            plane.layer = LayerMask.NameToLayer("3DModel");
+            plane.transform.position = new Vector3(0f, 1.35f, -1f);
+            plane.AddComponent<BoxCollider>().size = new Vector3(20f, 20f, 0.01f);
 
             // The UV mapping node tree renders the parts' RT side into the model's texture.
             var uvMapping = Go("UVMapping", null);
@@ -623,8 +628,13 @@ namespace Host
 
             var (tips, tipsRoot) = Panel<UITips>(c, "Tips", 600f, 80f);
             tips.tips = Tmp(tipsRoot, "Text", "", 0f, 0f, 580f, 70f);
+            // The rise of a tip: up by endY over its duration, then the panel closes.
             tips.moveToUpAnimation = tipsRoot.gameObject.AddComponent<Animation>();
             tipsRoot.gameObject.AddComponent<AnimationEvents>();
+            var rise = new AnimationClip();
+            rise.SetCurve("", typeof(Transform), "localPosition.y", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(tips.duration, tips.endY)));
+            rise.AddEvent(new AnimationEvent { time = tips.duration, functionName = nameof(AnimationEvents.CloseUITips) });
+            tips.moveToUpAnimation.clip = rise;
         }
 
         static void BuildUploadPanel(Transform c, Camera coverCamera)

@@ -47,7 +47,7 @@ public class FindCenter : MonoBehaviour
         float ej_ = sum_elj / sumColor;
         // Example: 4x4 image, only the pixel at row 1, column 3 opaque → centroid (3, 1), returned
         // (1, -1).
-        return new Vector2(ei_ - width / 2, ej_ - width / 2);
+        return new Vector2(ei_ - width / 2, ej_ - height / 2);
     }
 
     public Vector2 CenterPosition1()

@@ -16,6 +16,8 @@ public class LayerList : MonoBehaviour
     private string part;
     private string clothes;
     private List<LayerItem> itemCaches = new List<LayerItem>();
+    // The rows in use; hidden rows stay pooled in itemCaches after it.
+    private int count;
 
     public Action<int> LayerSelected;
     public Action<int, string> ChangeLayerName;
@@ -49,6 +51,7 @@ public class LayerList : MonoBehaviour
     {
         this.part = part;
         this.clothes = clothes;
+        count = layerNames.Count;
         // The template is made the selected background row on every Init, so an earlier selection
         // is dropped.
         template.gameObject.SetActive(true);
@@ -165,11 +168,11 @@ public class LayerList : MonoBehaviour
         itemCaches[index - 1] = itemCaches[index];
         itemCaches[index] = tempItem;
         // Example: moving index 1 up puts the item at 0, so it becomes first; the one swapped down
-        // to 1 is last only if Count is 2.
+        // to 1 is last only if there are 2 layers.
         item.IsFirst = index - 1 == 0;
         item.IsLast = false;
         itemCaches[index].IsFirst = false;
-        itemCaches[index].IsLast = index == itemCaches.Count - 1;
+        itemCaches[index].IsLast = index == count - 1;
 
         LayerUp(index);
     }
@@ -187,7 +190,7 @@ public class LayerList : MonoBehaviour
         itemCaches[index] = tempItem;
         item.IsFirst = false;
         // Example: with 3 items, moving index 1 down puts it at 2, so it becomes last.
-        item.IsLast = index + 1 == itemCaches.Count - 1;
+        item.IsLast = index + 1 == count - 1;
         itemCaches[index].IsFirst = index == 0;
         itemCaches[index].IsLast = false;
 

@@ -270,15 +270,13 @@ public class Part : MonoBehaviour
         }
     }
     /// <summary>
-    /// Requires 1 &lt;= index &lt; layers.Count. Swaps the layer with the one before it in the list
-    /// and in both sibling orders, which assumes list neighbours are also sibling neighbours.
+    /// Requires 1 &lt;= index &lt; layers.Count. Swaps the layer with the one before it in the list,
+    /// and takes that layer's place in both sibling orders (pooled layers may lie between them).
     /// </summary>
     public void LayerUp(int index)
     {
-        int siblingIndex = layers[index].transform.GetSiblingIndex();
-        layers[index].transform.SetSiblingIndex(siblingIndex - 1);
-        siblingIndex = layers[index].Follow.transform.GetSiblingIndex();
-        layers[index].Follow.transform.SetSiblingIndex(siblingIndex - 1);
+        layers[index].transform.SetSiblingIndex(layers[index - 1].transform.GetSiblingIndex());
+        layers[index].Follow.transform.SetSiblingIndex(layers[index - 1].Follow.transform.GetSiblingIndex());
         // The current layer is captured before the swap so the last branch can find it again.
         Layer current = LayerIndex != -1 ? layers[LayerIndex] : null;
         Layer target = layers[index - 1];
@@ -309,10 +307,8 @@ public class Part : MonoBehaviour
     /// </summary>
     public void LayerDown(int index)
     {
-        int siblingIndex = layers[index].transform.GetSiblingIndex();
-        layers[index].transform.SetSiblingIndex(siblingIndex + 1);
-        siblingIndex = layers[index].Follow.transform.GetSiblingIndex();
-        layers[index].Follow.transform.SetSiblingIndex(siblingIndex + 1);
+        layers[index].transform.SetSiblingIndex(layers[index + 1].transform.GetSiblingIndex());
+        layers[index].Follow.transform.SetSiblingIndex(layers[index + 1].Follow.transform.GetSiblingIndex());
 
         Layer current = LayerIndex != -1 ? layers[LayerIndex] : null;
         Layer target = layers[index + 1];

@@ -39,7 +39,8 @@ public class Scaler : MonoBehaviour, IPointerDownHandler, IDragHandler, IEndDrag
     {
         Vector2 localPointerPosition;
         RectTransformUtility.ScreenPointToLocalPointInRectangle(caculateRectTransform, data.position, data.pressEventCamera, out localPointerPosition);
-        var delta = Vector2.Scale(localPointerPosition - originalLocalPointerPosition, direction);
+        // The calculator follows the layer's scale: its units are turned into the frame's.
+        var delta = Vector2.Scale(Vector2.Scale(localPointerPosition - originalLocalPointerPosition, caculateRectTransform.localScale), direction);
         var size = originalSizeDelta + delta;
         if (Common.Instance.LockRatio)
         {

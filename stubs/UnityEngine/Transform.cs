@@ -201,7 +201,23 @@ namespace UnityEngine
         public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+        Vector2 sizeDelta_ = new Vector2(100f, 100f);
+
+        /// <summary>A new size moves the children as Unity does: their anchoredPosition stays.</summary>
+        public Vector2 sizeDelta
+        {
+            get => sizeDelta_;
+            set
+            {
+                var descendants = GetComponentsInChildren<RectTransform>(true);
+                var kept = Array.ConvertAll(descendants, d => d.anchoredPosition);
+                sizeDelta_ = value;
+                for (int i = 1; i < descendants.Length; i++)
+                {
+                    descendants[i].anchoredPosition = kept[i];
+                }
+            }
+        }
 
         internal override void TakeOver(Transform old)
         {
