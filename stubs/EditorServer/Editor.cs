@@ -1,32 +1,24 @@
 // Stands in for the shop's editor server (a game's server, not rebuilt here): the endpoints UserData
-// calls, state in memory. Every request names its key in the Authorization header; only the keys of
-// appsettings.json are accepted. Every answer is HTTP 200 with {code, message, data}; code 0 is
-// success, any other code comes with a message saying why.
+// calls, state in memory. The key in the Authorization header must be one of the settings' users;
+// every answer is HTTP 200 with {code, message, data}, code 0 on success.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using Microsoft.AspNetCore.Routing;
+using StbImageWriteSharp;
 
 namespace EditorServer
 {
     public sealed class Editor
     {
-        const int Ok = 0;
-        const int BadKey = 10001;
-        const int BadRequest = 10002;
-        const int NoAvatar = 10003;
-        const int NoUploadsLeft = 10004;
-        const int NotUploaded = 10005;
-
         sealed class Account
         {
-            public UserSetting setting;
+            public UserSetting user;
             public int uploadTimes;
             public byte[] head;
         }
@@ -38,19 +30,10 @@ namespace EditorServer
             public string name;
             public string introduce;
             public string imageUrl = "";
-            public long createTime;
+            public long createTime = S3.Now;
             public string status = "draft";
             public byte[] cover;
-            public readonly List<FileEntry> files = new List<FileEntry>();
-        }
-
-        sealed class FileEntry
-        {
-            public int id;
-            public string fileName;
-            public string fileType;
-            public string fileUrl;
-            public long createTime;
+            public Dictionary<string, object> files = new Dictionary<string, object>();
         }
 
         sealed class Failure : Exception
@@ -65,9 +48,9 @@ namespace EditorServer
 
         readonly Settings settings;
         readonly S3 s3;
-        readonly object gate = new object();
         readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
         readonly List<Avatar> avatars = new List<Avatar>();
+        readonly SemaphoreSlim gate = new SemaphoreSlim(1);
         ulong nextGuid = 100001;
         int nextFileId = 1;
 
@@ -77,345 +60,202 @@ namespace EditorServer
             this.s3 = s3;
             foreach (var user in settings.Users)
             {
-                accounts[user.Key] = new Account { setting = user, uploadTimes = user.UploadTimes, head = Png.Solid(64, 64, user.HeadColor) };
-                foreach (var name in user.Avatars)
-                {
-                    avatars.Add(new Avatar { guid = nextGuid++, owner = user.Id, name = name, introduce = name, createTime = Now() });
-                }
+                accounts[user.Key] = new Account { user = user, uploadTimes = user.UploadTimes, head = Head(user.HeadColor) };
+                avatars.AddRange(user.Avatars.Select(name => new Avatar { guid = nextGuid++, owner = user.Id, name = name, introduce = name }));
             }
         }
 
-        public void Map(IEndpointRouteBuilder app)
+        /// <summary>A 64x64 PNG of one colour, #RRGGBB.</summary>
+        static byte[] Head(string color)
         {
-            app.MapGet("/v1/account/info", context => Answer(context, AccountInfo));
-            app.MapPost("/v1/editor/avatar/list", context => Answer(context, AvatarList));
-            app.MapPost("/v1/editor/avatar/save", context => Answer(context, SaveAvatar));
-            app.MapPost("/v1/editor/avatar/delete", context => Answer(context, DeleteAvatar));
-            app.MapPost("/v1/editor/avatar/files", context => Answer(context, Files));
-            app.MapPost("/v1/editor/getS3TempCredentials", context => Answer(context, Credentials));
-            app.MapPost("/v1/editor/avatar/file/save-resource", context => Answer(context, SaveResource));
-            app.MapPost("/v1/editor/avatar/upload-cover", context => Answer(context, UploadCover));
-            app.MapGet("/head/{file}", HeadImage);
-            app.MapGet("/cover/{file}", CoverImage);
+            int rgb = Convert.ToInt32(color.TrimStart('#'), 16);
+            var pixel = new byte[] { (byte)(rgb >> 16), (byte)(rgb >> 8), (byte)rgb, 255 };
+            byte[] pixels = Enumerable.Repeat(pixel, 64 * 64).SelectMany(p => p).ToArray();
+            var png = new MemoryStream();
+            new ImageWriter().WritePng(pixels, 64, 64, ColorComponents.RedGreenBlueAlpha, png);
+            return png.ToArray();
         }
 
-        static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+        public void Map(WebApplication app)
+        {
+            app.MapGet("/v1/account/info", context => Answer(context, AccountInfo));
+            Post(app, "/v1/editor/avatar/list", (context, account) =>
+                Task.FromResult<object>(avatars.Where(a => a.owner == account.user.Id).Select(Describe).ToList()));
+            Post(app, "/v1/editor/avatar/save", SaveAvatar);
+            Post(app, "/v1/editor/avatar/delete", DeleteAvatar);
+            Post(app, "/v1/editor/avatar/files", async (context, account) => Own(account, await Guid(context, "avatar_guid")).files.Values.ToList());
+            Post(app, "/v1/editor/getS3TempCredentials", Credentials);
+            Post(app, "/v1/editor/avatar/file/save-resource", SaveResource);
+            Post(app, "/v1/editor/avatar/upload-cover", UploadCover);
+            app.MapGet("/head/{file}", context => Image(context, file => accounts.Values.FirstOrDefault(a => a.user.Id + ".png" == file)?.head));
+            app.MapGet("/cover/{file}", context => Image(context, file => avatars.Find(a => a.guid + ".png" == file)?.cover));
+        }
 
-        static string Origin(HttpContext context) => context.Request.Scheme + "://" + context.Request.Host;
+        void Post(WebApplication app, string path, Func<HttpContext, Account, Task<object>> handler)
+        {
+            app.MapPost(path, context => Answer(context, handler));
+        }
 
+        /// <summary>Runs a handler for the key's account, one request at a time.</summary>
         async Task Answer(HttpContext context, Func<HttpContext, Account, Task<object>> handler)
         {
-            int code = Ok;
+            int code = 0;
             string message = "success";
             object data = null;
             try
             {
-                data = await handler(context, Authorize(context));
+                string key = context.Request.Headers.Authorization.ToString().Trim();
+                if (!accounts.TryGetValue(key, out var account))
+                {
+                    throw new Failure(10001, "Unknown key: log in with a key registered for the editor.");
+                }
+                await gate.WaitAsync();
+                try
+                {
+                    data = await handler(context, account);
+                }
+                finally
+                {
+                    gate.Release();
+                }
             }
             catch (Failure failure)
             {
-                code = failure.code;
-                message = failure.Message;
+                (code, message) = (failure.code, failure.Message);
+            }
+            catch (Exception error)
+            {
+                (code, message) = (10002, "Bad request: " + error.Message);
             }
             await context.Response.WriteAsJsonAsync(new { code, message, data });
         }
 
-        Account Authorize(HttpContext context)
+        static async Task<JsonNode> Json(HttpContext context) => await JsonNode.ParseAsync(context.Request.Body);
+
+        static async Task<ulong> Guid(HttpContext context, string name) => (await Json(context))[name].GetValue<ulong>();
+
+        Avatar Own(Account account, ulong guid)
         {
-            string key = context.Request.Headers["Authorization"].ToString().Trim();
-            if (key.Length == 0)
-            {
-                throw new Failure(BadKey, "No key given: log in with your editor key.");
-            }
-            lock (gate)
-            {
-                if (!accounts.TryGetValue(key, out var account))
-                {
-                    throw new Failure(BadKey, "Unknown key: this key is not registered for the editor.");
-                }
-                return account;
-            }
+            return avatars.Find(a => a.guid == guid && a.owner == account.user.Id)
+                ?? throw new Failure(10003, "Avatar " + guid + " was not found among your avatars.");
         }
 
-        static async Task<JsonNode> ReadJson(HttpContext context)
-        {
-            string body;
-            using (var reader = new StreamReader(context.Request.Body))
-            {
-                body = await reader.ReadToEndAsync();
-            }
-            try
-            {
-                return JsonNode.Parse(body) ?? throw new Failure(BadRequest, "The request body is empty.");
-            }
-            catch (System.Text.Json.JsonException)
-            {
-                throw new Failure(BadRequest, "The request body is not JSON.");
-            }
-        }
+        static object Describe(Avatar a) => new { a.guid, a.name, a.introduce, image_url = a.imageUrl, create_time = a.createTime, a.status };
 
-        static ulong ReadGuid(JsonNode node, string name)
-        {
-            if (node[name] is JsonValue value && value.TryGetValue(out ulong guid))
-            {
-                return guid;
-            }
-            throw new Failure(BadRequest, "The request has no number " + name + ".");
-        }
+        static string Origin(HttpContext context) => context.Request.Scheme + "://" + context.Request.Host;
 
-        static string ReadString(JsonNode node, string name)
-        {
-            if (node[name] is JsonValue value && value.TryGetValue(out string text))
-            {
-                return text;
-            }
-            throw new Failure(BadRequest, "The request has no text " + name + ".");
-        }
-
-        Avatar OwnAvatar(Account account, ulong guid)
-        {
-            var avatar = avatars.Find(a => a.guid == guid && a.owner == account.setting.Id);
-            if (avatar == null)
-            {
-                throw new Failure(NoAvatar, "Avatar " + guid + " was not found among your avatars.");
-            }
-            return avatar;
-        }
-
-        static object Describe(Avatar avatar)
-        {
-            return new
-            {
-                guid = avatar.guid,
-                name = avatar.name,
-                introduce = avatar.introduce,
-                image_url = avatar.imageUrl,
-                create_time = avatar.createTime,
-                status = avatar.status,
-            };
-        }
-
-        string Folder(Account account, Avatar avatar) => "editor/" + account.setting.Id + "/" + avatar.guid;
+        static string Folder(Account account, Avatar avatar) => "editor/" + account.user.Id + "/" + avatar.guid;
 
         Task<object> AccountInfo(HttpContext context, Account account)
         {
-            lock (gate)
-            {
-                object data = new
-                {
-                    id = account.setting.Id,
-                    name = account.setting.Name,
-                    head_img = Origin(context) + "/head/" + account.setting.Id + ".png",
-                    update_times = account.uploadTimes,
-                };
-                return Task.FromResult(data);
-            }
+            var user = account.user;
+            string head = Origin(context) + "/head/" + user.Id + ".png";
+            return Task.FromResult<object>(new { id = user.Id, name = user.Name, head_img = head, update_times = account.uploadTimes });
         }
 
-        Task<object> AvatarList(HttpContext context, Account account)
-        {
-            lock (gate)
-            {
-                object data = avatars.Where(a => a.owner == account.setting.Id).Select(Describe).ToList();
-                return Task.FromResult(data);
-            }
-        }
-
-        /// <summary>guid 0 creates an avatar; another guid renames one of the user's avatars.</summary>
+        /// <summary>guid 0 creates an avatar; another guid renames one of the user's.</summary>
         async Task<object> SaveAvatar(HttpContext context, Account account)
         {
-            var body = await ReadJson(context);
-            ulong guid = ReadGuid(body, "guid");
-            string name = ReadString(body, "name").Trim();
-            string introduce = body["introduce"] is JsonValue text && text.TryGetValue(out string given) ? given : "";
+            var body = await Json(context);
+            ulong guid = body["guid"].GetValue<ulong>();
+            string name = body["name"].GetValue<string>().Trim();
             if (name.Length == 0)
             {
-                throw new Failure(BadRequest, "The avatar name is empty.");
+                throw new Failure(10002, "The avatar name is empty.");
             }
-            lock (gate)
+            var avatar = guid == 0 ? new Avatar { guid = nextGuid++, owner = account.user.Id } : Own(account, guid);
+            if (guid == 0)
             {
-                Avatar avatar;
-                if (guid == 0)
-                {
-                    avatar = new Avatar { guid = nextGuid++, owner = account.setting.Id, createTime = Now() };
-                    avatars.Add(avatar);
-                }
-                else
-                {
-                    avatar = OwnAvatar(account, guid);
-                }
-                avatar.name = name;
-                avatar.introduce = introduce;
-                return Describe(avatar);
+                avatars.Add(avatar);
             }
+            avatar.name = name;
+            avatar.introduce = body["introduce"]?.GetValue<string>() ?? "";
+            return Describe(avatar);
         }
 
         async Task<object> DeleteAvatar(HttpContext context, Account account)
         {
-            ulong guid = ReadGuid(await ReadJson(context), "avatar_guid");
-            lock (gate)
-            {
-                avatars.Remove(OwnAvatar(account, guid));
-                return null;
-            }
+            avatars.Remove(Own(account, await Guid(context, "avatar_guid")));
+            return null;
         }
 
-        async Task<object> Files(HttpContext context, Account account)
-        {
-            ulong guid = ReadGuid(await ReadJson(context), "avatar_guid");
-            lock (gate)
-            {
-                return OwnAvatar(account, guid).files.Select(f => new
-                {
-                    id = f.id,
-                    file_name = f.fileName,
-                    file_type = f.fileType,
-                    file_url = f.fileUrl,
-                    create_time = f.createTime,
-                }).ToList();
-            }
-        }
-
-        /// <summary>Credentials for the avatar's folder in the S3 stand-in, while the user has uploads left.</summary>
+        /// <summary>S3 credentials for the avatar's folder, while the user has uploads left.</summary>
         async Task<object> Credentials(HttpContext context, Account account)
         {
-            ulong guid = ReadGuid(await ReadJson(context), "avatar_guid");
-            lock (gate)
+            var avatar = Own(account, await Guid(context, "avatar_guid"));
+            if (account.uploadTimes <= 0)
             {
-                var avatar = OwnAvatar(account, guid);
-                if (account.uploadTimes <= 0)
-                {
-                    throw new Failure(NoUploadsLeft, "You have no uploads left.");
-                }
-                var issued = s3.Issue(Folder(account, avatar), settings.CredentialSeconds);
-                return new
-                {
-                    accessKey = issued.AccessKey,
-                    expire = issued.Expire,
-                    remainingTimes = account.uploadTimes,
-                    secret = issued.Secret,
-                    token = issued.Token,
-                    bucket = settings.Bucket,
-                    dir = issued.Folder,
-                };
+                throw new Failure(10004, "You have no uploads left.");
             }
+            var issued = s3.Issue(Folder(account, avatar), settings.CredentialSeconds);
+            return new
+            {
+                accessKey = issued.AccessKey,
+                expire = issued.Expire,
+                remainingTimes = account.uploadTimes,
+                secret = issued.Secret,
+                token = issued.Token,
+                bucket = settings.Bucket,
+                dir = issued.Folder,
+            };
         }
 
-        /// <summary>Records the uploaded files of an avatar, each with its role; every file must be in S3.</summary>
+        /// <summary>Records the avatar's uploaded files with their roles; uses one upload.</summary>
         async Task<object> SaveResource(HttpContext context, Account account)
         {
-            var body = await ReadJson(context);
-            ulong guid = ReadGuid(body, "avatar_guid");
-            if (!(body["resource_list"] is JsonArray list) || list.Count == 0)
+            var body = await Json(context);
+            var avatar = Own(account, body["avatar_guid"].GetValue<ulong>());
+            var list = body["resource_list"].AsArray()
+                .Select(r => (name: Uri.UnescapeDataString(r["file_name"].GetValue<string>()), role: r["role_type"].GetValue<string>()))
+                .ToList();
+            if (account.uploadTimes <= 0)
             {
-                throw new Failure(BadRequest, "The request has no resource_list.");
+                throw new Failure(10004, "You have no uploads left.");
             }
-            var resources = new List<(string, string)>();
-            foreach (var item in list)
+            if (list.Count == 0)
             {
-                if (item == null)
-                {
-                    throw new Failure(BadRequest, "The resource_list holds an empty entry.");
-                }
-                resources.Add((Uri.UnescapeDataString(ReadString(item, "file_name")), ReadString(item, "role_type")));
+                throw new Failure(10002, "The resource_list is empty.");
             }
-            lock (gate)
+            string folder = Folder(account, avatar);
+            var missing = list.FirstOrDefault(r => !s3.Exists(folder + "/" + r.name));
+            if (missing.name != null)
             {
-                var avatar = OwnAvatar(account, guid);
-                if (account.uploadTimes <= 0)
-                {
-                    throw new Failure(NoUploadsLeft, "You have no uploads left.");
-                }
-                string folder = Folder(account, avatar);
-                foreach (var (name, _) in resources)
-                {
-                    if (name.Contains('/') || !s3.Exists(settings.Bucket, folder + "/" + name))
-                    {
-                        throw new Failure(NotUploaded, "The file " + name + " has not been uploaded.");
-                    }
-                }
-                foreach (var (name, role) in resources)
-                {
-                    avatar.files.RemoveAll(f => f.fileName == name);
-                    avatar.files.Add(new FileEntry
-                    {
-                        id = nextFileId++,
-                        fileName = name,
-                        fileType = role,
-                        fileUrl = s3.Url(settings.Bucket, folder + "/" + name),
-                        createTime = Now(),
-                    });
-                }
-                avatar.status = "uploaded";
-                account.uploadTimes--;
-                return null;
+                throw new Failure(10005, "The file " + missing.name + " has not been uploaded.");
             }
+            foreach (var (name, role) in list)
+            {
+                string url = s3.Url(folder + "/" + name);
+                avatar.files[name] = new { id = nextFileId++, file_name = name, file_type = role, file_url = url, create_time = S3.Now };
+            }
+            avatar.status = "uploaded";
+            account.uploadTimes--;
+            return null;
         }
 
-        /// <summary>A multipart form: the PNG in "file" and the avatar in "avatar_guid".</summary>
+        /// <summary>A form with the PNG in "file" and the avatar in "avatar_guid".</summary>
         async Task<object> UploadCover(HttpContext context, Account account)
         {
-            if (!context.Request.HasFormContentType)
-            {
-                throw new Failure(BadRequest, "The cover must be sent as a form.");
-            }
             var form = await context.Request.ReadFormAsync();
-            var file = form.Files["file"];
-            if (!ulong.TryParse(form["avatar_guid"].ToString(), NumberStyles.None, CultureInfo.InvariantCulture, out ulong guid))
-            {
-                throw new Failure(BadRequest, "The form has no number avatar_guid.");
-            }
-            if (file == null)
-            {
-                throw new Failure(BadRequest, "The form has no file.");
-            }
+            var avatar = Own(account, ulong.Parse(form["avatar_guid"].ToString()));
             var bytes = new MemoryStream();
-            await file.CopyToAsync(bytes);
-            if (!Png.IsPng(bytes.ToArray()))
-            {
-                throw new Failure(BadRequest, "The cover " + file.FileName + " is not a PNG image.");
-            }
-            lock (gate)
-            {
-                var avatar = OwnAvatar(account, guid);
-                avatar.cover = bytes.ToArray();
-                avatar.imageUrl = Origin(context) + "/cover/" + avatar.guid + ".png";
-                return new { image_url = avatar.imageUrl };
-            }
+            await (form.Files["file"] ?? throw new Failure(10002, "The form has no file.")).CopyToAsync(bytes);
+            avatar.cover = bytes.ToArray();
+            avatar.imageUrl = Origin(context) + "/cover/" + avatar.guid + ".png";
+            return new { image_url = avatar.imageUrl };
         }
 
-        async Task HeadImage(HttpContext context)
+        async Task Image(HttpContext context, Func<string, byte[]> find)
         {
-            byte[] image = null;
-            string file = (string)context.Request.RouteValues["file"];
-            lock (gate)
+            await gate.WaitAsync();
+            byte[] png = find((string)context.Request.RouteValues["file"]);
+            gate.Release();
+            if (png == null)
             {
-                image = accounts.Values.FirstOrDefault(a => a.setting.Id + ".png" == file)?.head;
-            }
-            await Image(context, image);
-        }
-
-        async Task CoverImage(HttpContext context)
-        {
-            byte[] image = null;
-            string file = (string)context.Request.RouteValues["file"];
-            lock (gate)
-            {
-                image = avatars.Find(a => a.guid + ".png" == file)?.cover;
-            }
-            await Image(context, image);
-        }
-
-        static async Task Image(HttpContext context, byte[] image)
-        {
-            if (image == null)
-            {
-                context.Response.StatusCode = StatusCodes.Status404NotFound;
+                context.Response.StatusCode = 404;
                 return;
             }
             context.Response.ContentType = "image/png";
-            context.Response.ContentLength = image.Length;
-            await context.Response.Body.WriteAsync(image);
+            await context.Response.Body.WriteAsync(png);
         }
     }
 }
