@@ -22,6 +22,8 @@ namespace Host
         public List<string> Parts = new List<string>();
         /// <summary>The resource's UV texture file (absolute), or null.</summary>
         public string TextureFile;
+        /// <summary>The spring bones of its config ("springBones"), or null.</summary>
+        public JToken SpringBones;
     }
 
     public static class ClothesCatalog
@@ -56,6 +58,11 @@ namespace Host
                     Rotation = Vector((string)row["Rotation"]),
                     TextureFile = texture != null && texture["File"] != null ? Path.Combine(assets, (string)texture["File"]) : null,
                 };
+                var config = Entry(entries, name, "TextAsset");
+                if (config != null && config["File"] != null)
+                {
+                    resource.SpringBones = JObject.Parse(File.ReadAllText(Path.Combine(assets, (string)config["File"])))["springBones"];
+                }
                 if (parts[name] is JArray names)
                 {
                     resource.Parts.AddRange(names.Select(n => (string)n));

@@ -28,7 +28,10 @@ namespace Host
                 // The export model exists only for spring-bone versions, as the catalog lists it.
                 if (resource.Springbone)
                 {
-                    Prefabs.Register(resource.Name + "_B", Model(resource, resource.Name + "_B", material, true));
+                    var export = Model(resource, resource.Name + "_B", material, true);
+                    // The export model carries its spring bones, as the art's prefab does.
+                    export.AddComponent<DIYAvatar.DIYSpringBoneInfos>().infos = resource.SpringBones?.ToObject<DIYAvatar.DIYSpringBoneInfos.SpringBoneInfo[]>();
+                    Prefabs.Register(resource.Name + "_B", export);
                 }
             }
         }

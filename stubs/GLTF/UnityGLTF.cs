@@ -1,15 +1,16 @@
 // Stand-in for UnityGLTF and UnityGLTF.Loader (outside library, not rebuilt here): the helper
 // SaveManager calls; the project imports UnityGLTF.Loader but uses nothing from it.
-using System;
+using System.IO;
 
 namespace UnityGLTF
 {
     public static class URIHelper
     {
-        // The directory part of a file path (SaveManager passes it to ModelExporter.Export).
+        // The directory part of a file path (SaveManager passes it to ModelExporter.Export); a
+        // path without one gives "".
         public static string GetDirectoryName(string fullPath)
         {
-            throw new NotImplementedException("[4/8]");
+            return Path.GetDirectoryName(fullPath) ?? "";
         }
     }
 }

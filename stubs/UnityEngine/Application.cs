@@ -110,15 +110,18 @@ namespace UnityEngine
     public static class PlayerPrefs
     {
         static Dictionary<string, string> values;
+        static string valuesFile;
 
         static string File => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
+        /// <summary>Read again when persistentDataPath names another folder.</summary>
         static Dictionary<string, string> Values
         {
             get
             {
-                if (values == null)
+                if (values == null || valuesFile != File)
                 {
+                    valuesFile = File;
                     values = System.IO.File.Exists(File)
                         ? JsonConvert.DeserializeObject<Dictionary<string, string>>(System.IO.File.ReadAllText(File))
                         : new Dictionary<string, string>();

@@ -107,6 +107,8 @@ namespace UnityEngine.StandIn
             {
                 Install();
             }
+            // Destroys asked for between frames (by the host's input) are done before this frame.
+            DestroyDue();
             context.Pump();
             live.RemoveAll(b => b == null || !b.enableSent);
             foreach (var behaviour in live.ToArray())
@@ -124,14 +126,19 @@ namespace UnityEngine.StandIn
             DG.Tweening.DOTween.StandInUpdate(Time.deltaTime);
             Send("LateUpdate");
             RunCoroutines(true);
+            DestroyDue();
+            Time.time += Time.deltaTime;
+            Time.frameCount++;
+        }
+
+        static void DestroyDue()
+        {
             var due = destroys.FindAll(d => d.Item2 <= Time.time);
             destroys.RemoveAll(d => d.Item2 <= Time.time);
             foreach (var (obj, _) in due)
             {
                 Messages.DestroyNow(obj);
             }
-            Time.time += Time.deltaTime;
-            Time.frameCount++;
         }
 
         static void Send(string message)
