@@ -12,49 +12,75 @@ namespace Host
     {
         const string Usage =
             "usage: dotnet run --project host -- designer [script]\n" +
+            "       dotnet run --project host -- diy AVATAR.json [script]\n" +
             "  designer   the clothes designer (002_part)\n" +
+            "  diy        the avatar SDK's example (001_DIYAvatar), building the avatar JSON\n" +
             "  script     a file of commands, one a line, read before standard input\n" +
-            "commands:\n" + Commands.Help;
+            "commands:\n" + Commands.Help + "\ndiy commands:\n" + DiyCommands.Help;
 
         public static int Main(string[] args)
         {
-            if (args.Length < 1 || args.Length > 2 || args[0] != "designer")
+            bool diy = args.Length > 0 && args[0] == "diy";
+            int scene = diy ? 2 : 1;
+            var problem = args.Length == 0 ? "no scene given" : !diy && args[0] != "designer" ? "unknown scene '" + args[0] + "'"
+                : args.Length < scene ? "no avatar JSON given" : args.Length > scene + 1 ? "too many arguments" : null;
+            if (problem != null)
             {
-                Console.Error.WriteLine(args.Length > 0 ? "unknown scene '" + args[0] + "'" : "no scene given");
+                Console.Error.WriteLine(problem);
                 Console.Error.WriteLine(Usage);
                 return 2;
             }
-            var script = args.Length == 2 ? args[1] : null;
-            if (script != null && !File.Exists(script))
+            var script = args.Length == scene + 1 ? args[scene] : null;
+            foreach (var file in new[] { script, diy ? args[1] : null })
             {
-                Console.Error.WriteLine("no script file '" + script + "'");
-                return 2;
+                if (file != null && !File.Exists(file))
+                {
+                    Console.Error.WriteLine("no file '" + file + "'");
+                    return 2;
+                }
             }
 
-            DesignerScene.SetIdentity();
+            Action<string> run;
+            Func<bool> ended;
             Player.Install();
-            DesignerScene.Build();
-            Scene.Load();
-            // The first frames run the Starts; the session's commands take it from there.
-            Player.Frames(3);
-
-            var commands = new Commands(Console.Out);
-            Application.quitting += () => commands.Ended = true;
+            if (diy)
+            {
+                DiyScene.SetIdentity();
+                var source = DiyScene.Build(File.ReadAllText(args[1]));
+                Scene.Load();
+                Player.Frames(3);
+                var commands = new DiyCommands(Console.Out, source);
+                Application.quitting += () => commands.Ended = true;
+                run = commands.Run;
+                ended = () => commands.Ended;
+            }
+            else
+            {
+                DesignerScene.SetIdentity();
+                DesignerScene.Build();
+                Scene.Load();
+                // The first frames run the Starts; the session's commands take it from there.
+                Player.Frames(3);
+                var commands = new Commands(Console.Out);
+                Application.quitting += () => commands.Ended = true;
+                run = commands.Run;
+                ended = () => commands.Ended;
+            }
             if (script != null)
             {
                 foreach (var line in File.ReadLines(script))
                 {
-                    commands.Run(line);
-                    if (commands.Ended)
+                    run(line);
+                    if (ended())
                     {
                         return 0;
                     }
                 }
             }
             string typed;
-            while (!commands.Ended && (typed = Console.In.ReadLine()) != null)
+            while (!ended() && (typed = Console.In.ReadLine()) != null)
             {
-                commands.Run(typed);
+                run(typed);
             }
             return 0;
         }

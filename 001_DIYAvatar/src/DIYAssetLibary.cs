@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 
 namespace DIYAvatar
 {
@@ -19,6 +19,9 @@ namespace DIYAvatar
                 return m_Instance;
             }
         }
+        public void PurgeInstance() => m_Instance = null;
+
+        private Dictionary<string, DIYAssetsData> m_assets = new Dictionary<string, DIYAssetsData>();
 
         DIYAssetLibary()
         {
@@ -29,7 +32,20 @@ namespace DIYAvatar
         /// </summary>
         public void AddAsset(DIYAssetsData data)
         {
-            throw new NotImplementedException("[7/8]");
+            if (data == null || string.IsNullOrEmpty(data.ID))
+            {
+                return;
+            }
+            DIYAssetsData known;
+            if (m_assets.TryGetValue(data.ID, out known) && known.Info != null)
+            {
+                if (known.Link != data.Link)
+                {
+                    DIYDebug.LogWarning("Asset " + data.ID + " is loaded from " + known.Link + "; its new link is not taken.");
+                }
+                return;
+            }
+            m_assets[data.ID] = data;
         }
 
         /// <summary>
@@ -37,7 +53,20 @@ namespace DIYAvatar
         /// </summary>
         public DIYAssetsData GetAssetsData(string id)
         {
-            throw new NotImplementedException("[7/8]");
+            DIYAssetsData data;
+            if (id != null && m_assets.TryGetValue(id, out data))
+            {
+                return data;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Every entry, loaded or not.
+        /// </summary>
+        public ICollection<DIYAssetsData> GetAllAssetsData()
+        {
+            return m_assets.Values;
         }
     }
 }

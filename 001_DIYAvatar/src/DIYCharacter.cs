@@ -471,7 +471,7 @@ namespace DIYAvatar
 
         private SkinnedMeshRenderer GetPartSkinnedMeshRenderer(Transform tran)
         {
-            return tran.GetComponentInChildren<SkinnedMeshRenderer>();
+            return tran.GetComponentInChildren<SkinnedMeshRenderer>(true);
         }
 
         private void ResetTransformLocal(Transform trans)

@@ -29,7 +29,18 @@ namespace DIYAvatar
         /// </summary>
         public IEnumerable<string> GetGroupTransformNames(DIYColliderGroupType type)
         {
-            throw new NotImplementedException("[7/8]");
+            List<string> names = new List<string>();
+            if (m_groups != null)
+            {
+                foreach (ColliderGroup group in m_groups)
+                {
+                    if (group.type == type && group.transformNames != null)
+                    {
+                        names.AddRange(group.transformNames);
+                    }
+                }
+            }
+            return names;
         }
     }
 }

@@ -3,7 +3,8 @@ using UnityEngine;
 namespace DIYAvatar
 {
     /// <summary>
-    /// The SDK's logging, filtered by Level; errors are shown unless the level is None.
+    /// The SDK's logging, filtered by Level; errors are shown unless the level is None, warnings and
+    /// notes only at their level or above.
     /// </summary>
     public static class DIYDebug
     {
@@ -14,6 +15,22 @@ namespace DIYAvatar
             if (Level >= DIYDebugLevel.Error)
             {
                 Debug.LogError(message);
+            }
+        }
+
+        public static void LogWarning(string message)
+        {
+            if (Level >= DIYDebugLevel.Warning)
+            {
+                Debug.LogWarning(message);
+            }
+        }
+
+        public static void Log(string message)
+        {
+            if (Level >= DIYDebugLevel.Log)
+            {
+                Debug.Log(message);
             }
         }
     }

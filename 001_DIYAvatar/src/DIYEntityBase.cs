@@ -41,5 +41,17 @@ namespace DIYAvatar
         /// nothing to do.
         /// </summary>
         public abstract void Apply(bool immediately, Action<DIYEntityBase, bool> callback);
+
+        /// <summary>
+        /// The editor root above this entity, active or not; null when there is none.
+        /// </summary>
+        protected DIYEditorRoot EditorRoot
+        {
+            get
+            {
+                DIYEditorRoot[] roots = GetComponentsInParent<DIYEditorRoot>(true);
+                return roots.Length > 0 ? roots[0] : null;
+            }
+        }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 namespace DIYAvatar
@@ -11,6 +10,7 @@ namespace DIYAvatar
     public abstract class DIYEntityRes : DIYEntityBase
     {
         private string m_defaultData;
+        private string m_data = "";
 
         /// <summary>
         /// The held asset, null when nothing is held.
@@ -50,7 +50,18 @@ namespace DIYAvatar
         /// </summary>
         public override void SetData(string data)
         {
-            throw new NotImplementedException("[7/8]");
+            if (string.IsNullOrEmpty(data))
+            {
+                m_data = "";
+            }
+            else if (data.IndexOf(',') < 0)
+            {
+                m_data = (int)DIYResType.Local + "," + data;
+            }
+            else
+            {
+                m_data = data;
+            }
         }
 
         /// <summary>
@@ -58,12 +69,26 @@ namespace DIYAvatar
         /// </summary>
         public override string GetData()
         {
-            throw new NotImplementedException("[7/8]");
+            return m_data;
         }
 
         public override bool IsEmpty()
         {
-            throw new NotImplementedException("[7/8]");
+            return m_data == "";
+        }
+
+        /// <summary>
+        /// The id of "type,id" when the type is local; "" otherwise.
+        /// </summary>
+        protected static string GetLocalId(string data)
+        {
+            string[] parts = (data ?? "").Split(',');
+            int type;
+            if (parts.Length == 2 && int.TryParse(parts[0], out type) && (DIYResType)type == DIYResType.Local)
+            {
+                return parts[1];
+            }
+            return "";
         }
     }
 }

@@ -3,7 +3,8 @@
 // helpers, with the members this project calls. A request is sent on HttpClient (http/https) or read
 // from disk (file:// URLs and local paths) off the player thread; its completion (result, error, the
 // handler's data, isDone, the completed event) is seen on the player thread, as in Unity, and every
-// send is tracked by UnityEngine.StandIn.Player. Reading an asset bundle is the job of issue [7/8].
+// send is tracked by UnityEngine.StandIn.Player. An asset-bundle download is read as a stand-in AssetBundle
+// (a zip, see AssetBundle.cs); with a CachedAssetBundle it is kept in, and then read from, Caching's folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -340,11 +341,44 @@ namespace UnityEngine.Networking
 
     public sealed class DownloadHandlerAssetBundle : DownloadHandler
     {
+        AssetBundle content;
+
         internal DownloadHandlerAssetBundle()
         {
         }
 
-        public static AssetBundle GetContent(UnityWebRequest www) => throw new NotImplementedException("[7/8]");
+        // Stand-in only: the name a bundle without a manifest takes, and the cache version a
+        // downloaded bundle is kept as (none: not kept).
+        internal string bundleName;
+        internal CachedAssetBundle? cacheAs;
+
+        /// <summary>The bundle; null until a successful request delivered one.</summary>
+        public AssetBundle assetBundle => content;
+
+        internal override bool Process()
+        {
+            content = AssetBundle.FromBytes(data, bundleName);
+            if (content == null)
+            {
+                return false;
+            }
+            if (cacheAs is CachedAssetBundle cached)
+            {
+                var file = Caching.DataFile(cached.name, cached.hash);
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllBytes(file, data);
+            }
+            return true;
+        }
+
+        public static AssetBundle GetContent(UnityWebRequest www)
+        {
+            if (!(www.downloadHandler is DownloadHandlerAssetBundle handler))
+            {
+                throw new InvalidOperationException("The request's download handler is not a DownloadHandlerAssetBundle.");
+            }
+            return handler.assetBundle;
+        }
     }
 
     public static class UnityWebRequestTexture
@@ -359,7 +393,21 @@ namespace UnityEngine.Networking
     {
         public static UnityWebRequest GetAssetBundle(string uri)
         {
-            return new UnityWebRequest(uri) { downloadHandler = new DownloadHandlerAssetBundle() };
+            return new UnityWebRequest(uri) { downloadHandler = new DownloadHandlerAssetBundle { bundleName = NameOf(uri) } };
         }
+
+        /// <summary>
+        /// A version already in Caching's folder is read from there; otherwise the bundle is
+        /// downloaded from uri and kept there. The crc is not checked.
+        /// </summary>
+        public static UnityWebRequest GetAssetBundle(string uri, CachedAssetBundle cachedAssetBundle, uint crc)
+        {
+            bool cached = Caching.IsVersionCached(cachedAssetBundle);
+            var source = cached ? Caching.DataFile(cachedAssetBundle.name, cachedAssetBundle.hash) : uri;
+            var handler = new DownloadHandlerAssetBundle { bundleName = NameOf(uri), cacheAs = cached ? null : cachedAssetBundle };
+            return new UnityWebRequest(source) { downloadHandler = handler };
+        }
+
+        static string NameOf(string uri) => Path.GetFileNameWithoutExtension(uri.Split('?')[0]);
     }
 }

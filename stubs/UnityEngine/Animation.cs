@@ -13,22 +13,88 @@ namespace UnityEngine
     {
         public bool isValid { get; internal set; }
         public bool isHuman { get; internal set; }
+
+        // Stand-in only: the transform name of each human bone.
+        internal readonly Dictionary<HumanBodyBones, string> humanBones = new Dictionary<HumanBodyBones, string>();
     }
 
+    /// <summary>Plays no animation: it keeps the controller, the avatar, each layer's current state and the triggers set.</summary>
     public class Animator : Behaviour
     {
+        readonly List<AnimatorStateInfo> states = new List<AnimatorStateInfo>();
+        readonly HashSet<string> triggers = new HashSet<string>();
+
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }
         public bool applyRootMotion { get; set; }
-        public int layerCount => throw new NotImplementedException("[8/8]");
 
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => throw new NotImplementedException("[8/8]");
-        public void Play(int stateNameHash, int layer, float normalizedTime) => throw new NotImplementedException("[8/8]");
-        public void Play(string stateName) => throw new NotImplementedException("[8/8]");
-        public void SetTrigger(string name) => throw new NotImplementedException("[8/8]");
-        public void Update(float deltaTime) => throw new NotImplementedException("[8/8]");
-        public void Rebind() => throw new NotImplementedException("[8/8]");
-        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => throw new NotImplementedException("[8/8]");
+        /// <summary>The stand-in's controllers have one layer.</summary>
+        public int layerCount => runtimeAnimatorController != null ? 1 : 0;
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => layerIndex < states.Count ? states[layerIndex] : default;
+
+        public void Play(int stateNameHash, int layer, float normalizedTime)
+        {
+            while (states.Count <= layer)
+            {
+                states.Add(default);
+            }
+            states[layer] = new AnimatorStateInfo { fullPathHash = stateNameHash, shortNameHash = stateNameHash, normalizedTime = normalizedTime };
+        }
+
+        public void Play(string stateName) => Play(Hash(stateName), 0, 0f);
+
+        public void SetTrigger(string name) => triggers.Add(name);
+
+        /// <summary>Advances the states' normalized time (a state is taken to last one second).</summary>
+        public void Update(float deltaTime)
+        {
+            for (int i = 0; i < states.Count; i++)
+            {
+                var state = states[i];
+                state.normalizedTime += deltaTime;
+                states[i] = state;
+            }
+        }
+
+        public void Rebind()
+        {
+            states.Clear();
+            triggers.Clear();
+        }
+
+        /// <summary>The transform of a human bone of the avatar, searched under this object; null when not mapped.</summary>
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId)
+        {
+            if (avatar == null || !avatar.isHuman || !avatar.humanBones.TryGetValue(humanBoneId, out var boneName))
+            {
+                return null;
+            }
+            return Find(transform, boneName);
+        }
+
+        internal static Transform Find(Transform parent, string name)
+        {
+            foreach (Transform child in parent)
+            {
+                var found = child.name == name ? child : Find(child, name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        static int Hash(string text)
+        {
+            int hash = 17;
+            foreach (char ch in text)
+            {
+                hash = hash * 31 + ch;
+            }
+            return hash;
+        }
     }
 
     public struct AnimatorStateInfo
@@ -41,6 +107,10 @@ namespace UnityEngine
     public enum HumanBodyBones
     {
         Hips = 0,
+        LeftUpperLeg = 1,
+        RightUpperLeg = 2,
+        LeftFoot = 5,
+        RightFoot = 6,
         Spine = 7,
         Chest = 8,
         Neck = 9,

@@ -116,7 +116,30 @@ namespace UnityEngine
 
         public float GetBlendShapeWeight(int index) => throw new NotImplementedException("[8/8]");
         public void SetBlendShapeWeight(int index, float value) => throw new NotImplementedException("[8/8]");
-        public void BakeMesh(Mesh mesh) => throw new NotImplementedException("[7/8]");
+        /// <summary>The mesh as the bones now pose it, in this renderer's space (linear blend skinning).</summary>
+        public void BakeMesh(Mesh mesh)
+        {
+            var source = sharedMesh;
+            var skin = new Matrix4x4[bones.Length];
+            for (int i = 0; i < skin.Length; i++)
+            {
+                skin[i] = bones[i] != null && i < source.bindposes.Length
+                    ? transform.worldToLocalMatrix * bones[i].localToWorldMatrix * source.bindposes[i] : Matrix4x4.identity;
+            }
+            var vertices = new Vector3[source.vertexCount];
+            for (int v = 0; v < vertices.Length; v++)
+            {
+                var w = v < source.boneWeights.Length ? source.boneWeights[v] : new BoneWeight { weight0 = 1f };
+                var p = source.vertices[v];
+                vertices[v] = w.weight0 == 0f && w.weight1 == 0f && w.weight2 == 0f && w.weight3 == 0f || skin.Length == 0 ? p
+                    : skin[w.boneIndex0].MultiplyPoint3x4(p) * w.weight0 + skin[w.boneIndex1].MultiplyPoint3x4(p) * w.weight1
+                    + skin[w.boneIndex2].MultiplyPoint3x4(p) * w.weight2 + skin[w.boneIndex3].MultiplyPoint3x4(p) * w.weight3;
+            }
+            mesh.vertices = vertices;
+            mesh.triangles = (int[])source.triangles.Clone();
+            mesh.uv = (Vector2[])source.uv.Clone();
+            mesh.RecalculateNormals();
+        }
     }
 
     public class MeshFilter : Component
@@ -137,19 +160,109 @@ namespace UnityEngine
         public Bounds bounds { get; set; }
         public int vertexCount => vertices.Length;
         public int subMeshCount { get; set; } = 1;
-        public int blendShapeCount => throw new NotImplementedException("[7/8]");
+        // Stand-in state: the blend shapes, each a name and its frames (weight, vertex, normal and tangent deltas).
+        List<(string name, List<(float weight, Vector3[] vertices, Vector3[] normals, Vector3[] tangents)> frames)> shapes = new List<(string, List<(float, Vector3[], Vector3[], Vector3[])>)>();
+
+        public int blendShapeCount => shapes.Count;
 
         public void RecalculateBounds() => throw new NotImplementedException("[8/8]");
-        public void RecalculateNormals() => throw new NotImplementedException("[7/8]");
+
+        /// <summary>Each vertex normal is the normalized sum of its triangles' face normals.</summary>
+        public void RecalculateNormals()
+        {
+            var sums = new Vector3[vertexCount];
+            for (int t = 0; t + 2 < triangles.Length; t += 3)
+            {
+                int a = triangles[t], b = triangles[t + 1], c = triangles[t + 2];
+                var face = Vector3.Cross(vertices[b] - vertices[a], vertices[c] - vertices[a]);
+                sums[a] += face;
+                sums[b] += face;
+                sums[c] += face;
+            }
+            for (int i = 0; i < sums.Length; i++)
+            {
+                sums[i] = sums[i].normalized;
+            }
+            normals = sums;
+        }
+
         public void RecalculateTangents() => throw new NotImplementedException("[8/8]");
-        public void Optimize() => throw new NotImplementedException("[7/8]");
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices) => throw new NotImplementedException("[7/8]");
-        public void ClearBlendShapes() => throw new NotImplementedException("[7/8]");
-        public string GetBlendShapeName(int shapeIndex) => throw new NotImplementedException("[7/8]");
-        public int GetBlendShapeFrameCount(int shapeIndex) => throw new NotImplementedException("[7/8]");
-        public float GetBlendShapeFrameWeight(int shapeIndex, int frameIndex) => throw new NotImplementedException("[7/8]");
-        public void GetBlendShapeFrameVertices(int shapeIndex, int frameIndex, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents) => throw new NotImplementedException("[7/8]");
-        public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents) => throw new NotImplementedException("[7/8]");
+
+        /// <summary>Reorders the data for the GPU in Unity; without rendering there is nothing to do.</summary>
+        public void Optimize()
+        {
+        }
+
+        /// <summary>Appends the meshes' vertex data and triangles (moved by each transform when useMatrices); blend shapes are not taken.</summary>
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
+        {
+            var v = new List<Vector3>();
+            var n = new List<Vector3>();
+            var t = new List<Vector4>();
+            var u = new List<Vector2>();
+            var tris = new List<int>();
+            foreach (var instance in combine)
+            {
+                var mesh = instance.mesh;
+                int offset = v.Count;
+                foreach (var vertex in mesh.vertices)
+                {
+                    v.Add(useMatrices ? instance.transform.MultiplyPoint3x4(vertex) : vertex);
+                }
+                foreach (var normal in mesh.normals)
+                {
+                    n.Add(useMatrices ? instance.transform.MultiplyVector(normal).normalized : normal);
+                }
+                t.AddRange(mesh.tangents);
+                u.AddRange(mesh.uv);
+                foreach (var index in mesh.triangles)
+                {
+                    tris.Add(index + offset);
+                }
+            }
+            vertices = v.ToArray();
+            normals = n.Count == v.Count ? n.ToArray() : new Vector3[0];
+            tangents = t.Count == v.Count ? t.ToArray() : new Vector4[0];
+            uv = u.Count == v.Count ? u.ToArray() : new Vector2[0];
+            triangles = tris.ToArray();
+            subMeshCount = mergeSubMeshes ? 1 : Math.Max(1, combine.Length);
+        }
+
+        public void ClearBlendShapes() => shapes.Clear();
+        public string GetBlendShapeName(int shapeIndex) => shapes[shapeIndex].name;
+        public int GetBlendShapeFrameCount(int shapeIndex) => shapes[shapeIndex].frames.Count;
+        public float GetBlendShapeFrameWeight(int shapeIndex, int frameIndex) => shapes[shapeIndex].frames[frameIndex].weight;
+
+        public void GetBlendShapeFrameVertices(int shapeIndex, int frameIndex, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
+        {
+            var frame = shapes[shapeIndex].frames[frameIndex];
+            CopyInto(frame.vertices, deltaVertices);
+            CopyInto(frame.normals, deltaNormals);
+            CopyInto(frame.tangents, deltaTangents);
+        }
+
+        public void AddBlendShapeFrame(string shapeName, float frameWeight, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
+        {
+            int index = shapes.FindIndex(s => s.name == shapeName);
+            if (index < 0)
+            {
+                shapes.Add((shapeName, new List<(float, Vector3[], Vector3[], Vector3[])>()));
+                index = shapes.Count - 1;
+            }
+            shapes[index].frames.Add((frameWeight, (Vector3[])deltaVertices?.Clone(), (Vector3[])deltaNormals?.Clone(), (Vector3[])deltaTangents?.Clone()));
+        }
+
+        static void CopyInto(Vector3[] from, Vector3[] to)
+        {
+            if (to != null)
+            {
+                Array.Clear(to, 0, to.Length);
+                if (from != null)
+                {
+                    Array.Copy(from, to, Math.Min(from.Length, to.Length));
+                }
+            }
+        }
     }
 
     public struct BoneWeight

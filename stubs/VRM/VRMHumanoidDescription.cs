@@ -17,6 +17,7 @@ namespace UniHumanoid
     [Serializable]
     public struct BoneLimit
     {
+        public HumanBodyBones humanBone;
         // Name of the bone's transform in the model.
         public string boneName;
     }
@@ -25,10 +26,21 @@ namespace UniHumanoid
     {
         public BoneLimit[] human = new BoneLimit[0];
 
-        // Builds the humanoid Avatar of the model under root and sets it on root's Animator.
+        // Builds the humanoid Avatar of the model under root (every described bone found by name: human) and
+        // sets it on root's Animator, added when missing.
         public void CreateAvatarAndSetup(Transform root)
         {
-            throw new NotImplementedException("[7/8]");
+            var avatar = new Avatar { name = name };
+            foreach (var bone in human)
+            {
+                if (!string.IsNullOrEmpty(bone.boneName) && Animator.Find(root, bone.boneName) != null)
+                {
+                    avatar.humanBones[bone.humanBone] = bone.boneName;
+                }
+            }
+            avatar.isValid = avatar.isHuman = human.Length > 0 && avatar.humanBones.Count == human.Length;
+            var animator = root.GetComponent<Animator>() ?? root.gameObject.AddComponent<Animator>();
+            animator.avatar = avatar;
         }
     }
 }

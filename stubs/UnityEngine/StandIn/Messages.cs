@@ -114,13 +114,15 @@ namespace UnityEngine.StandIn
             }
             if (obj is GameObject gameObject)
             {
-                foreach (Transform child in gameObject.transform)
-                {
-                    DestroyNow(child.gameObject);
-                }
+                // OnDestroy runs parent before child, as in Unity: the parent's components still see
+                // their children alive.
                 foreach (var component in gameObject.components.ToArray())
                 {
                     DestroyComponent(component);
+                }
+                foreach (Transform child in gameObject.transform)
+                {
+                    DestroyNow(child.gameObject);
                 }
                 var transform = gameObject.transform;
                 if (transform.parentInternal != null)
