@@ -676,7 +676,12 @@ namespace Host
             var items = Ui("Items", root, 250f, 20f, 800f, 400f);
             for (int i = 0; i < 3; i++)
             {
-                upload.items.Add(BuildUploadItem(items.transform, "Item" + i, (i - 1) * 260f, upload));
+                // Each slot takes one style and sex, as the scene sets them: cartoon female, cartoon male,
+                // western female.
+                var slot = BuildUploadItem(items.transform, "Item" + i, (i - 1) * 260f, upload);
+                slot.styleType = i < 2 ? StyleType.Cartoon : StyleType.Western;
+                slot.sex = i == 1 ? Sex.Male : Sex.Female;
+                upload.items.Add(slot);
             }
         }
 

@@ -33,7 +33,7 @@ public class FilesTests
     static string Glb(string folder, string resource, string name) => Path.Combine(Common.ExportRootPath, "UserResources", folder, Info(resource).DirectoryForGLB, name + ".glb");
 
     /// <summary>The last tip given (UITips queues its messages and shows one at a time).</summary>
-    static string LastTip()
+    internal static string LastTip()
     {
         var queue = (Queue)typeof(UITips).GetField("queue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UITips.Instance);
         return queue.Count > 0 ? (string)queue.ToArray().Last() : UITips.Instance.tips.text;

@@ -23,7 +23,11 @@ static class Servers
         var start = new ProcessStartInfo("dotnet", "\"" + dll + "\"") { UseShellExecute = false, RedirectStandardOutput = true };
         start.Environment["EditorServer__S3Folder"] = Path.Combine(Path.GetTempPath(), "designer-tests", Path.GetRandomFileName());
         server = Process.Start(start);
-        AppDomain.CurrentDomain.ProcessExit += (_, _) => server.Kill();
+        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+        {
+            server.Kill();
+            server.WaitForExit();
+        };
         for (int i = 0; i < 300 && !(Answers(5080) && Answers(5082)); i++)
         {
             System.Threading.Thread.Sleep(100);
