@@ -32,7 +32,7 @@ namespace Host
             "Hips", "", "Spine", "Hips", "Chest", "Spine", "Neck", "Chest", "Head", "Neck",
             "LeftUpperArm", "Chest", "LeftLowerArm", "LeftUpperArm", "RightUpperArm", "Chest", "RightLowerArm", "RightUpperArm",
             "LeftUpperLeg", "Hips", "LeftLowerLeg", "LeftUpperLeg", "LeftFoot", "LeftLowerLeg",
-            "RightUpperLeg", "Hips", "RightLowerLeg", "RightUpperLeg", "RightFoot", "RightLowerLeg",
+            "RightUpperLeg", "Hips", "RightLowerLeg", "RightUpperLeg", "RightFoot", "RightLowerLeg", "LeftEye", "Head", "RightEye", "Head",
         };
 
         public static string BundleFolder => Path.Combine(Application.persistentDataPath, "DIYBundles");
@@ -87,7 +87,8 @@ namespace Host
                 ["diy_bottom_02"] = Bundle(Part("diy_bottom_02", "Shorts", new[] { "Hips", "LeftUpperLeg", "RightUpperLeg" }), DIYPartType.Bottom, DIYAddType.None, none),
                 ["diy_shoes_01"] = Bundle(Part("diy_shoes_01", "Sneakers", new[] { "LeftFoot", "RightFoot" }), DIYPartType.Shoes, DIYAddType.None, none),
             };
-            var freckles = BlankTexture("diy_tex_freckles", 8, 8, new Color(0.6f, 0.4f, 0.3f, 1f));
+            var freckles = BlankTexture("diy_tex_freckles", 8, 8, new Color(0.6f, 0.4f, 0.3f, 0.5f));
+            freckles.SetPixel(0, 0, Color.clear);
             links["diy_tex_freckles"] = Write("diy_tex_freckles", Info(DIYPartType.Head, DIYAddType.None, DIYAssetType.Texture, none), freckles.EncodeToPNG());
             return links;
         }
@@ -174,6 +175,8 @@ namespace Host
             var head = Part("diy_head_01", "Face", new[] { "Head" });
             head.AddComponent<VRMLookAtHead>();
             head.AddComponent<VRMLookAtBoneApplyer>();
+            var tan = head.transform.Find("Face").gameObject.AddComponent<DIYDefaultColor>();
+            (tan.PartType, tan.LitColor, tan.ShadeColor) = (DIYPartType.SkinColor, new Color32(200, 144, 112, 255), new Color32(144, 96, 72, 255));
             return head;
         }
 
@@ -194,6 +197,7 @@ namespace Host
                 ["RightUpperArm"] = new Vector3(-0.15f, 0.15f, 0f), ["RightLowerArm"] = new Vector3(-0.25f, 0f, 0f),
                 ["LeftUpperLeg"] = new Vector3(0.1f, -0.05f, 0f), ["LeftLowerLeg"] = new Vector3(0f, -0.45f, 0f), ["LeftFoot"] = new Vector3(0f, -0.42f, 0f),
                 ["RightUpperLeg"] = new Vector3(-0.1f, -0.05f, 0f), ["RightLowerLeg"] = new Vector3(0f, -0.45f, 0f), ["RightFoot"] = new Vector3(0f, -0.42f, 0f),
+                ["LeftEye"] = new Vector3(0.03f, 0.06f, 0.08f), ["RightEye"] = new Vector3(-0.03f, 0.06f, 0.08f),
             };
             for (int i = 0; i < BodyBones.Length; i += 2)
             {
@@ -208,21 +212,23 @@ namespace Host
             var skin = Go("Body", body.transform).AddComponent<SkinnedMeshRenderer>();
             skin.rootBone = bones["Hips"];
             skin.bones = bones.Values.ToArray();
-            skin.sharedMesh = new Mesh { name = "Body" };
+            skin.sharedMesh = new Mesh { name = "Body", vertices = new[] { new Vector3(-0.25f, 0f, -0.15f), new Vector3(0.25f, 1.6f, 0.15f) } };
             skin.sharedMaterials = new[] { MToon("Skin") };
             skin.bounds = new Bounds(new Vector3(0f, 0.8f, 0f), new Vector3(0.5f, 1.6f, 0.3f));
 
             body.AddComponent<Animator>();
             var description = ScriptableObject.CreateInstance<UniHumanoid.AvatarDescription>();
             description.human = new[] { HumanBodyBones.Hips, HumanBodyBones.Spine, HumanBodyBones.Chest, HumanBodyBones.Neck, HumanBodyBones.Head,
-                HumanBodyBones.LeftUpperLeg, HumanBodyBones.RightUpperLeg, HumanBodyBones.LeftFoot, HumanBodyBones.RightFoot }
+                HumanBodyBones.LeftUpperLeg, HumanBodyBones.RightUpperLeg, HumanBodyBones.LeftFoot, HumanBodyBones.RightFoot, HumanBodyBones.LeftEye, HumanBodyBones.RightEye }
                 .Select(b => new UniHumanoid.BoneLimit { humanBone = b, boneName = b.ToString() }).ToArray();
             body.AddComponent<VRMHumanoidDescription>().Description = description;
             var expressions = ScriptableObject.CreateInstance<BlendShapeAvatar>();
             foreach (var name in new[] { "Neutral", "Joy", "Angry" })
             {
+                skin.sharedMesh.AddBlendShapeFrame(name, 100f, new Vector3[2], null, null);
                 var clip = ScriptableObject.CreateInstance<BlendShapeClip>();
                 clip.BlendShapeName = name;
+                clip.Values = new[] { new BlendShapeBinding { RelativePath = "Body_mesh", Index = expressions.Clips.Count, Weight = 100f } };
                 expressions.Clips.Add(clip);
             }
             body.AddComponent<VRMBlendShapeProxy>().BlendShapeAvatar = expressions;
@@ -248,7 +254,12 @@ namespace Host
             root.m_boneRootName = "Hips";
             root.m_boneFootName = "LeftFoot";
             root.m_gap = -0.08f;
-            root.m_lookAtData = new DIYEditorRoot.VRMLookAtData();
+            var ease = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+            root.m_lookAtData = new DIYEditorRoot.VRMLookAtData
+            {
+                HorizontalRangeDegreeOuterY_Min = 10f, HorizontalRangeDegreeOuterY_Max = 20f, HorizontalRangeDegreeOuterY_Curve = ease,
+                HorizontalRangeDegreeInnerY_Min = 6f, HorizontalRangeDegreeInnerY_Max = 12f,
+            };
 
             var entities = Go("Entities", go.transform);
             foreach (var part in new[] { DIYPartType.Body, DIYPartType.Head, DIYPartType.Editor, DIYPartType.Hair, DIYPartType.Top, DIYPartType.Bottom, DIYPartType.Shoes })
@@ -257,13 +268,18 @@ namespace Host
             }
             var color = Go("SkinColorEntity", entities.transform).AddComponent<DIYEntityColor>();
             color.PartType = DIYPartType.SkinColor;
-            color.ColorConfigs = new[] { "Body_mesh", "Head_mesh" }
-                .Select(mesh => new DIYMaterialColorConfig { meshName = mesh, litColorAttributeName = "_Color", shadeColorAttributeName = "_ShadeColor" }).ToArray();
+            // The body's material by index, the face's by name.
+            color.ColorConfigs = new[] { "Body_mesh", "Head_mesh" }.Select(mesh => new DIYMaterialColorConfig
+                { meshName = mesh, isUseIndex = mesh == "Body_mesh", materialName = "Face", litColorAttributeName = "_Color", shadeColorAttributeName = "_ShadeColor" }).ToArray();
             color.DefaultColor = new DIYColorGroup { litColor = new Color32(255, 224, 208, 255), shadeColor = new Color32(200, 150, 130, 255) };
             var height = Go("HeightTransEntity", entities.transform).AddComponent<DIYEntityTransforms>();
             height.PartType = DIYPartType.HeightTrans;
             height.Bones = new[] { "LeftUpperLeg", "RightUpperLeg", "LeftLowerLeg", "RightLowerLeg", "Spine" }
                 .Select(bone => new DIYEntityTransforms.BoneScale { boneName = bone, minScale = new Vector3(1f, 0.9f, 1f), maxScale = new Vector3(1f, 1.1f, 1f) }).ToArray();
+            var iris = Go("IrisDistanceTransEntity", entities.transform).AddComponent<DIYEntityTransforms>();
+            iris.PartType = DIYPartType.IrisDistanceTrans;
+            iris.Bones = new[] { "LeftEye", "RightEye" }
+                .Select(bone => new DIYEntityTransforms.BoneScale { boneName = bone, minScale = new Vector3(0.8f, 1f, 1f), maxScale = new Vector3(1.2f, 1f, 1f) }).ToArray();
 
             var presets = Go("Presets", go.transform);
             Preset(presets, DIYPresetType.Face, ("Fair", "{\"SkinColor\":\"FFF0E8FF,D8B8A8FF\"}"), ("Tan", "{\"SkinColor\":\"C89070FF,906048FF\"}"));
@@ -314,9 +330,17 @@ namespace Host
             "destroy | cancel                         DIYManager.DestroyCharacter / DIYArtisan.CancelAllGenerating()\n" +
             "release unused|all | bundles             release asset bundles / print each id's load state and retain count\n" +
             "clearcache | timeout SECONDS             DIYArtisan.ClearAllPersistentFiles() / SetRequestTimeout(SECONDS)\n" +
-            "debug None|Error|Warning|Log             DIYArtisan.SetDebugLevel";
+            "debug None|Error|Warning|Log             DIYArtisan.SetDebugLevel\n" +
+            "colour PART LIT SHADE                    the colour entity's SetColor and Apply (RRGGBBAA)\n" +
+            "tint|texture MESH MAT PROP COLOR|ID      SetMaterialColor / SetMaterialTexture (MAT: index or name)\n" +
+            "materials MESH | defaultcolor            print MESH's materials / ApplyDefaultColor\n" +
+            "preset TYPE [INDEX] | apply | print      list or ApplyPreset / DIYEditorRoot.Apply() / ToString, PrintData\n" +
+            "shape | emoji [NAME VALUE [TIME]]        print hips, foot, head, look-at / SetEmoji, or print the weights\n" +
+            "optimize | springs on|off | bounds       Optimize / SetSpringBonesEnabled / RecalculateBounds\n" +
+            "ready | collect | blend ID X Y           the source's ReadyForEditor / CollectAssetInfo / both blends";
 
-        static readonly string[] Verbs = { "change", "body", "clear", "value", "data", "info", "avatar", "create", "destroy", "cancel", "release", "bundles", "clearcache", "timeout", "debug", "help" };
+        static readonly string[] Verbs = { "change", "body", "clear", "value", "data", "info", "avatar", "create", "destroy", "cancel", "release", "bundles", "clearcache", "timeout", "debug", "help",
+            "colour", "tint", "texture", "materials", "defaultcolor", "preset", "apply", "print", "shape", "emoji", "optimize", "springs", "bounds", "ready", "collect", "blend" };
 
         readonly TextWriter output;
         readonly Commands common;
@@ -365,7 +389,9 @@ namespace Host
         {
             var manager = DIYManager.Instance;
             var character = Current;
-            if (character == null && new[] { "change", "body", "clear", "value", "data", "info" }.Contains(verb))
+            var root = character?.EditorRoot;
+            var body = character?.transform.Find("Body_mesh")?.GetComponent<SkinnedMeshRenderer>();
+            if (character == null && !new[] { "avatar", "create", "destroy", "cancel", "release", "bundles", "clearcache", "timeout", "debug", "help", "ready", "blend" }.Contains(verb))
             {
                 throw new CommandError("no character");
             }
@@ -434,8 +460,123 @@ namespace Host
                 case "help":
                     Write(Commands.Help + "\n" + Help);
                     break;
+                case "colour":
+                    var entity = (DIYEntityColor)root.GetEntity(Part(words));
+                    entity.SetColor(Hex(Arg(words, 2)), Hex(Arg(words, 3)));
+                    entity.Apply(true, (e, ok) => Write("colour " + e.PartType + ": " + (ok ? "done" : "failed")));
+                    break;
+                case "tint":
+                    root.SetMaterialColor(Material(words), Hex(Arg(words, 4)));
+                    break;
+                case "texture":
+                case "blend":
+                    var config = verb == "texture" ? Material(words) : null;
+                    var asked = Arg(words, config != null ? 4 : 1);
+                    DIYAssetBundleManager.Instance.LoadAssetData(asked, asset =>
+                    {
+                        var texture = (asset as DIYAssetTexture)?.CreateTexture() as Texture2D;
+                        if (texture == null)
+                        {
+                            Write("error: " + asked + " is no texture asset");
+                        }
+                        else if (config != null)
+                        {
+                            root.SetMaterialTexture(config, texture);
+                        }
+                        else
+                        {
+                            // Both blends on a clear target twice the texture's size.
+                            var at = new Vector2(N(Arg(words, 2)), N(Arg(words, 3)));
+                            Color32[] plain = new Color32[4 * texture.width * texture.height], job = new Color32[plain.Length];
+                            DIYCore.BlendTexture(texture, plain, at, 2 * texture.width);
+                            DIYCore.BlendTextureWithJob(texture, job, at, 2 * texture.width);
+                            Write("blend " + asked + ": " + plain.Count(c => c.a != 0) + " pixels changed, the job's the same: " + plain.SequenceEqual(job));
+                        }
+                    });
+                    break;
+                case "materials":
+                    foreach (var material in character.transform.Find(Arg(words, 1)).GetComponent<Renderer>().sharedMaterials)
+                    {
+                        Write(material.name + string.Concat(new[] { "_Color", "_ShadeColor" }.Where(material.HasProperty).Select(c => " " + c + " " + Hex(material.GetColor(c))))
+                            + (material.mainTexture != null ? " _MainTex " + material.mainTexture.name : ""));
+                    }
+                    break;
+                case "defaultcolor":
+                    Array.ForEach(character.GetComponentsInChildren<DIYDefaultColor>(), c => c.ApplyDefaultColor(root));
+                    break;
+                case "preset":
+                    var presets = root.GetDIYPresetConfigs(Enum.Parse<DIYPresetType>(Arg(words, 1), true));
+                    if (words.Length > 2)
+                    {
+                        root.ApplyPreset(presets[(int)N(words[2])].data);
+                    }
+                    else
+                    {
+                        Array.ForEach(presets, p => Write(p.name + " " + p.data));
+                    }
+                    break;
+                case "apply":
+                    root.Apply();
+                    break;
+                case "print":
+                    Write(root.ToString());
+                    root.PrintData();
+                    break;
+                case "shape":
+                    var look = character.GetComponent<VRMLookAtBoneApplyer>();
+                    Write("hips " + F(character.transform.FindRecursive("Hips").position.y) + ", left foot " + F(character.transform.FindRecursive("LeftFoot").position.y)
+                        + ", head " + (character.GetHead()?.name ?? "none") + ", look-at " + F(look.HorizontalOuter.CurveYRangeDegree) + " " + F(look.HorizontalInner.CurveYRangeDegree));
+                    break;
+                case "emoji":
+                    if (words.Length > 1)
+                    {
+                        character.SetEmoji(words[1], N(Arg(words, 2)), words.Length > 3 ? N(words[3]) : 0f);
+                    }
+                    else
+                    {
+                        Write(string.Join(" ", Enumerable.Range(0, body.sharedMesh.blendShapeCount).Select(i => body.sharedMesh.GetBlendShapeName(i) + " " + F(body.GetBlendShapeWeight(i)))));
+                    }
+                    break;
+                case "optimize":
+                    character.Optimize();
+                    break;
+                case "springs":
+                    character.SetSpringBonesEnabled(Arg(words, 1) == "on");
+                    break;
+                case "bounds":
+                    character.RecalculateBounds();
+                    Write("body mesh bounds: " + body.sharedMesh.bounds);
+                    break;
+                case "ready":
+                    source.Character.ReadyForEditor();
+                    break;
+                case "collect":
+                    character.CollectAssetInfo();
+                    Write("assets: " + string.Join(" ", character.GetComponent<DIYCharacterAssetsHelper>().Assets.Select(a => a.AssetsData.ID).OrderBy(a => a)));
+                    break;
             }
         }
+
+        static DIYMaterialConfig Material(string[] words) => new DIYMaterialConfig
+        {
+            meshName = Arg(words, 1),
+            isUseIndex = int.TryParse(Arg(words, 2), out int index),
+            materialIndex = index,
+            materialName = words[2],
+            attributeNames = new[] { Arg(words, 3) },
+        };
+
+        static Color32 Hex(string hex)
+        {
+            uint v = Convert.ToUInt32(hex, 16);
+            return new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+        }
+
+        static string Hex(Color32 c) => $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
+
+        static float N(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+
+        static string F(float value) => value.ToString("0.###", CultureInfo.InvariantCulture);
 
         void Create(string json, GameObject target)
         {
@@ -454,7 +595,8 @@ namespace Host
             var meshes = character.transform.Cast<Transform>().Where(t => t.name.EndsWith("_mesh")).Select(t => t.name);
             Write("meshes: " + string.Join(" ", meshes));
             var springs = character.transform.Find("SpringBones");
-            Write("spring bones: " + (springs != null ? springs.GetComponents<VRMSpringBone>().Length : 0));
+            Write("spring bones: " + (springs != null ? springs.GetComponents<VRMSpringBone>().Length + (springs.gameObject.activeSelf ? " on" : " off") : "0")
+                + ", visible " + character.IsRenderVisible() + ", reference skeleton " + (character.EditorRoot.AvatarRootRef != null));
         }
 
         static GameObject Target(string path)

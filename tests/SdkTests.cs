@@ -321,4 +321,128 @@ public class SdkTests
         Assert.All(held, a => Assert.Equal(0, a.GetRefCount()));
         Assert.All(DIYAssetLibary.Instance.GetAllAssetsData(), d => Assert.Null(d.Info));
     }
+
+    static string Colour(string mesh, string property, int index = 0)
+    {
+        var c = (Color32)Diy.Current.transform.Find(mesh).GetComponent<Renderer>().sharedMaterials[index].GetColor(property);
+        return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
+    }
+
+    [Fact]
+    public void Colours_GoOnMaterialsByIndexAndByName_AndIntoTheAvatarData()
+    {
+        Diy.Start();
+        Diy.Run("colour SkinColor 102030FF 405060FF");
+        Assert.Equal(("102030FF", "405060FF"), (Colour("Body_mesh", "_Color"), Colour("Body_mesh", "_ShadeColor")));
+        Assert.Equal(("102030FF", "405060FF"), (Colour("Head_mesh", "_Color"), Colour("Head_mesh", "_ShadeColor")));
+        Assert.Contains("\"color\":{\"7\":\"102030FF,405060FF\"}", DIYManager.Instance.GetAvatarStringData());
+        Diy.Run("tint Top_mesh 0 _Color FF0000FF");
+        Diy.Run("tint Top_mesh Shirt _ShadeColor 00FF00FF");
+        Diy.Run("tint Top_mesh Skirt _ShadeColor 0000FFFF");
+        Diy.Run("tint Top_mesh 1 _Color 0000FFFF");
+        Assert.Equal(("FF0000FF", "00FF00FF"), (Colour("Top_mesh", "_Color"), Colour("Top_mesh", "_ShadeColor")));
+        Diy.Run("defaultcolor");
+        Assert.Equal(("C89070FF", "906048FF"), (Colour("Head_mesh", "_Color"), Colour("Head_mesh", "_ShadeColor")));
+        Diy.Run("texture Head_mesh Face _MainTex diy_tex_freckles");
+        Assert.Equal("diy_tex_freckles", Diy.Current.transform.Find("Head_mesh").GetComponent<Renderer>().sharedMaterial.mainTexture.name);
+    }
+
+    [Fact]
+    public void BodyShape_SetsTheLookAtRanges_RebuildsTheAvatarReplayingItsStates_AndFitsTheFeet()
+    {
+        Diy.Start();
+        Diy.Run("body IrisDistanceTrans 0.25");
+        var look = Diy.Current.GetComponent<VRMLookAtBoneApplyer>();
+        Assert.Equal((11.5625f, 7.5f), (look.HorizontalOuter.CurveYRangeDegree, look.HorizontalInner.CurveYRangeDegree));
+        Assert.Equal(0.9f, Diy.Current.transform.FindRecursive("LeftEye").localScale.x, 4);
+        var animator = Diy.Current.GetComponent<Animator>();
+        var avatar = animator.avatar;
+        animator.Play(77, 0, 0.4f);
+        Diy.Run("body HeightTrans 0.9");
+        Assert.NotSame(avatar, animator.avatar);
+        Assert.Equal((77, 0.4f), (animator.GetCurrentAnimatorStateInfo(0).fullPathHash, animator.GetCurrentAnimatorStateInfo(0).normalizedTime));
+        Assert.Equal("Head", Diy.Current.GetHead().name);
+
+        // A created character keeps its reference skeleton: the feet stay 0.08 above the ground.
+        var character = Diy.Create(Diy.Json());
+        Diy.Run("body HeightTrans 1");
+        Assert.Equal(1.1332f, character.transform.FindRecursive("Hips").position.y, 4);
+        Assert.Equal(0.08f, character.transform.FindRecursive("LeftFoot").position.y, 4);
+        Assert.Equal(1.1332f, character.transform.FindRecursive("HipsRef").position.y, 4);
+    }
+
+    [Fact]
+    public void Presets_ApplyTheirData_AndApplyAndPrintCoverEveryEntity()
+    {
+        Diy.Start();
+        var root = Diy.Current.EditorRoot;
+        Assert.Equal(new[] { "Summer", "Casual" }, root.GetDIYPresetConfigs(DIYPresetType.Outfit).Select(p => p.name));
+        Diy.Run("preset Outfit 0");
+        Diy.Run("preset Face 1");
+        Assert.Equal(("0,diy_hair_02", "0,diy_dress_01", "C89070FF,906048FF"), (Diy.Value(DIYPartType.Hair), Diy.Value(DIYPartType.Top), Diy.Value(DIYPartType.SkinColor)));
+        var meshes = Diy.Meshes(Diy.Current);
+        Diy.Run("apply");
+        Assert.Equal(meshes, Diy.Meshes(Diy.Current));
+        Assert.Equal("C89070FF", Colour("Body_mesh", "_Color"));
+        Diy.Run("print");
+        Assert.Contains("\"Top\":\"0,diy_dress_01\",\"Bottom\":\"\"", root.ToString());
+        Assert.Contains("Log: " + DIYManager.Instance.GetAvatarStringData(), Diy.Log.ToString());
+    }
+
+    [Fact]
+    public void SetEmoji_SetsItsClipAtOnceOrOverTime_AndZeroesTheOthers()
+    {
+        Diy.Start();
+        var body = Diy.Current.transform.Find("Body_mesh").GetComponent<SkinnedMeshRenderer>();
+        float[] Weights() => Enumerable.Range(0, 3).Select(body.GetBlendShapeWeight).ToArray();
+        Diy.Run("emoji Joy 0.5");
+        Assert.Equal(new[] { 0f, 50f, 0f }, Weights());
+        Diy.Current.SetEmoji("Angry", 1f, 0.5f);
+        Player.Frames(10);
+        Assert.Equal(0f, Weights()[1]);
+        Assert.InRange(Weights()[2], 1f, 50f);
+        Player.Frames(30);
+        Assert.Equal(new[] { 0f, 0f, 100f }, Weights());
+    }
+
+    [Fact]
+    public void Optimize_DropsTheReferenceSkeletonAfterTwoFrames_AndTheCharacterHelpers()
+    {
+        Diy.Start();
+        var source = Diy.Current;
+        var character = Diy.Create(Diy.Json());
+        character.Optimize();
+        Player.Frame();
+        Assert.True(character.EditorRoot.AvatarRootRef != null);
+        Player.Frame();
+        Assert.True(character.EditorRoot.AvatarRootRef == null);
+        Diy.Run("springs off");
+        Assert.False(character.transform.Find("SpringBones").gameObject.activeSelf);
+        Assert.True(character.IsRenderVisible());
+        Diy.Run("bounds");
+        Assert.Equal(new Vector3(0.5f, 1.6f, 0.3f), character.transform.Find("Body_mesh").GetComponent<SkinnedMeshRenderer>().sharedMesh.bounds.size);
+        Diy.Run("collect");
+        Assert.Equal(8, character.GetComponent<DIYCharacterAssetsHelper>().Assets.Count);
+        Diy.Run("ready");
+        Assert.Same(source, Diy.Current);
+    }
+
+    [Fact]
+    public void BlendTexture_AndBlendTextureWithJob_GiveTheSamePixels()
+    {
+        var texture = new Texture2D(2, 2);
+        texture.SetPixels32(new[] { new Color32(0, 0, 0, 0), new Color32(255, 0, 0, 255), new Color32(0, 255, 0, 128), new Color32(0, 0, 255, 255) });
+        var plain = Enumerable.Repeat(new Color32(100, 100, 100, 255), 12).ToArray();
+        var job = (Color32[])plain.Clone();
+        DIYCore.BlendTexture(texture, plain, new Vector2(1f, 1f), 4);
+        DIYCore.BlendTextureWithJob(texture, job, new Vector2(1f, 1f), 4);
+        Assert.Equal(plain, job);
+        Assert.Equal(new[] { new Color32(100, 100, 100, 255), new Color32(255, 0, 0, 255) }, plain.Skip(5).Take(2));
+        Assert.Equal(new Color32(0, 0, 255, 255), plain[10]);
+        Assert.Equal(new Color32(100, 100, 100, 255), plain[8]);
+
+        Diy.Start();
+        Diy.Run("blend diy_tex_freckles 4 4");
+        Assert.Contains("blend diy_tex_freckles: 63 pixels changed, the job's the same: True", Diy.Log.ToString());
+    }
 }

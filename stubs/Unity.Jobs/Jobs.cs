@@ -1,6 +1,6 @@
 // Stand-in for Unity's job system, native collections and Burst (Unity.Jobs, Unity.Collections,
 // Unity.Burst; Unity engine, not rebuilt here): the members this project calls. A NativeArray holds a
-// managed array; running a job (Execute for every index) is [8/8].
+// managed array; Schedule runs Execute for every index now, so Complete has nothing to wait for.
 using System;
 
 namespace Unity.Jobs
@@ -14,7 +14,6 @@ namespace Unity.Jobs
     {
         public void Complete()
         {
-            throw new NotImplementedException("[8/8]");
         }
     }
 
@@ -22,7 +21,11 @@ namespace Unity.Jobs
     {
         public static JobHandle Schedule<T>(this T jobData, int arrayLength, int innerloopBatchCount) where T : struct, IJobParallelFor
         {
-            throw new NotImplementedException("[8/8]");
+            for (int i = 0; i < arrayLength; i++)
+            {
+                jobData.Execute(i);
+            }
+            return default;
         }
     }
 }

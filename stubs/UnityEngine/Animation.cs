@@ -25,7 +25,18 @@ namespace UnityEngine
         readonly HashSet<string> triggers = new HashSet<string>();
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public Avatar avatar { get; set; }
+        Avatar avatar_;
+
+        /// <summary>A new avatar rebinds the animator: the layers' states start over.</summary>
+        public Avatar avatar
+        {
+            get => avatar_;
+            set
+            {
+                avatar_ = value;
+                states.Clear();
+            }
+        }
         public bool applyRootMotion { get; set; }
 
         /// <summary>The stand-in's controllers have one layer.</summary>

@@ -114,8 +114,20 @@ namespace UnityEngine
         public Transform rootBone { get; set; }
         public bool updateWhenOffscreen { get; set; }
 
-        public float GetBlendShapeWeight(int index) => throw new NotImplementedException("[8/8]");
-        public void SetBlendShapeWeight(int index, float value) => throw new NotImplementedException("[8/8]");
+        float[] blendShapeWeights = new float[0];
+
+        public float GetBlendShapeWeight(int index) => index < blendShapeWeights.Length ? blendShapeWeights[index] : 0f;
+
+        /// <summary>An index the mesh has no blend shape for is ignored.</summary>
+        public void SetBlendShapeWeight(int index, float value)
+        {
+            if (sharedMesh != null && index < sharedMesh.blendShapeCount)
+            {
+                Array.Resize(ref blendShapeWeights, Math.Max(index + 1, blendShapeWeights.Length));
+                blendShapeWeights[index] = value;
+            }
+        }
+
         /// <summary>The mesh as the bones now pose it, in this renderer's space (linear blend skinning).</summary>
         public void BakeMesh(Mesh mesh)
         {
@@ -165,7 +177,16 @@ namespace UnityEngine
 
         public int blendShapeCount => shapes.Count;
 
-        public void RecalculateBounds() => throw new NotImplementedException("[8/8]");
+        /// <summary>The box around the vertices (empty at the origin without any).</summary>
+        public void RecalculateBounds()
+        {
+            var box = new Bounds(vertexCount > 0 ? vertices[0] : Vector3.zero, Vector3.zero);
+            foreach (var vertex in vertices)
+            {
+                box.Encapsulate(vertex);
+            }
+            bounds = box;
+        }
 
         /// <summary>Each vertex normal is the normalized sum of its triangles' face normals.</summary>
         public void RecalculateNormals()
@@ -186,7 +207,32 @@ namespace UnityEngine
             normals = sums;
         }
 
-        public void RecalculateTangents() => throw new NotImplementedException("[8/8]");
+        /// <summary>Each vertex's tangent follows the uv's u over its triangles; w is the handedness.</summary>
+        public void RecalculateTangents()
+        {
+            var u = new Vector3[vertexCount];
+            var v = new Vector3[vertexCount];
+            for (int t = 0; t + 2 < triangles.Length && uv.Length == vertexCount; t += 3)
+            {
+                int a = triangles[t], b = triangles[t + 1], c = triangles[t + 2];
+                Vector3 e1 = vertices[b] - vertices[a], e2 = vertices[c] - vertices[a];
+                Vector2 d1 = uv[b] - uv[a], d2 = uv[c] - uv[a];
+                float r = d1.x * d2.y - d2.x * d1.y;
+                r = r != 0f ? 1f / r : 0f;
+                foreach (int i in new[] { a, b, c })
+                {
+                    u[i] += (e1 * d2.y - e2 * d1.y) * r;
+                    v[i] += (e2 * d1.x - e1 * d2.x) * r;
+                }
+            }
+            tangents = new Vector4[vertexCount];
+            for (int i = 0; i < vertexCount; i++)
+            {
+                var n = i < normals.Length ? normals[i] : Vector3.zero;
+                var k = (u[i] - n * Vector3.Dot(n, u[i])).normalized;
+                tangents[i] = new Vector4(k.x, k.y, k.z, Vector3.Dot(Vector3.Cross(n, k), v[i]) < 0f ? -1f : 1f);
+            }
+        }
 
         /// <summary>Reorders the data for the GPU in Unity; without rendering there is nothing to do.</summary>
         public void Optimize()

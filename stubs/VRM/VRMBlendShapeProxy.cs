@@ -1,5 +1,5 @@
 // Stand-in for UniVRM's blend shape proxy (VRM, outside library, not rebuilt here): the clips the SDK
-// looks up by name for expressions and the call that applies one.
+// looks up by name for expressions and the call that applies one to the meshes' blend shapes.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -10,10 +10,19 @@ namespace VRM
     {
         public BlendShapeAvatar BlendShapeAvatar;
 
-        // Sets the clip's weight on the meshes now.
+        // Each binding of the clip sets its blend shape to Weight times value, now.
         public void ImmediatelySetValue(BlendShapeKey key, float value)
         {
-            throw new NotImplementedException("[8/8]");
+            var clip = BlendShapeAvatar?.Clips.Find(c => c.BlendShapeName == key.Name);
+            foreach (var binding in clip != null ? clip.Values : new BlendShapeBinding[0])
+            {
+                var target = transform.Find(binding.RelativePath);
+                var skin = target != null ? target.GetComponent<SkinnedMeshRenderer>() : null;
+                if (skin != null)
+                {
+                    skin.SetBlendShapeWeight(binding.Index, binding.Weight * value);
+                }
+            }
         }
     }
 
@@ -25,13 +34,22 @@ namespace VRM
     public class BlendShapeClip : ScriptableObject
     {
         public string BlendShapeName = "";
+        public BlendShapeBinding[] Values = new BlendShapeBinding[0];
+    }
+
+    // A blend shape of the mesh at RelativePath (under the proxy) and its weight (0..100) at value 1.
+    [Serializable]
+    public struct BlendShapeBinding
+    {
+        public string RelativePath;
+        public int Index;
+        public float Weight;
     }
 
     public struct BlendShapeKey
     {
-        public static BlendShapeKey CreateFromClip(BlendShapeClip clip)
-        {
-            throw new NotImplementedException("[8/8]");
-        }
+        public string Name { get; private set; }
+
+        public static BlendShapeKey CreateFromClip(BlendShapeClip clip) => new BlendShapeKey { Name = clip.BlendShapeName };
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for UniVRM's look-at (VRM, outside library, not rebuilt here): the head marker, the eye
 // bone applyer with the horizontal ranges the SDK sets, and the calls around an iris change.
 using System;
+using System.Linq;
 using UnityEngine;
 
 namespace VRM
@@ -14,17 +15,23 @@ namespace VRM
         public CurveMapper HorizontalOuter = new CurveMapper();
         public CurveMapper HorizontalInner = new CurveMapper();
 
-        // Called before the SDK moves the eye transforms (iris distance) ...
+        Quaternion[] rest = new Quaternion[0];
+
+        // Called before the SDK moves the eye transforms (iris distance): the eyes go back to their rest rotation ...
         public void BeforeChange()
         {
-            throw new NotImplementedException("[8/8]");
+            var eyes = Eyes();
+            for (int i = 0; i < eyes.Length && i < rest.Length; i++)
+            {
+                eyes[i].localRotation = rest[i];
+            }
         }
 
-        // ... and after it has moved them and set the horizontal ranges.
-        public void AfterChange()
-        {
-            throw new NotImplementedException("[8/8]");
-        }
+        // ... and after: the eyes' pose now is the rest the look-at turns them from.
+        public void AfterChange() => rest = Array.ConvertAll(Eyes(), eye => eye.localRotation);
+
+        // The humanoid's eye bones, once its avatar is built.
+        Transform[] Eyes() => new[] { HumanBodyBones.LeftEye, HumanBodyBones.RightEye }.Select(GetComponent<Animator>().GetBoneTransform).Where(eye => eye != null).ToArray();
     }
 
     // Maps a look-at angle to an eye-bone angle; CurveYRangeDegree is the output range in degrees.
