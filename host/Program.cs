@@ -13,8 +13,10 @@ namespace Host
         const string Usage =
             "usage: dotnet run --project host -- designer [script]\n" +
             "       dotnet run --project host -- diy AVATAR.json [script]\n" +
+            "       dotnet run --project host -- samples [script]\n" +
             "  designer   the clothes designer (002_part)\n" +
             "  diy        the avatar SDK's example (001_DIYAvatar), building the avatar JSON\n" +
+            "  samples    the designer's tools and samples (AssetBundleViewer, AddressablesDemo, ...)\n" +
             "  script     a file of commands, one a line, read before standard input\n" +
             "commands:\n" + Commands.Help + "\ndiy commands:\n" + DiyCommands.Help;
 
@@ -22,7 +24,7 @@ namespace Host
         {
             bool diy = args.Length > 0 && args[0] == "diy";
             int scene = diy ? 2 : 1;
-            var problem = args.Length == 0 ? "no scene given" : !diy && args[0] != "designer" ? "unknown scene '" + args[0] + "'"
+            var problem = args.Length == 0 ? "no scene given" : !diy && args[0] != "designer" && args[0] != "samples" ? "unknown scene '" + args[0] + "'"
                 : args.Length < scene ? "no avatar JSON given" : args.Length > scene + 1 ? "too many arguments" : null;
             if (problem != null)
             {
@@ -56,8 +58,14 @@ namespace Host
             }
             else
             {
-                DesignerScene.SetIdentity();
-                DesignerScene.Build();
+                if (args[0] == "samples")
+                {
+                    SamplesScene.Build();
+                }
+                else
+                {
+                    DesignerScene.Build();
+                }
                 Scene.Load();
                 // The first frames run the Starts; the session's commands take it from there.
                 Player.Frames(3);

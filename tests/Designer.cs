@@ -16,18 +16,19 @@ static class Designer
     public static readonly StringWriter Log = new StringWriter();
     static readonly Commands commands = new Commands(Log);
 
-    public static void Start()
+    public static void Start(Action build = null)
     {
         Player.Install();
         Scene.Unload();
         typeof(Common).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        typeof(UIManager).GetField("AskBeforeQuit", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "designer-tests", Path.GetRandomFileName());
         Directory.CreateDirectory(Application.persistentDataPath);
         Log.GetStringBuilder().Clear();
         Console.SetOut(Log);
         Host.Pointer.Reset();
         Input.mousePosition = Vector3.zero;
-        DesignerScene.Build();
+        (build ?? (() => DesignerScene.Build()))();
         Scene.Load();
         Player.Wait();
     }

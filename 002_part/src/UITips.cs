@@ -49,8 +49,9 @@ public class UITips : UIPopBase<UITips>
 
     void _Show(string msg)
     {
-        // The root is moved back to the origin before the rise animation plays, so each message
-        // starts from the same place.
+        // The popup is opened again (the previous message's clip closed it) and the root moved back
+        // to the origin before the rise animation plays, so each message starts from the same place.
+        base.Show();
         root.transform.localPosition = Vector3.zero;
         tips.text = msg;
         moveToUpAnimation.Play();

@@ -31,6 +31,8 @@ namespace SFB
             {
                 answer = Array.Empty<string>();
             }
+            // A native dialog answers full paths.
+            answer = Array.ConvertAll(answer, System.IO.Path.GetFullPath);
             if (!multiselect && answer.Length > 1)
             {
                 answer = new[] { answer[0] };

@@ -75,7 +75,20 @@ namespace UnityEngine
             }
         }
 
-        public static AssetBundleCreateRequest LoadFromFileAsync(string path) => throw new NotImplementedException("[6/8]");
+        /// <summary>The bundle of LoadFromFile, handed over on the next frame.</summary>
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
+        {
+            var request = new AssetBundleCreateRequest();
+            StandIn.Player.Track(Open(request, path));
+            return request;
+        }
+
+        static async System.Threading.Tasks.Task Open(AssetBundleCreateRequest request, string path)
+        {
+            await System.Threading.Tasks.Task.Yield();
+            request.assetBundle = LoadFromFile(path);
+            request.Complete();
+        }
 
         public static AssetBundle LoadFromFile(string path)
         {
@@ -87,7 +100,8 @@ namespace UnityEngine
             return bundle;
         }
 
-        public Object[] LoadAllAssets() => throw new NotImplementedException("[6/8]");
+        /// <summary>Every asset of the manifest that loads.</summary>
+        public Object[] LoadAllAssets() => entries.Select(Load).Where(a => a != null).ToArray();
 
         public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 
@@ -149,8 +163,6 @@ namespace UnityEngine
             loaded[entry] = asset;
             return asset;
         }
-
-        public string[] GetAllAssetNames() => throw new NotImplementedException("[6/8]");
 
         /// <summary>Frees the bundle; with true the objects loaded from it are destroyed too (the host's prefabs stay registered).</summary>
         public void Unload(bool unloadAllLoadedObjects)

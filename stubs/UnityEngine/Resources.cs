@@ -2,6 +2,7 @@
 // loads Assets/Resources/<path>.png|.json|.txt and the prefabs the host registered.
 using System;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace UnityEngine
@@ -48,7 +49,14 @@ namespace UnityEngine
             }
             return asset;
         }
-        public static T[] LoadAll<T>(string path) where T : Object => throw new NotImplementedException("[6/8]");
+
+        /// <summary>The assets of the type in the folder at path, else the one at path.</summary>
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            var folder = Path.Combine(Application.dataPath, "Resources", path);
+            var paths = Directory.Exists(folder) ? Directory.GetFiles(folder).Select(f => Path.Combine(path, Path.GetFileNameWithoutExtension(f))).Distinct() : new[] { path };
+            return paths.Select(p => Load(p, typeof(T)) as T).Where(a => a != null).ToArray();
+        }
     }
 
     public class TextAsset : Object
