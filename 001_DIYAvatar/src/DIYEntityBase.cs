@@ -27,13 +27,34 @@ namespace DIYAvatar
         /// </summary>
         public bool Enabled => enabled;
 
-        public abstract void SetData(string data);
+        /// <summary>
+        /// The stored data; "" when empty.
+        /// </summary>
+        protected string m_data = "";
 
-        public abstract string GetData();
+        public virtual void SetData(string data)
+        {
+            m_data = data ?? "";
+        }
 
-        public abstract bool IsEmpty();
+        public virtual string GetData()
+        {
+            return m_data;
+        }
 
-        public abstract void ClearPart();
+        public virtual bool IsEmpty()
+        {
+            return m_data == "";
+        }
+
+        /// <summary>
+        /// Empties the data and applies it, which puts the default back.
+        /// </summary>
+        public virtual void ClearPart()
+        {
+            SetData("");
+            Apply(true, null);
+        }
 
         /// <summary>
         /// immediately is true for a single edit (a change, a preset, a default colour) and false

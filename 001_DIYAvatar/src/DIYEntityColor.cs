@@ -18,8 +18,6 @@ namespace DIYAvatar
             shadeColor = new Color32(255, 255, 255, 255),
         };
 
-        private string m_data = "";
-
         public DIYMaterialColorConfig[] ColorConfigs
         {
             get => m_colorConfigs;
@@ -40,27 +38,6 @@ namespace DIYAvatar
         public void SetColor(Color32 litColor, Color32 shadeColor)
         {
             m_data = ToHex(litColor) + "," + ToHex(shadeColor);
-        }
-
-        public override void SetData(string data)
-        {
-            m_data = data ?? "";
-        }
-
-        public override string GetData()
-        {
-            return m_data;
-        }
-
-        public override bool IsEmpty()
-        {
-            return m_data == "";
-        }
-
-        public override void ClearPart()
-        {
-            SetData("");
-            Apply(true, null);
         }
 
         /// <summary>

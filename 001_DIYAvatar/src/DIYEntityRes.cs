@@ -10,7 +10,6 @@ namespace DIYAvatar
     public abstract class DIYEntityRes : DIYEntityBase
     {
         private string m_defaultData;
-        private string m_data = "";
 
         /// <summary>
         /// The held asset, null when nothing is held.
@@ -62,19 +61,6 @@ namespace DIYAvatar
             {
                 m_data = data;
             }
-        }
-
-        /// <summary>
-        /// "type,id", or "" when empty.
-        /// </summary>
-        public override string GetData()
-        {
-            return m_data;
-        }
-
-        public override bool IsEmpty()
-        {
-            return m_data == "";
         }
 
         /// <summary>

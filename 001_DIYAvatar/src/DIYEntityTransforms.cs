@@ -24,8 +24,6 @@ namespace DIYAvatar
         [SerializeField] private float m_defaultValue = 0.5f;
         [SerializeField] private BoneScale[] m_bones;
 
-        private string m_data = "";
-
         public float Value { get; private set; }
 
         public float DefaultValue
@@ -41,27 +39,6 @@ namespace DIYAvatar
         }
 
         public override DIYPartDataType PartDataType => DIYPartDataType.Body;
-
-        public override void SetData(string data)
-        {
-            m_data = data ?? "";
-        }
-
-        public override string GetData()
-        {
-            return m_data;
-        }
-
-        public override bool IsEmpty()
-        {
-            return m_data == "";
-        }
-
-        public override void ClearPart()
-        {
-            SetData("");
-            Apply(true, null);
-        }
 
         /// <summary>
         /// Bone changes go between the editor root's EntityApplyBefore and EntityApplyAfter. The
