@@ -219,19 +219,8 @@ namespace Host
             {
                 throw new CommandError("type takes a path and a text");
             }
-            var target = Find(words[1]);
             var text = words.Count > 2 ? Rest(line, 2) : "";
-            var tmp = target.GetComponent<TMP_InputField>();
-            var legacy = target.GetComponent<InputField>();
-            Selectable field = tmp != null ? tmp : legacy;
-            if (field == null)
-            {
-                throw new CommandError(Describe(target) + " has no input field");
-            }
-            if (!field.isActiveAndEnabled || !field.interactable)
-            {
-                throw new CommandError(Describe(target) + " is not editable (" + State(target, field) + ")");
-            }
+            var (tmp, legacy) = Field(Find(words[1]));
             if (tmp != null)
             {
                 tmp.text = text;
@@ -244,6 +233,20 @@ namespace Host
 
         void Submit(GameObject target)
         {
+            var (tmp, legacy) = Field(target);
+            if (tmp != null)
+            {
+                tmp.onSubmit.Invoke(tmp.text);
+            }
+            else
+            {
+                legacy.onEndEdit.Invoke(legacy.text);
+            }
+        }
+
+        /// <summary>The editable input field at the target: a TextMeshPro one or a legacy one.</summary>
+        static (TMP_InputField, InputField) Field(GameObject target)
+        {
             var tmp = target.GetComponent<TMP_InputField>();
             var legacy = target.GetComponent<InputField>();
             Selectable field = tmp != null ? tmp : legacy;
@@ -255,14 +258,7 @@ namespace Host
             {
                 throw new CommandError(Describe(target) + " is not editable (" + State(target, field) + ")");
             }
-            if (tmp != null)
-            {
-                tmp.onSubmit.Invoke(tmp.text);
-            }
-            else
-            {
-                legacy.onEndEdit.Invoke(legacy.text);
-            }
+            return (tmp, legacy);
         }
 
         void PointerCommand(List<string> words)

@@ -86,11 +86,12 @@ namespace CKUnityGLTF
         }
     }
 
-    public class MToonMaterialExtensionFactory : ExtensionFactory
+    // A factory whose extension is kept as the JSON it was read from.
+    public abstract class JsonExtensionFactory : ExtensionFactory
     {
-        public MToonMaterialExtensionFactory()
+        protected JsonExtensionFactory(string name)
         {
-            ExtensionName = "MToonMaterial";
+            ExtensionName = name;
         }
 
         public override IExtension Deserialize(GLTFRoot root, JProperty extensionToken)
@@ -99,42 +100,31 @@ namespace CKUnityGLTF
         }
     }
 
-    public class MToonClothingMaterialExtensionFactory : ExtensionFactory
+    public class MToonMaterialExtensionFactory : JsonExtensionFactory
     {
-        public MToonClothingMaterialExtensionFactory()
+        public MToonMaterialExtensionFactory() : base("MToonMaterial")
         {
-            ExtensionName = "MToonClothingMaterial";
-        }
-
-        public override IExtension Deserialize(GLTFRoot root, JProperty extensionToken)
-        {
-            return new JsonExtension(extensionToken);
         }
     }
 
-    public class StandardRoughnessMaterialExtensionFactory : ExtensionFactory
+    public class MToonClothingMaterialExtensionFactory : JsonExtensionFactory
     {
-        public StandardRoughnessMaterialExtensionFactory()
+        public MToonClothingMaterialExtensionFactory() : base("MToonClothingMaterial")
         {
-            ExtensionName = "StandardRoughnessMaterial";
-        }
-
-        public override IExtension Deserialize(GLTFRoot root, JProperty extensionToken)
-        {
-            return new JsonExtension(extensionToken);
         }
     }
 
-    public class MeshFilterAndMeshColliderExtensionFactory : ExtensionFactory
+    public class StandardRoughnessMaterialExtensionFactory : JsonExtensionFactory
     {
-        public MeshFilterAndMeshColliderExtensionFactory()
+        public StandardRoughnessMaterialExtensionFactory() : base("StandardRoughnessMaterial")
         {
-            ExtensionName = "MeshFilterAndMeshCollider";
         }
+    }
 
-        public override IExtension Deserialize(GLTFRoot root, JProperty extensionToken)
+    public class MeshFilterAndMeshColliderExtensionFactory : JsonExtensionFactory
+    {
+        public MeshFilterAndMeshColliderExtensionFactory() : base("MeshFilterAndMeshCollider")
         {
-            return new JsonExtension(extensionToken);
         }
     }
 
