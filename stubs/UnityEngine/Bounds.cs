@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-    public struct Bounds : IEquatable<Bounds>
+    public struct Bounds
     {
         Vector3 m_Center;
         Vector3 m_Extents;
@@ -23,7 +23,6 @@ namespace UnityEngine
         public Vector3 size
         {
             get { return m_Extents * 2.0F; }
-            set { m_Extents = value * 0.5F; }
         }
 
         public Vector3 extents
@@ -35,13 +34,11 @@ namespace UnityEngine
         public Vector3 min
         {
             get { return center - extents; }
-            set { SetMinMax(value, max); }
         }
 
         public Vector3 max
         {
             get { return center + extents; }
-            set { SetMinMax(min, value); }
         }
 
         public void SetMinMax(Vector3 min, Vector3 max)
@@ -53,27 +50,6 @@ namespace UnityEngine
         public void Encapsulate(Vector3 point)
         {
             SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-        }
-
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.center - bounds.extents);
-            Encapsulate(bounds.center + bounds.extents);
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return point.x >= lo.x && point.x <= hi.x
-                && point.y >= lo.y && point.y <= hi.y
-                && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public bool IntersectRay(Ray ray)
-        {
-            float distance;
-            return IntersectRay(ray, out distance);
         }
 
         // Slab test; distance is where the ray enters the box (negative when the origin is inside).
@@ -119,31 +95,6 @@ namespace UnityEngine
             }
             distance = tNear;
             return true;
-        }
-
-        public static bool operator ==(Bounds lhs, Bounds rhs)
-        {
-            return lhs.center == rhs.center && lhs.extents == rhs.extents;
-        }
-
-        public static bool operator !=(Bounds lhs, Bounds rhs)
-        {
-            return !(lhs == rhs);
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Bounds b && Equals(b);
-        }
-
-        public bool Equals(Bounds other)
-        {
-            return center.Equals(other.center) && extents.Equals(other.extents);
-        }
-
-        public override int GetHashCode()
-        {
-            return center.GetHashCode() ^ (extents.GetHashCode() << 2);
         }
 
         public override string ToString()

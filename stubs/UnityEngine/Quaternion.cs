@@ -1,13 +1,10 @@
 // Stand-in for UnityEngine.Quaternion (Unity engine API, not rebuilt here): the members this project calls, with Unity's formulas.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
-        public const float kEpsilon = 0.000001F;
-
         public float x;
         public float y;
         public float z;
@@ -21,45 +18,11 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
         public static Quaternion identity { get { return new Quaternion(0F, 0F, 0F, 1F); } }
 
         public Vector3 eulerAngles
         {
             get { return ToEulerDegrees(this); }
-            set { this = Euler(value); }
-        }
-
-        public Quaternion normalized { get { return Normalize(this); } }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
         }
 
         public static Quaternion Normalize(Quaternion q)
@@ -115,11 +78,6 @@ namespace UnityEngine
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(half));
         }
 
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            return LookRotation(forward, Vector3.up);
-        }
-
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 f = forward.normalized;
@@ -165,16 +123,6 @@ namespace UnityEngine
             res.y = (xy + wz) * point.x + (1F - (xx + zz)) * point.y + (yz - wx) * point.z;
             res.z = (xz - wy) * point.x + (yz + wx) * point.y + (1F - (xx + yy)) * point.z;
             return res;
-        }
-
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return Dot(lhs, rhs) > 1.0F - kEpsilon;
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
         }
 
         // Rotation whose matrix has the columns r, u, f (orthonormal, right-handed).
@@ -282,26 +230,6 @@ namespace UnityEngine
             else if (degrees > positiveFlip)
                 degrees -= 360.0F;
             return degrees + 0F; // turns -0 into +0
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Quaternion q && Equals(q);
-        }
-
-        public bool Equals(Quaternion other)
-        {
-            return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
-        }
-
-        public override int GetHashCode()
-        {
-            return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-        }
-
-        public override string ToString()
-        {
-            return string.Format("({0}, {1}, {2}, {3})", x.ToString("F5", CultureInfo.InvariantCulture), y.ToString("F5", CultureInfo.InvariantCulture), z.ToString("F5", CultureInfo.InvariantCulture), w.ToString("F5", CultureInfo.InvariantCulture));
         }
     }
 }
