@@ -600,7 +600,7 @@ namespace Host
             MakeButton(loginRoot, "Link", 0f, 150f, 300f, 40f, "Get a key", login.StartUrl);
 
             var (uploadPop, uploadPopRoot) = Panel<UIUploadPopPanel>(c, "UploadPopPanel", 600f, 360f);
-            uploadPop.tips = Label(uploadPopRoot, "", 560f, 120f, "Tips");
+            uploadPop.tips = Label(uploadPopRoot, "Please log in to upload to the shop", 560f, 120f, "Tips");
             uploadPop.Yes = MakeButton(uploadPopRoot, "Yes", -120f, -130f, 200f, 60f, "Login", uploadPop.OnComfirm, true);
             uploadPop.Cancel = MakeButton(uploadPopRoot, "Cancel", 120f, -130f, 200f, 60f, "Cancel", uploadPop.OnCancel, true);
             MakeButton(uploadPopRoot, "Link", 0f, 130f, 300f, 40f, "Shop", uploadPop.OpenLink);

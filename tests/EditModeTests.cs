@@ -67,6 +67,14 @@ public class EditModeTests
         Run("click Canvas/SaveXMLPanel/Root/Cancel");
         Assert.Equal(ActionType.Preview, Common.ACTIONTYPE);
         Assert.False(Active("Canvas/SaveXMLPanel/Root"));
+
+        // The update keeps the selection's garment area: shoes stay DOWN (their folder and XML part).
+        Start();
+        Run("toggle Canvas/MenuOne/Down on");
+        Get<EnableButtonAfter>("Canvas/MenuTwo/Edit").duration = 0;
+        Run("click Canvas/MenuTwo/Edit");
+        Run("click Canvas/MenuTwo/Edit");
+        Assert.Equal(("DOWN", "DOWN", ActionType.Edit), (Get<ClothesEditMenu>("Canvas/EditMenu").part, Get<UVMappingLayerNodeTree>("UVMapping").part, Common.ACTIONTYPE));
     }
 
     [Fact]
@@ -136,17 +144,24 @@ public class EditModeTests
     }
 
     [Fact]
-    public void ReImport_AddsThePngAsANewCentredLayerOnEveryPart()
+    public void ReImport_AddsThePngAsANewCentredLayerOnEveryPart_ShownSelectedInTheList()
     {
         EnterEdit();
+        var stripe = AddLayer(Body);
         Run($"pick \"{Png}\"");
         Run("click Canvas/EditMenu/ReImport");
         foreach (var name in new[] { "Body", "SleeveL", "SleeveR" })
         {
-            var layer = Part(name).Layers.Single();
+            var layer = Part(name).Layers.Last();
             Assert.Equal((Vector2.zero, new Vector2(16f, 16f)), (layer.AnchoredPosition, layer.SizeDelta));
             Assert.False(Active(PartPath(name) + "/AO"));
         }
+        // The selected part's list shows the new layer as the selected row; Delete removes that row.
+        Func<string, bool> shownSelected = row => Get<Image>(Layers + "List/" + row).overrideSprite.name == "LayerSelected";
+        Assert.True(Active(Layers + "List/#2") && shownSelected("#2") && !shownSelected("#1"));
+        Run("click " + Layers + "Delete");
+        Assert.Equal(new[] { stripe }, Part("Body").Layers);
+        Assert.False(Active(Layers + "List/#2"));
     }
 
     [Fact]

@@ -71,6 +71,7 @@ public class ShopTests
         var female = Export("CT_Hoodie_F_02", "shopF");
         var male = Export("CT_Hoodie_M_01", "shopM");
         Run("click Canvas/TopBar/Upload");
+        Assert.Equal("Please log in to upload to the shop", Text("Canvas/UploadPopPanel/Root/Tips"));
         Run("click Canvas/UploadPopPanel/Root/Yes");
         Run("type Canvas/LoginPanel/Root/Key alice-key-0001");
         Run("click Canvas/LoginPanel/Root/Yes");

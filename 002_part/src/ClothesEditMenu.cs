@@ -405,6 +405,13 @@ public class ClothesEditMenu : MonoBehaviour
             });
             //resort node tree.
             nodeTree.AO(false);
+            if (curSelectPart != null)
+            {
+                // The selected part's list shows the new layer as its current row, as after a delete.
+                layerList.Init(this.part, this.clothes, curSelectPart.LayerNames, curSelectPart.Layers.Select(layer => layer.GetComponent<Image>().sprite.texture).ToList());
+                layerList.SelectLayer(curSelectPart.LayerIndex);
+                deleteLayerBtn.interactable = curSelectPart.LayerIndex != -1;
+            }
         }
     }
 

@@ -171,9 +171,9 @@ public class UIManager : MonoBehaviour
             if (isSame)
                 UIPopBase<UITips>.Instance.Show(Language.GetTips("CurrentlySelectedRemoved"));
 
-            EventCenter.MenuTwoItemClick(Tag.UP.ToString(), CurrentStyle);
+            EventCenter.MenuTwoItemClick(tag.ToString(), CurrentStyle);
 
-            await EventCenter.GenerateModelAsync(Tag.UP.ToString(), CurrentStyle);
+            await EventCenter.GenerateModelAsync(tag.ToString(), CurrentStyle);
 
             return true;
         }
