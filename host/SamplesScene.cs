@@ -79,10 +79,24 @@ namespace Host
                     Debug.Log("VcNew looks at " + vc.GetVirtualCameraLookAtTarget(VC.New).name + ", follows " + vc.GetVirtualCameraFollowTarget(VC.New).name);
                 }));
 
-            // PngToGLB walks Assets/Art/Clothes at start.
+            // PngToGLB walks Assets/Art/Clothes at start. It loads each clothes model from Resources as
+            // <res>/<res> (<res>/<res>_B for spring-bone clothes): the designer's prefabs under those keys.
+            var resources = ClothesCatalog.Read(Application.dataPath);
+            DesignerPrefabs.Register(resources);
+            foreach (var resource in resources)
+            {
+                foreach (var name in new[] { resource.Name, resource.Name + "_B" })
+                {
+                    if (Prefabs.TryGet(name, out var prefab))
+                    {
+                        Prefabs.Register(resource.Name + "/" + name, prefab);
+                    }
+                }
+            }
             var tool = Go("PngToGLB", null).AddComponent<PngToGLB>();
             tool.mainCamera = Go("Main Camera", null).AddComponent<Camera>();
             tool.screenshotCamera = Go("ScreenshotCamera", null).AddComponent<Camera>();
+            tool.screenshotCamera.targetTexture = new RenderTexture(512, 512, 24);
             tool.root = Go("Models", null).transform;
         }
     }

@@ -22,6 +22,26 @@ public class MoreDesignerTests
 
     static bool Logged(string text) => Log.ToString().Contains(text);
 
+    /// <summary>Starts the samples scene on Assets linked two folders down in a temporary folder:
+    /// PngToGLB writes into Clothes/ two levels above Assets' parent. Returns that folder.</summary>
+    static string StartSamples()
+    {
+        var shipped = Application.dataPath;
+        var top = Path.Combine(Path.GetTempPath(), "designer-tests", Path.GetRandomFileName());
+        Application.dataPath = Path.Combine(top, "a", "b", "Assets");
+        Directory.CreateDirectory(Path.GetDirectoryName(Application.dataPath));
+        Directory.CreateSymbolicLink(Application.dataPath, shipped);
+        try
+        {
+            Start(SamplesScene.Build);
+        }
+        finally
+        {
+            Application.dataPath = shipped;
+        }
+        return Path.Combine(top, "Clothes");
+    }
+
     [Fact]
     public void Quit_InPreview_GoesThrough_ButARightClickDoesNothing()
     {
@@ -158,8 +178,16 @@ public class MoreDesignerTests
     [Fact]
     public void Samples_Viewer_Demo_FileOpen_PngToGLB()
     {
-        Start(SamplesScene.Build);
+        var clothes = StartSamples();
         Assert.True(Logged("name:3.2.0  type:UnityEngine.TextAsset") && Logged("Complete!"));
+        // PngToGLB: a GLB of the model with its config, the spring bones of a _B model, and a cover.
+        foreach (var (name, springBones) in new[] { ("CT_Hoodie_F_01", false), ("CT_SailorTop_F_01", true) })
+        {
+            var glb = Path.Combine(clothes, name, name + ".glb");
+            var json = File.ReadAllText(glb);
+            Assert.True(Logged("outpath:") && File.Exists(Path.ChangeExtension(glb, "png")));
+            Assert.Equal((name, "girl", true, springBones), (Utils.GetClothesName2(glb), Utils.GetSexFromConfigJson(glb), json.Contains(name + "_Body"), json.Contains("\"" + DIYSpringBoneInfosExtensionFactory.Extension_Name + "\"")));
+        }
         var viewer = Get<AssetBundleViewer>("Canvas/Viewer");
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -203,7 +231,7 @@ public class MoreDesignerTests
     [Fact]
     public void VirtualCamera_ShowsByName_StackShowsAndHidesTheTopOnly_AndTakesTargets()
     {
-        Start(SamplesScene.Build);
+        StartSamples();
         string Shown() => string.Concat(Children("VirtualCameras").Select(n => Active("VirtualCameras/" + n) ? n : ""));
         Run("click Canvas/Cameras/Side");
         Assert.Equal("VcSide", Shown());

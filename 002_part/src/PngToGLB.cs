@@ -68,9 +68,14 @@ public class PngToGLB : MonoBehaviour
             string s = firstDir[i];
             var pngS = Directory.GetFiles(s).ToList().FindAll(f => Path.GetExtension(f) == ".png").ToArray();
             List<UnityEngine.Object> texs = new List<UnityEngine.Object>();
+            foreach (var png in pngS)
+            {
+                // Each PNG as a texture named after its file, without the extension.
+                Texture2D tex = FileLoader.Instance.LoadTexture2D(png);
+                tex.name = Path.GetFileNameWithoutExtension(png);
+                texs.Add(tex);
+            }
 
-            // texs is created empty and never filled, so this inner loop runs zero times and only
-            // pngS is gathered.
             for (int j = 0; j < texs.Count; j++)
             {
                 var _name = texs[j].name;
@@ -96,7 +101,7 @@ public class PngToGLB : MonoBehaviour
                 go.transform.localPosition = Vector3.zero;
                 go.transform.localRotation = Quaternion.Euler(Vector3.zero);
                 go.transform.localScale = Vector3.one;
-                go.name = go.name.Replace("(clone)", "");
+                go.name = go.name.Replace("(Clone)", "");
 
                 ChangeLayer(go.transform, "3DModel");
 
