@@ -75,7 +75,8 @@ namespace Host
             var none = new DIYPartType[0];
             var links = new Dictionary<string, string>
             {
-                ["diy_editor"] = Bundle(EditorRoot(), DIYPartType.Editor, DIYAddType.None, none),
+                ["diy_editor"] = Bundle(EditorRoot("diy_editor", DIYSexType.Female), DIYPartType.Editor, DIYAddType.None, none),
+                ["diy_editor_m"] = Bundle(EditorRoot("diy_editor_m", DIYSexType.Male), DIYPartType.Editor, DIYAddType.None, none),
                 ["diy_body_f"] = Bundle(Body(), DIYPartType.Body, DIYAddType.None, none),
                 ["diy_head_01"] = Bundle(Head(), DIYPartType.Head, DIYAddType.None, none),
                 ["diy_hair_01"] = Bundle(SpringHair(), DIYPartType.Hair, DIYAddType.Dynamic, none),
@@ -236,15 +237,15 @@ namespace Host
         }
 
         /// <summary>
-        /// The editor root: its config (role, part configs with static bone pairs), one entity a
-        /// part type (ids, the skin colour, the height slider), presets and the collider groups.
+        /// The editor root: its config (role and sex, part configs with static bone pairs), one entity
+        /// a part type (ids, the skin colour, the height slider), presets and the collider groups.
         /// </summary>
-        static GameObject EditorRoot()
+        static GameObject EditorRoot(string id, DIYSexType sex)
         {
-            var go = new GameObject("diy_editor");
+            var go = new GameObject(id);
             var root = go.AddComponent<DIYEditorRoot>();
             var config = go.AddComponent<DIYEditorRootConfig>();
-            config.roleCfg = new DIYRoleCfg { type = "DIYGirl", sex = DIYSexType.Female, version = Version };
+            config.roleCfg = new DIYRoleCfg { type = sex == DIYSexType.Male ? "DIYBoy" : "DIYGirl", sex = sex, version = Version };
             config.partCfgs = new[]
             {
                 PartCfg(DIYPartType.Head), PartCfg(DIYPartType.Hair, "HairRoot", "Head"), PartCfg(DIYPartType.Top, "Skirt_Root", "Hips"),
@@ -591,7 +592,8 @@ namespace Host
             var animator = character.GetComponent<Animator>();
             Write(character.name + ": " + character.State + ", " + DIYManager.Instance.GetSexType(character) + ", height "
                 + character.GetHeight().ToString("0.00", CultureInfo.InvariantCulture) + ", layer " + character.gameObject.layer
-                + ", animator " + (animator != null && animator.runtimeAnimatorController != null ? animator.runtimeAnimatorController.name : "none"));
+                + ", animator " + (animator != null && animator.runtimeAnimatorController != null ? animator.runtimeAnimatorController.name : "none")
+                + string.Concat(source.CustomAnimatorList.Where(custom => animator != null && animator.GetBool(custom.Trigger)).Select(custom => ", trigger " + custom.Trigger)));
             var meshes = character.transform.Cast<Transform>().Where(t => t.name.EndsWith("_mesh")).Select(t => t.name);
             Write("meshes: " + string.Join(" ", meshes));
             var springs = character.transform.Find("SpringBones");

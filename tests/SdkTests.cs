@@ -105,6 +105,11 @@ public class SdkTests
         Assert.Single(Diy.Source.GetComponents<DIYCharacter>());
         Assert.Equal("0,diy_hair_02", DIYManager.Instance.GetBodyValue(DIYPartType.Hair, Diy.Source.Character));
         Assert.Single(Diy.Source.transform.Cast<Transform>(), t => t.name == "Root");
+
+        // The male editor: the source gives the character the male animator and its trigger.
+        Diy.Run("avatar " + Path.Combine(Path.GetDirectoryName(Diy.Example), "diy-avatar-m.json"));
+        var animator = Diy.Source.Character.GetComponent<Animator>();
+        Assert.Equal((DIYSexType.Male, "DIY_Male", true), (Diy.Source.Character.Sex, animator.runtimeAnimatorController.name, animator.GetBool("Wave")));
     }
 
     [Fact]
@@ -160,12 +165,18 @@ public class SdkTests
     {
         Diy.Start();
         Diy.Run("change diy_dress_01");
+        Diy.Run("body IrisDistanceTrans 0.25");
+        Diy.Run("colour SkinColor 102030FF 405060FF");
         var data = DIYManager.Instance.GetAvatarStringData();
         var copy = Diy.Create(data);
         Assert.Equal(Diy.Meshes(Diy.Source.Character), Diy.Meshes(copy));
         Assert.Equal(data, DIYManager.Instance.GetAvatarStringData(copy));
         Assert.Equal((DIYSexType.Female, 1.6f), (DIYManager.Instance.GetSexType(copy), copy.GetHeight()));
         Assert.Equal("0.5", DIYManager.Instance.GetBodyValue(DIYPartType.HeightTrans, copy));
+        // The data's look-at and colours hold on the head the manager put on (it is not put on again).
+        var look = copy.GetComponent<VRMLookAtBoneApplyer>();
+        Assert.Equal((11.5625f, 7.5f), (look.HorizontalOuter.CurveYRangeDegree, look.HorizontalInner.CurveYRangeDegree));
+        Assert.Equal(("102030FF", "102030FF"), (Colour("Body_mesh", "_Color"), Colour("Head_mesh", "_Color")));
     }
 
     [Fact]

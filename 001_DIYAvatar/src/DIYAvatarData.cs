@@ -111,8 +111,10 @@ namespace DIYAvatar
             {
                 return;
             }
-            // Body entries are read first, so an "ids" entry for the same part replaces them.
+            // Body and colour entries are read first, so an "ids" entry for the same part replaces
+            // them.
             SetupInfo(m_jsonNode["body"], ref partInfoDic);
+            SetupInfo(m_jsonNode["color"], ref partInfoDic);
             SetupInfo(m_jsonNode["ids"], ref partInfoDic);
         }
 

@@ -79,6 +79,20 @@ namespace DIYAvatar
                 callback?.Invoke(this, true);
                 return;
             }
+            // The manager puts the head on before the entities first apply: the entity takes that
+            // one (same id) rather than loading and putting it on again.
+            DIYAssetPrefab putOn = count == 1 ? GetStaticAsset(root, id) : null;
+            if (putOn != null)
+            {
+                putOn.Retain();
+                m_asset = putOn;
+                if (useDefault)
+                {
+                    SetData("");
+                }
+                callback?.Invoke(this, true);
+                return;
+            }
             DIYAssetBundleManager.Instance.LoadAssetData(id, (DIYAssetBase asset) =>
             {
                 if (this == null || count != m_applyCount)
@@ -93,6 +107,17 @@ namespace DIYAvatar
                 }
                 callback?.Invoke(this, prefab != null);
             });
+        }
+
+        /// <summary>
+        /// The root's asset of this part type with the id (the static assets are the manager's
+        /// editor, body and head), or null.
+        /// </summary>
+        private DIYAssetPrefab GetStaticAsset(DIYEditorRoot root, string id)
+        {
+            List<DIYAssetBase> assets = new List<DIYAssetBase>();
+            root.GetAllAssets(ref assets);
+            return assets.Find(asset => asset.AssetsData.ID == id && asset.AssetsData.Info.PartType == PartType) as DIYAssetPrefab;
         }
 
         private bool IsSuppressed(DIYEditorRoot root)

@@ -57,6 +57,9 @@ namespace UnityEngine
 
         public void SetTrigger(string name) => triggers.Add(name);
 
+        /// <summary>The stand-in's parameters are its triggers: true while one is set.</summary>
+        public bool GetBool(string name) => triggers.Contains(name);
+
         /// <summary>Advances the states' normalized time (a state is taken to last one second).</summary>
         public void Update(float deltaTime)
         {
