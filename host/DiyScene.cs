@@ -254,7 +254,7 @@ namespace Host
             root.EditorCfg = config;
             root.m_boneRootName = "Hips";
             root.m_boneFootName = "LeftFoot";
-            root.m_gap = -0.08f;
+            root.m_gap = 0.08f;
             var ease = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
             root.m_lookAtData = new DIYEditorRoot.VRMLookAtData
             {

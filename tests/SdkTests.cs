@@ -110,6 +110,17 @@ public class SdkTests
         Diy.Run("avatar " + Path.Combine(Path.GetDirectoryName(Diy.Example), "diy-avatar-m.json"));
         var animator = Diy.Source.Character.GetComponent<Animator>();
         Assert.Equal((DIYSexType.Male, "DIY_Male", true), (Diy.Source.Character.Sex, animator.runtimeAnimatorController.name, animator.GetBool("Wave")));
+
+        // A change of the data alone replaces the character, on the source or on an object of its own.
+        Diy.Source.AvatarStringData = Diy.Json();
+        Player.Wait();
+        Assert.Equal(Built, Diy.Meshes(Assert.Single(Diy.Source.GetComponents<DIYCharacter>())));
+        Diy.Source.AttachCurrentGameObject = false;
+        Diy.Source.AvatarStringData = Diy.Json("diy_hair_01", "diy_hair_02");
+        Player.Wait();
+        Diy.Source.AvatarStringData = Diy.Json();
+        Player.Wait();
+        Assert.Single(Diy.Source.GetComponentsInChildren<DIYCharacter>(true));
     }
 
     [Fact]
@@ -128,6 +139,8 @@ public class SdkTests
         var given = new GameObject("Given");
         Assert.Null(Diy.Create(Diy.Json("diy_editor", "diy_nope"), null, given));
         Assert.Null(given.GetComponent<DIYCharacter>());
+        Assert.Null(Diy.Create(Diy.Json("diy_shoes_01", "diy_nope"), null, given));
+        Assert.True(given.activeSelf);
         Assert.Contains("Unknown asset id 'diy_nope'", Diy.Log.ToString());
     }
 
@@ -150,6 +163,9 @@ public class SdkTests
         Assert.Equal((head, head), (hair.rootBone, hair.bones[0]));
 
         DIYManager.Instance.LoadAndProcessAsset("diy_bottom_02", character);
+        Player.Wait();
+        Assert.Equal("0,diy_bottom_02", Diy.Value(DIYPartType.Bottom));
+        DIYManager.Instance.LoadAndProcessAsset("diy_nope", character);
         Player.Wait();
         Assert.Equal("0,diy_bottom_02", Diy.Value(DIYPartType.Bottom));
         Diy.Run("clear Hair");
@@ -414,6 +430,12 @@ public class SdkTests
         Assert.InRange(Weights()[2], 1f, 50f);
         Player.Frames(30);
         Assert.Equal(new[] { 0f, 0f, 100f }, Weights());
+        // A second fade ends the first.
+        Diy.Current.SetEmoji("Angry", 1f, 0.5f);
+        Player.Frames(2);
+        Diy.Current.SetEmoji("Joy", 1f, 0.5f);
+        Player.Frames(40);
+        Assert.Equal(new[] { 0f, 100f, 0f }, Weights());
     }
 
     [Fact]

@@ -61,7 +61,7 @@ namespace DIYAvatar
         /// </summary>
         private string GetId(SimpleJSON.JSONNode jsonNode)
         {
-            string[] str = ((string)jsonNode).Split(',');
+            string[] str = ((string)jsonNode ?? "").Split(',');
             if (str.Length == 2)
             {
                 DIYResType resType = (DIYResType)int.Parse(str[0]);

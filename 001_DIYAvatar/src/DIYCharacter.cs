@@ -32,6 +32,7 @@ namespace DIYAvatar
 
         private bool m_bIsOptimized = false;
         private Coroutine m_optimizeCoroutine; //优化协程
+        private Coroutine m_emojiCoroutine; // the running expression fade
 
         private int m_layer;
 
@@ -437,6 +438,11 @@ namespace DIYAvatar
             var blendShapeProxy = gameObject.GetComponent<VRMBlendShapeProxy>();
             if (blendShapeProxy != null && blendShapeProxy.BlendShapeAvatar != null)
             {
+                // A new expression ends the previous fade, which would keep setting its blend shape.
+                if (m_emojiCoroutine != null)
+                {
+                    StopCoroutine(m_emojiCoroutine);
+                }
                 var clips = blendShapeProxy.BlendShapeAvatar.Clips;
                 for (int i = 0, l = clips.Count; i < l; i++)
                 {
@@ -445,7 +451,7 @@ namespace DIYAvatar
                     if (clip.BlendShapeName.Equals(key))
                     {
                         if (time == 0) blendShapeProxy.ImmediatelySetValue(bsKey, value);
-                        else StartCoroutine(PlayEmoji(blendShapeProxy, bsKey, value, time));
+                        else m_emojiCoroutine = StartCoroutine(PlayEmoji(blendShapeProxy, bsKey, value, time));
                     }
                     else
                     {

@@ -118,6 +118,11 @@ namespace DIYAvatar
             {
                 Debug.Log("====================End Generate===============");
                 Character = charater;
+                // A failed build gives no character.
+                if (Character == null)
+                {
+                    return;
+                }
 
                 var animator = Character.GetComponent<Animator>();
                 if (animator != null)
@@ -154,6 +159,8 @@ namespace DIYAvatar
                 }
             });
 
+            // The previous character goes before the new one is built.
+            DIYManager.Instance.DestroyCharacter(Character);
             // 生成DIYCharacter对象
             if (AttachCurrentGameObject)
             {

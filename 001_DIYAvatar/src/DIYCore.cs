@@ -529,7 +529,7 @@ namespace DIYAvatar
 		[ReadOnly] public int offsetY;
 		[ReadOnly] public int targetWidth;
 
-		public NativeArray<Color32> targetPixels;
+		[NativeDisableParallelForRestriction] public NativeArray<Color32> targetPixels;
 
         /// <summary>
         /// Index walks the overlay row-major, so index 130 with textureWidth 64 gives j=2, i=2. The

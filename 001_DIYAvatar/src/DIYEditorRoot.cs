@@ -880,8 +880,8 @@ namespace DIYAvatar
 					float ty = m_boneRootRef.parent.position.y;
 					float fy = m_boneFoot.position.y;
 					// For example, with the parent at 0, the foot at 0.1, a gap of 0.02 and the
-					// root at 1.0, the new height is 1.0 - 0.12 = 0.88.
-					float ly = (m_boneRootRef.position.y - (fy - ty + m_gap));
+					// root at 1.0, the new height is 1.0 - 0.08 = 0.92.
+					float ly = (m_boneRootRef.position.y - (fy - ty - m_gap));
 					m_boneRoot.position = new Vector3(m_boneRoot.position.x, ly, m_boneRoot.position.z);
 					m_boneRootRef.position = new Vector3(m_boneRootRef.position.x, ly, m_boneRootRef.position.z);
 				}

@@ -98,6 +98,11 @@ namespace DIYAvatar
             {
                 GenerateRemove(character);
                 GenerateRemoveNull();
+                // The caller's object was hidden while the parts loaded; it is shown again.
+                if (!newGO && characterObj != null)
+                {
+                    characterObj.SetActive(true);
+                }
                 if (callback != null)
                 {
                     callback(null);
@@ -132,8 +137,8 @@ namespace DIYAvatar
                     return;
                 }
 
-                // The object stays hidden while parts are attached and is only shown again after
-                // every part has loaded successfully.
+                // The object stays hidden while parts are attached and is shown again after every
+                // part has loaded successfully, or, when the caller gave it, after a failed stage.
                 characterObj.SetActive(false);
 
                 DIYAssetPrefab assetOb = asset as DIYAssetPrefab;
@@ -401,9 +406,11 @@ namespace DIYAvatar
             }
             DIYAssetBundleManager.Instance.LoadAssetData(resID, (DIYAssetBase asset) =>
             {
-                // Unlike the overload with a callback, there is no null check here, so a failed
-                // load throws inside the callback.
-                character.EditorRoot.EntityApply(asset.AssetsData.Info.PartType, resID);
+                // A failed load applies nothing.
+                if (asset != null)
+                {
+                    character.EditorRoot.EntityApply(asset.AssetsData.Info.PartType, resID);
+                }
             });
         }
 
@@ -577,7 +584,7 @@ namespace DIYAvatar
             {
                 // Bind poses are rebuilt from the bones' current world pose, so the meshes should
                 // be in their bind pose when this runs.
-                bindPoses.Add(bones[i].worldToLocalMatrix * skeleton.transform.worldToLocalMatrix);
+                bindPoses.Add(bones[i].worldToLocalMatrix * skeleton.transform.localToWorldMatrix);
             }
 
             var oldSrcRenderer = skeleton.GetComponent<SkinnedMeshRenderer>();
@@ -598,7 +605,6 @@ namespace DIYAvatar
             newSrcRenderer.sharedMesh.bindposes = bindPoses.ToArray();
             newSrcRenderer.sharedMesh.RecalculateBounds();
             newSrcRenderer.sharedMesh.RecalculateNormals();
-            newSrcRenderer.sharedMesh.Optimize();
             newSrcRenderer.materials = materials.ToArray();
 
             //关键顶点数据
@@ -645,6 +651,8 @@ namespace DIYAvatar
                     newSrcRenderer.sharedMesh.AddBlendShapeFrame(name, weight, allDelaVectices, allDelaNormals, allDelaTangents);
                 }
             }
+            // Optimize reorders the vertices, so it runs once the blend shapes are laid on them.
+            newSrcRenderer.sharedMesh.Optimize();
         }
 
         /// <summary>
@@ -697,8 +705,9 @@ namespace DIYAvatar
             var meshBounds = sourceMesh.bounds;
             var boneWeights = sourceMesh.boneWeights;
             var vertices = sourceMesh.vertices;
-            var normals = sourceMesh.normals;
-            var tangents = sourceMesh.tangents;
+            // A mesh without normals or tangents bakes them as zero.
+            var normals = sourceMesh.normals.Length > 0 ? sourceMesh.normals : new Vector3[vertexCount];
+            var tangents = sourceMesh.tangents.Length > 0 ? sourceMesh.tangents : new Vector4[vertexCount];
 
             var newVertices = new Vector3[vertexCount];
             var newNormals = new Vector3[vertexCount];

@@ -42,6 +42,12 @@ namespace Unity.Collections
     {
     }
 
+    // Lets a parallel-for job write outside its own index; the stand-in runs no safety checks.
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class NativeDisableParallelForRestrictionAttribute : Attribute
+    {
+    }
+
     public struct NativeArray<T> : IDisposable where T : struct
     {
         // Shared by every copy of this struct, as a native buffer is; null once disposed.
