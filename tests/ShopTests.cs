@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
 using System.Threading.Tasks;
 using Amazon.Runtime;
 using Amazon.S3;
@@ -63,6 +68,36 @@ public class ShopTests
     }
 
     [Fact]
+    public void Login_TakesAMissingUpdateTimesAsZeroAndKeepsTheAvatarsOnANullList()
+    {
+        Start();
+        var setting = (ConfigSetting)typeof(UserData).GetField("configSetting", BindingFlags.NonPublic | BindingFlags.Static).GetValue(UserData.Instance);
+        var (address, server, probe) = (setting.ServerAddress, new HttpListener(), new TcpListener(IPAddress.Loopback, 0));
+        probe.Start();
+        var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
+        probe.Stop();
+        server.Prefixes.Add(url + "/");
+        server.Start();
+        Task.Run(async () =>
+        {
+            for (var c = await server.GetContextAsync(); ; c = await server.GetContextAsync())
+                c.Response.Close(Encoding.UTF8.GetBytes(c.Request.Url.AbsolutePath.EndsWith("info") ? "{\"code\":0,\"data\":{\"name\":\"N\",\"head_img\":\"" + url + "/h\"}}" : "{\"code\":0,\"data\":null}"), false);
+        });
+        try
+        {
+            setting.ServerAddress = url;
+            UserData.Instance.avatars = new List<AvatarInfo> { new AvatarInfo { name = "kept" } };
+            Assert.True(Done(UserData.Instance.Login("any-key")));
+            Assert.Equal((0, "kept"), (UserData.Instance.lastUploadTimes, UserData.Instance.avatars.Single().name));
+        }
+        finally
+        {
+            (setting.ServerAddress, UserData.isLogin) = (address, false);
+            server.Close();
+        }
+    }
+
+    [Fact]
     public void Upload_LogsInChoosesGlbsThenSavesTheAvatarFilesAndCoverWhichListAndDownload()
     {
         Servers.Ensure();
@@ -105,18 +140,8 @@ public class ShopTests
 
         Run("click Canvas/DevTools/GetFiles");
         Assert.Equal(new[] { "shopF.glb girl", "shopM.glb boy" }, UserData.Instance.files.Select(f => f.file_name + " " + f.file_type).OrderBy(f => f));
-        var folder = Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "download")).FullName;
-        var current = Directory.GetCurrentDirectory();
-        try
-        {
-            Directory.SetCurrentDirectory(folder);
-            Run("click Canvas/DevTools/DownloadS3");
-        }
-        finally
-        {
-            Directory.SetCurrentDirectory(current);
-        }
-        Assert.Equal(File.ReadAllBytes(male), File.ReadAllBytes(Path.Combine(folder, @"C:\Users\sampleuser\Desktop\Write.glb")));
+        Run("click Canvas/DevTools/DownloadS3");
+        Assert.Equal(File.ReadAllBytes(male), File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "Write.glb")));
     }
 
     [Fact]

@@ -99,7 +99,7 @@ public class UserData
                 {
 
                     var data = (result as JContainer)["data"];
-                    if (data != null)
+                    if (data != null && data.Type != JTokenType.Null)
                     {
                         avatars = JsonConvert.DeserializeObject<List<AvatarInfo>>(data.ToString());
                     }
@@ -137,10 +137,10 @@ public class UserData
             var www = opt.webRequest;
             if (www.result == UnityWebRequest.Result.Success)
             {
-                SecretKey = securt_key;
                 var result = JsonConvert.DeserializeObject(www.downloadHandler.text);
                 if (int.Parse((result as JContainer)["code"].ToString()) == 0)
                 {
+                    SecretKey = securt_key;
                     isLogin = true;
                     var data = (result as JContainer)["data"];
                     userName = data["name"].ToString();
@@ -149,7 +149,7 @@ public class UserData
                     // lastUploadTimes ends up 0.
                     lastUploadTimes = 0;
 
-                    int.TryParse(data["update_times"].ToString(), out lastUploadTimes);
+                    int.TryParse(data["update_times"]?.ToString(), out lastUploadTimes);
 
 
                     LogSDK.Log.log(string.Format("update_times:{0}", lastUploadTimes));
@@ -271,7 +271,7 @@ public class UserData
         };
 
 
-        var request = new UnityWebRequest(configSetting.ServerAddress + GetFiles);
+        using var request = new UnityWebRequest(configSetting.ServerAddress + GetFiles);
         request.method = UnityWebRequest.kHttpVerbPOST;
         request.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(content)));
         request.SetRequestHeader(TOKEN_HEADER_KEY, SecretKey);
@@ -559,7 +559,7 @@ public class UserData
             // rejects the signature.
             var basicCredentials = new SessionAWSCredentials(s3Credentials.accessKey, s3Credentials.secret, s3Credentials.token);
 
-            var client = new AmazonS3Client(basicCredentials, Amazon.RegionEndpoint.USEast1);
+            using var client = new AmazonS3Client(basicCredentials, Amazon.RegionEndpoint.USEast1);
 
             InitiateMultipartUploadRequest initiateMultipartUploadRequest = new InitiateMultipartUploadRequest
             {
@@ -640,8 +640,8 @@ public class UserData
 
 
     /// <summary>
-    /// Reads back the object at targetFilePath, so it needs a successful CheckS3Credentials and
-    /// UploadFileToS3Async first.
+    /// Reads back the object at targetFilePath into Write.glb in the persistent folder, so it needs a
+    /// successful CheckS3Credentials and UploadFileToS3Async first.
     /// </summary>
     public async Task DownloadFileFromS3Async()
     {
@@ -650,7 +650,7 @@ public class UserData
 
             var basicCredentials = new SessionAWSCredentials(s3Credentials.accessKey, s3Credentials.secret, s3Credentials.token);
 
-            var client = new AmazonS3Client(basicCredentials, Amazon.RegionEndpoint.USEast1);
+            using var client = new AmazonS3Client(basicCredentials, Amazon.RegionEndpoint.USEast1);
             GetObjectRequest request = new GetObjectRequest
             {
                 BucketName = s3Credentials.bucket,
@@ -671,7 +671,7 @@ public class UserData
                 }
                 memoryStream.Position = 0;
 
-                File.WriteAllBytes(@"C:\Users\sampleuser\Desktop\Write.glb", memoryStream.ToArray());
+                File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "Write.glb"), memoryStream.ToArray());
             }
         }
         catch (AmazonS3Exception e)
