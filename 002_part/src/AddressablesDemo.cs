@@ -37,6 +37,7 @@ public class AddressablesDemo : MonoBehaviour
             Debug.Log("result.Count" + result.Count);
             var handle = LoadAssetAsync<TextAsset>("UCGConfig");
             string config = (await handle.Task).text;
+            Addressables.Release(handle);
             Debug.Log("config" + config);
             // The config is a comma-separated list of addresses, e.g. "a,b,c" enables the first
             // three objects and disables the rest.
@@ -64,6 +65,7 @@ public class AddressablesDemo : MonoBehaviour
         var handle = LoadAssetAsync<TextAsset>(configs[int.Parse(index)]);
         TextAsset config = await handle.Task;
         text.text = config.text;
+        Addressables.Release(handle);
     }
 
     private void Test()

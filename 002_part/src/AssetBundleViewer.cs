@@ -26,6 +26,7 @@ public class AssetBundleViewer : MonoBehaviour
            {
                Debug.Log($"name:{obj.name}  type:{obj.GetType()}");
            });
+            (op as AssetBundleCreateRequest).assetBundle.Unload(false);
         };
 
     }
@@ -44,6 +45,7 @@ public class AssetBundleViewer : MonoBehaviour
                     Debug.Log((obj as TextAsset).text);
                 }
             });
+            (op as AssetBundleCreateRequest).assetBundle.Unload(false);
         };
     }
     /// <summary>
@@ -85,6 +87,7 @@ public class AssetBundleViewer : MonoBehaviour
                         Debug.Log(ta.text);
                     }
                 }
+                DownloadHandlerAssetBundle.GetContent(uwr).Unload(false);
             }
         }
     }
@@ -92,10 +95,10 @@ public class AssetBundleViewer : MonoBehaviour
     public bool CheckCache(string _name, Type t)
     {
         bool cache = true;
-        // Reading Result here blocks until the location lookup finishes.
-        var locations = Addressables.LoadResourceLocationsAsync(_name, t).Result as List<IResourceLocation>;
-        // Each location overwrites the flag, so the returned value reflects only the last location
-        // checked, and true when none are found.
+        // WaitForCompletion blocks until the location lookup finishes.
+        var handle = Addressables.LoadResourceLocationsAsync(_name, t);
+        var locations = handle.WaitForCompletion() as List<IResourceLocation>;
+        // Cached only when every location's bundle is cached; no location counts as not cached.
         locations.ForEach(h =>
         {
            var op = h.Dependencies.ToList().Find(r => r.ResourceType == typeof(IAssetBundleResource)).Data
@@ -103,10 +106,11 @@ public class AssetBundleViewer : MonoBehaviour
             // The cache is keyed by bundle name plus the hash from its request options, so a
             // changed hash counts as not cached.
             var cachedBundle = new CachedAssetBundle(op.BundleName, Hash128.Parse(op.Hash));
-            cache = Caching.IsVersionCached(cachedBundle);
+            cache &= Caching.IsVersionCached(cachedBundle);
             Debug.Log("cache: " + cache);
         });
-        return cache;
+        Addressables.Release(handle);
+        return cache && locations.Count > 0;
     }
 
 

@@ -44,7 +44,7 @@ public class ChooseClothesItem : MonoBehaviour
         this.clothesInfo = clothesInfo;
 
         Texture2D texture = null;
-        bool result = LoaderManager.Instance.LoadTexture2DFromAbsolutePath(glbPath.Replace(".glb",".png"), out texture);
+        bool result = LoaderManager.Instance.LoadTexture2DFromAbsolutePath(Path.ChangeExtension(glbPath, ".png"), out texture);
         noCoverTip.SetActive(!result);
         if (result)
         {

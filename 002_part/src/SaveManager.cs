@@ -42,6 +42,7 @@ public class SaveManager
             tex2.ReadPixels(new Rect(0, 0, rendertexture.width, rendertexture.height), 0, 0);
             tex2.Apply();
             byte[] bytes = tex2.EncodeToPNG();
+            UnityEngine.Object.Destroy(tex2);
             File.WriteAllBytes(Path.Combine(path), bytes);
             return true;
         }
@@ -111,9 +112,10 @@ public class SaveManager
             tex2.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
             tex2.Apply();
             byte[] bytes = tex2.EncodeToPNG();
-            // The cover is written next to the model file, named by swapping .glb for .png, e.g.
-            // out/a.glb becomes out/a.png.
-            File.WriteAllBytes(_path.Replace(".glb", ".png"), bytes);
+            UnityEngine.Object.Destroy(tex2);
+            // The cover is written next to the model file, named by swapping its extension for .png,
+            // e.g. out/a.glb becomes out/a.png.
+            File.WriteAllBytes(Path.ChangeExtension(_path, ".png"), bytes);
             return true;
 
         }
@@ -144,11 +146,11 @@ public class SaveManager
                 var modelName = Path.GetFileName(path);
                 var dire = UnityGLTF.URIHelper.GetDirectoryName(path);
 
-                // The spring bone info is looked up under the model name as an Addressables key,
-                // and this handle is not released.
+                // The spring bone info is looked up under the model name as an Addressables key.
                 var handleTxt = Addressables.LoadAssetAsync<TextAsset>(clothes);
                 await handleTxt.Task;
                 string springBoneInfoJsonAsString = handleTxt.Result.text;
+                Addressables.Release(handleTxt);
 
                 ModelExporter exporter = new ModelExporter(Common.Instance.WholeModel.transform, springBoneInfoJsonAsString);
 
@@ -182,6 +184,7 @@ public class SaveManager
             tex2.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0);
             tex2.Apply();
             byte[] bytes = tex2.EncodeToPNG();
+            UnityEngine.Object.Destroy(tex2);
             if (!Directory.Exists(directory))
             {
                 Directory.CreateDirectory(directory);

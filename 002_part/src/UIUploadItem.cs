@@ -60,7 +60,7 @@ public class UIUploadItem : MonoBehaviour
         glbName.StringEllipsis(Path.GetFileNameWithoutExtension(glbPath), "...");
         // The cover picture is expected to sit next to the model, with the same name and a .png
         // extension.
-        string imagePath = glbPath.Replace(".glb", ".png");
+        string imagePath = Path.ChangeExtension(glbPath, ".png");
         // HasCover only records whether that png exists; the texture load below can still fail and
         // leave the previous texture in place.
         hasCover = File.Exists(imagePath);

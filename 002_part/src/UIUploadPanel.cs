@@ -132,7 +132,7 @@ public class UIUploadPanel : UIPopBase<UIUploadPanel>
             if (!items.Any(g => g.ClothesInfo != null))
             {
                 Texture2D tex;
-                var sucess = LoaderManager.Instance.LoadTexture2DFromAbsolutePath(glbPath.Replace(".glb", ".png"), out tex);
+                var sucess = LoaderManager.Instance.LoadTexture2DFromAbsolutePath(Path.ChangeExtension(glbPath, ".png"), out tex);
                 if (sucess)
                 {
                     cover.texture = tex;
@@ -278,6 +278,7 @@ public class UIUploadPanel : UIPopBase<UIUploadPanel>
                             t2D.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
                             t2D.Apply();
                             var Pictures = t2D.EncodeToPNG();
+                            Destroy(t2D);
                             var pResult = await UserData.Instance.UploadAvatarCover(Pictures, avatarName.text, gResult.avatarId);
                             // Success requires both the resource save and the cover upload.
                             commonResult.success &= pResult.success;
@@ -305,6 +306,7 @@ public class UIUploadPanel : UIPopBase<UIUploadPanel>
             catch (Exception e)
             {
                 Log.warning($"found error when upload file! error:{e.Message}", useCache: Common.Instance.extMsg);
+                commonResult.success = false;
             }
             // Yields once before the log calls and closing the progress panel.
             await Task.Yield();

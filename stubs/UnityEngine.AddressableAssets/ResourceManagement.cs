@@ -163,6 +163,16 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public Task<TObject> Task => Op.Task;
         public DownloadStatus GetDownloadStatus() => Op.GetDownloadStatus();
 
+        /// <summary>Runs the player loop until the operation is done; its result.</summary>
+        public TObject WaitForCompletion()
+        {
+            while (!IsDone)
+            {
+                Player.Frame();
+            }
+            return Result;
+        }
+
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
             add
