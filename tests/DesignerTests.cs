@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 using static Designer;
 
@@ -19,6 +23,30 @@ public class DesignerTests
         Assert.Equal(new[] { "CT_Hoodie_F_02_A" }, Children("Models/Root/Part"));
         Assert.Contains("AnalysePoint=Launch", Log.ToString());
         Assert.Contains("DownLoad CT_Hoodie_F_02's Dependence Completed", Log.ToString());
+        // A fresh start leaves no handler of the old menus behind.
+        int handlers = EventCenter.MenuTwoItemClick.GetInvocationList().Length;
+        Start();
+        Assert.Equal(handlers, EventCenter.MenuTwoItemClick.GetInvocationList().Length);
+    }
+
+    [Fact]
+    public void Generate_AStyleClickDuringADownload_AnUnknownKey_ANullStyle()
+    {
+        Start();
+        Get<Button>("Canvas/MenuTwo/Grid/#1").onClick.Invoke();
+        Player.Frame();
+        Get<Button>("Canvas/MenuTwo/Grid/#0").onClick.Invoke();
+        Player.Wait();
+        Assert.Equal(new[] { "CT_Hoodie_F_02" }, Children("Models/Root/Preview"));
+        var unknown = new Style { Versions = new List<ClothesInfo> { new ClothesInfo { ID = 99, ResourcePath = "NoSuchKey" } } };
+        var task = EventCenter.GenerateModelWithXmlAsync("UP", "NoSuchKey", unknown);
+        Player.Track(task);
+        Player.Wait();
+        Assert.False(task.Result);
+        Scene.Unload();
+        Assert.Null(EventCenter.GenerateModelWithXmlAsync);
+        new GameObject("Generater").AddComponent<ModelGenerater>();
+        Assert.False(EventCenter.GenerateModelWithSexAsync("UP", "", null).Result);
     }
 
     [Fact]

@@ -53,6 +53,7 @@ public class EditModeTests
         Get<EnableButtonAfter>("Canvas/MenuTwo/Edit").duration = 0;
         Run("click Canvas/MenuTwo/Edit");
         Assert.Equal(("V3", ActionType.Preview), (Text("Canvas/MenuVersion/List/#2/Label"), Common.ACTIONTYPE));
+        Assert.True(Active("Canvas/MenuVersion/List/#2/RedPoint") && !Active("Canvas/MenuVersion/List/#1/RedPoint"));
         Run("click Canvas/MenuTwo/Edit");
         Assert.Equal(ActionType.Edit, Common.ACTIONTYPE);
         Assert.Equal(new[] { "Body", "SleeveL", "SleeveR" }, Children(UV + "/Parts").Skip(2).Select(n => n.Substring(20)));

@@ -82,6 +82,11 @@ public class FilesTests
 
         PartOf("Body").Color = Color.red;
         Run("click Canvas/EditMenu/Back");
+        // A save that fails (a folder holds the file's name) keeps edit mode and the prompt.
+        Directory.CreateDirectory(Archive("taken"));
+        Run("type Canvas/SaveXMLPanel/Root/Name taken");
+        Run("click Canvas/SaveXMLPanel/Root/Yes");
+        Assert.True(Common.ACTIONTYPE == ActionType.Edit && Active("Canvas/SaveXMLPanel/Root"));
         Run("type Canvas/SaveXMLPanel/Root/Name mine");
         Run("click Canvas/SaveXMLPanel/Root/Yes");
         Assert.Equal(Language.GetTips("SameNameResource"), Text("Canvas/PopPanel/Root/Title"));

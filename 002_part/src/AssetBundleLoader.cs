@@ -11,9 +11,9 @@ public class AssetBundleLoader : MonoBehaviour
     static AssetBundleLoader instance;
     static AssetBundleLoader()
     {
-        // Made once, on first use of the type, with new rather than AddComponent, so it has no
-        // GameObject.
-        instance = new AssetBundleLoader();
+        // Made once, on first use of the type, on a GameObject of its own that scene loads keep.
+        instance = new GameObject("AssetBundleLoader").AddComponent<AssetBundleLoader>();
+        DontDestroyOnLoad(instance.gameObject);
     }
 
     public static AssetBundleLoader Instance

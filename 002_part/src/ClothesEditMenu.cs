@@ -676,6 +676,7 @@ public class ClothesEditMenu : MonoBehaviour
         {
             tweenColor.Pause();
             partImage.color = oriColor;
+            tweenColor.Kill();
         }
         Transform tempPart = uiEditorRoot.Find(string.Format("part_{0}", partName));
         Part part = tempPart.GetComponent<Part>();

@@ -19,6 +19,7 @@ public class ClothesMenuTwo : MonoBehaviour
     public List<MenuTwoItem> itemCache = new List<MenuTwoItem>();
 
     private Action<string, ClothesStyle> clothesSelect;
+    private Action<string, ClothesStyle> onItemClick;
 
     /// <summary>
     /// The edit button stays hidden until the first style is clicked.
@@ -26,7 +27,7 @@ public class ClothesMenuTwo : MonoBehaviour
     private void Awake()
     {
         editBtn.gameObject.SetActive(false);
-        EventCenter.MenuTwoItemClick += (part, clothesStyle) =>
+        EventCenter.MenuTwoItemClick += onItemClick = (part, clothesStyle) =>
         {
             clothesSelect?.Invoke(part, clothesStyle);
             // Only the item holding the clicked style is marked as selected.
@@ -36,6 +37,11 @@ public class ClothesMenuTwo : MonoBehaviour
         // The template counts as the first cached item, so it is reused as slot 0 instead of being
         // hidden.
         itemCache.Add(itemTemplate.GetComponent<MenuTwoItem>());
+    }
+
+    private void OnDestroy()
+    {
+        EventCenter.MenuTwoItemClick -= onItemClick;
     }
 
     /// <summary>

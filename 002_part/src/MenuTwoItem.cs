@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.UI;
 
 /// <summary>
@@ -17,6 +18,7 @@ public class MenuTwoItem : MonoBehaviour
     private Action<string, ClothesStyle> styleSelect;
     private string part;
     private ClothesStyle clothesStyle;
+    private AsyncOperationHandle<Sprite> iconHandle;
 
     public string Part => part;
     public ClothesStyle Style => clothesStyle;
@@ -38,9 +40,13 @@ public class MenuTwoItem : MonoBehaviour
 
         if (clothesStyle != null)
         {
-            // The icon is loaded with the default version's Icon key; the handle is never released
-            // here.
-            icon.sprite = await Addressables.LoadAssetAsync<Sprite>(clothesStyle.Default.Icon).Task;
+            // The icon is loaded with the default version's Icon key; the one it replaces is
+            // released once it shows.
+            AsyncOperationHandle<Sprite> handle = Addressables.LoadAssetAsync<Sprite>(clothesStyle.Default.Icon);
+            icon.sprite = await handle.Task;
+            if (iconHandle.IsValid())
+                Addressables.Release(iconHandle);
+            iconHandle = handle;
             clothesName.text = clothesStyle.StyleName;
         }
     }

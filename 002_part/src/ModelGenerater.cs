@@ -34,6 +34,7 @@ public class ModelGenerater : MonoBehaviour
 	private TaskCompletionSource<bool> completionSource = new TaskCompletionSource<bool>();
 	private Tweener t;
 	private Style style;
+	private List<AsyncOperationHandle> loadHandles = new List<AsyncOperationHandle>();
 
 	public Texture OriTexture => oriTexture;
 
@@ -74,8 +75,8 @@ public class ModelGenerater : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		// GenerateModelWithXmlAsync is not cleared here, unlike the other three handlers.
 		EventCenter.GenerateModelWithSexAsync = null;
+		EventCenter.GenerateModelWithXmlAsync = null;
 		EventCenter.GenerateModelWithVersionAsync = null;
 		EventCenter.GenerateModelAsync = null;
 	}
@@ -98,9 +99,7 @@ public class ModelGenerater : MonoBehaviour
 
 	private async Task<bool> OnSexMenuClick(string part, string clothes, Style style)
 	{
-		// && binds tighter than ||, so a null style still reaches style.CurrentSelectVersion and
-		// throws before the null test.
-		if (this.style == style && versionId == style.CurrentSelectVersion.ID || style == null) return false;
+		if (style == null || this.style == style && versionId == style.CurrentSelectVersion.ID) return false;
 		source.Cancel();
 		ClearOldModel();
 		await Task.Yield();
@@ -132,7 +131,7 @@ public class ModelGenerater : MonoBehaviour
 	{
 		Style style = clothesStyle.Default;
 
-		if (this.style == style && versionId == style.CurrentSelectVersion.ID || style == null) return false;
+		if (style == null || this.style == style && versionId == style.CurrentSelectVersion.ID) return false;
 		source.Cancel();
 		ClearOldModel();
 		await Task.Yield();
@@ -149,17 +148,18 @@ public class ModelGenerater : MonoBehaviour
 	private async Task<bool> DownLoadAndCreateModel(string respurceName)
 	{
 		bool downLoadAndCreateIsOk = true;
+		// A fresh source per request, made before its download; Cancel on it by the next request
+		// skips the Load, or stops a pending Load at the next ThrowIfCancellationRequested.
+		source = new CancellationTokenSource();
+		CancellationToken token = source.Token;
 		if (!Utils.DependenceAssetBundleIsDownLoad(respurceName))
 		{
 			downLoadAndCreateIsOk = await DownLoadDepences(respurceName);
 		}
 
-		if (downLoadAndCreateIsOk)
+		if (downLoadAndCreateIsOk && !token.IsCancellationRequested)
 		{
-			// A fresh source per load; Cancel on the old one stops its pending Load at the next
-			// ThrowIfCancellationRequested.
-			source = new CancellationTokenSource();
-			bool isOk = await Load((part, clothes, source.Token));
+			bool isOk = await Load((part, clothes, token));
 
 			// In edit mode the new renderers get the render texture straight after loading.
 			if (Common.ACTIONTYPE == ActionType.Edit)
@@ -196,6 +196,7 @@ public class ModelGenerater : MonoBehaviour
 			}
 
 			isOk = downLoadHandle.Status == AsyncOperationStatus.Succeeded ? true : false;
+			Addressables.Release(downLoadHandle);
 
 			if (isOk)
 			{
@@ -219,6 +220,9 @@ public class ModelGenerater : MonoBehaviour
 	private void ClearOldModel()
 	{
 		modelRenders.Clear();
+		// The loaded assets of the models being replaced are done with.
+		loadHandles.ForEach(Addressables.Release);
+		loadHandles.Clear();
 		// Children are removed from the last index down; Destroy is deferred, so childCount still
 		// counts them until the frame ends.
 		int childCount = previewRoot.childCount;
@@ -247,10 +251,12 @@ public class ModelGenerater : MonoBehaviour
 			clothes = _obj.Item2;
 			part = _obj.Item1;
 
-			// An unknown resource key skips all loading yet still returns true.
+			// An unknown resource key skips all loading and returns false.
 			if (Utils.AddressablesHasKey(style.CurrentSelectVersion.ResourceName))
 			{
-				GameObject previewModel = Instantiate(await Addressables.LoadAssetAsync<GameObject>(style.CurrentSelectVersion.ResourceName).Task, previewRoot);
+				AsyncOperationHandle<GameObject> previewHandle = Addressables.LoadAssetAsync<GameObject>(style.CurrentSelectVersion.ResourceName);
+				loadHandles.Add(previewHandle);
+				GameObject previewModel = Instantiate(await previewHandle.Task, previewRoot);
 				previewModel.name = previewModel.name.Replace("(Clone)", "");
 				previewModel.transform.localScale = Vector3.one;
 				previewModel.transform.localRotation = Quaternion.Euler(Vector3.zero);
@@ -270,13 +276,17 @@ public class ModelGenerater : MonoBehaviour
 				// below.
 				Common.Instance.WholeModel = previewModel;
 
-				oriTexture = await Addressables.LoadAssetAsync<Texture>(style.CurrentSelectVersion.ResourceName).Task;
+				AsyncOperationHandle<Texture> textureHandle = Addressables.LoadAssetAsync<Texture>(style.CurrentSelectVersion.ResourceName);
+				loadHandles.Add(textureHandle);
+				oriTexture = await textureHandle.Task;
 
 				// Cancellation is checked only between awaits, so a preview model already made
 				// stays until the next ClearOldModel.
 				_obj.Item3.ThrowIfCancellationRequested();
 
-				GameObject modelAPrefab = await Addressables.LoadAssetAsync<GameObject>(style.CurrentSelectVersion.ResourceName + "_A").Task;
+				AsyncOperationHandle<GameObject> modelAHandle = Addressables.LoadAssetAsync<GameObject>(style.CurrentSelectVersion.ResourceName + "_A");
+				loadHandles.Add(modelAHandle);
+				GameObject modelAPrefab = await modelAHandle.Task;
 				_obj.Item3.ThrowIfCancellationRequested();
 				GameObject modelA = Instantiate(modelAPrefab, partRoot);
 				modelA.name = modelA.name.Replace("(Clone)", "");
@@ -290,7 +300,9 @@ public class ModelGenerater : MonoBehaviour
 				// ForExport layer.
 				if (style.CurrentSelectVersion.Springbone)
 				{
-					GameObject modelBPrefab = await Addressables.LoadAssetAsync<GameObject>(style.CurrentSelectVersion.ResourceName + "_B").Task;
+					AsyncOperationHandle<GameObject> modelBHandle = Addressables.LoadAssetAsync<GameObject>(style.CurrentSelectVersion.ResourceName + "_B");
+					loadHandles.Add(modelBHandle);
+					GameObject modelBPrefab = await modelBHandle.Task;
 					_obj.Item3.ThrowIfCancellationRequested();
 					GameObject modelB = Instantiate(modelBPrefab, exportRoot);
 					modelB.name = modelB.name.Replace("(Clone)", "");
@@ -309,9 +321,9 @@ public class ModelGenerater : MonoBehaviour
 
 					Common.Instance.WholeModel = modelB; 
 				}	
-			}
 
-			isSuccessed = true;
+				isSuccessed = true;
+			}
 		}
 		catch (Exception e)
 		{

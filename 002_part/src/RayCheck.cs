@@ -48,5 +48,11 @@ public class RayCheck : MonoBehaviour
                 downTime = 0;
             }
         }
+        else if (lastCover != null)
+        {
+            // Off every model, or a popup opened: the highlight stops.
+            uiMain.editMenu.StopTweenCoverPartImageColor(lastCover.name);
+            lastCover = null;
+        }
     }
 }

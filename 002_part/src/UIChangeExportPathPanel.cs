@@ -28,8 +28,8 @@ public class UIChangeExportPathPanel : UIPopBase<UIChangeExportPathPanel>
         {
             if (!regex.IsMatch(paths[0]))
             {
-                // The dialog runs this callback and closes itself once the callback reaches its
-                // first await, so the move continues after the dialog is gone.
+                // The dialog closes itself before it runs this callback, so the move goes on
+                // after the dialog is gone.
                 UIPopPanel.Instance.Show(async (b) =>
                 {
                     if (b)

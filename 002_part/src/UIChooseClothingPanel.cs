@@ -61,6 +61,7 @@ public class UIChooseClothingPanel : UIPopBase<UIChooseClothingPanel>
 
                 var clothesInfo = Utils.GetClothesInfoByResourceName(resourceName);
                 await Task.Yield();
+                token.ThrowIfCancellationRequested();
                 if (clothesInfo != null)
                 {
                     // Add throws on a repeated path, and the catch below would end the refresh.
@@ -135,8 +136,10 @@ public class UIChooseClothingPanel : UIPopBase<UIChooseClothingPanel>
         }
         finally
         {
-            // Runs on success, failure and cancellation, so the loading panel always closes.
-            UIPopBase<UIUploadRatePanel>.Instance.Close();
+            // Runs on success, failure and cancellation; a refresh that a newer Show replaced
+            // leaves the loading panel to the newer one.
+            if (token == cancel.Token)
+                UIPopBase<UIUploadRatePanel>.Instance.Close();
         }
     }
 

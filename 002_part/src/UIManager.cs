@@ -299,7 +299,9 @@ public class UIManager : MonoBehaviour
         };
         Action<string> SaveAction = (xmlName) =>
         {
-            editMenu.SaveToXML(xmlName);
+            // If saving fails, the dialog stays up and the menu choice waits.
+            if (!editMenu.SaveToXML(xmlName))
+                return;
             MenuAction();
             UIPopBase<UISaveXMLPanel>.Instance.Close();
         };
@@ -544,7 +546,9 @@ public class UIManager : MonoBehaviour
     {
         Action<string> SaveAction = async (xmlName) =>
         {
-            editMenu.SaveToXML(xmlName);
+            // If saving fails, edit mode and the dialog stay up.
+            if (!editMenu.SaveToXML(xmlName))
+                return;
             await EnterPreview();
             UIPopBase<UISaveXMLPanel>.Instance.Close();
         };

@@ -26,16 +26,15 @@ public class UIPopPanel : UIPopBase<UIPopPanel>
     }
 
     /// <summary>
-    /// The callback runs before Close, so a callback that reopens this panel is closed again right
-    /// after.
+    /// The panel closes before the callback runs, so a callback can reopen it.
     /// </summary>
     public void OnComfirm()
     {
+        Close();
         if (cb != null)
         {
             cb(true);
         }
-        Close();
     }
 
     public void OnCancel()
@@ -49,11 +48,11 @@ public class UIPopPanel : UIPopBase<UIPopPanel>
 
     public void OnNo()
     {
+        Close();
         if (cb != null)
         {
             cb(false);
         }
-        Close();
     }
 
     public override void Close()

@@ -56,9 +56,9 @@ public class VersionMenuItem : MonoBehaviour
     {
         label.text = style.VersionNames[index];
         clothesInfo = style.Versions[index];
-        // The last version always counts as downloaded.
-        isDownLoad = Utils.DependenceAssetBundleIsDownLoad(style.Versions[index].ResourceName) || isLast;
-        redPoint.SetActive(!isDownLoad);
+        isDownLoad = Utils.DependenceAssetBundleIsDownLoad(style.Versions[index].ResourceName);
+        // The selected version is loaded right after the menu shows it, so it gets no red point.
+        redPoint.SetActive(!isDownLoad && index != style.CurrentSelectVersionIndex);
         // The last item gets the round background sprites.
         imageBg.sprite = isLast ? roundBg : bg;
         imageBgSelect.sprite = isLast ? roundBgSelect : bgSelect;

@@ -188,6 +188,10 @@ namespace UnityEngine.AddressableAssets
         public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
         {
         }
+
+        public static void Release(AsyncOperationHandle handle)
+        {
+        }
     }
 }
 

@@ -162,6 +162,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public TObject Result => Op.Result;
         public Task<TObject> Task => Op.Task;
         public DownloadStatus GetDownloadStatus() => Op.GetDownloadStatus();
+        public bool IsValid() => operation != null;
+
+        public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => new AsyncOperationHandle(handle.operation);
 
         public event Action<AsyncOperationHandle<TObject>> Completed
         {

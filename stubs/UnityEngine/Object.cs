@@ -65,6 +65,11 @@ namespace UnityEngine
         }
 
         public static Object Instantiate(Object original) => Instantiate<Object>(original);
+
+        // Scene.Unload stands for a fresh start here and ends every object: nothing to mark.
+        public static void DontDestroyOnLoad(Object target)
+        {
+        }
     }
 
     [Flags]
