@@ -346,6 +346,19 @@ public class EditModeTests
     }
 
     [Fact]
+    public void FindCenter1_TakesTheWidestOpaqueSample_InPixelsFromTheCentre_OfAWideTexture()
+    {
+        var texture = new Texture2D(16, 8);
+        texture.SetPixel(0, 0, Color.white);
+        for (int x = 8; x <= 12; x++) for (int y = 2; y <= 6; y++) texture.SetPixel(x, y, Color.white);
+        var find = Ui("Mask", null, 0f, 0f, 16f, 8f).AddComponent<FindCenter>();
+        find.gameObject.AddComponent<RawImage>().texture = texture;
+        (find.flag, find.step) = (Ui("Flag", null, 0f, 0f, 1f, 1f).transform, 8);
+        Assert.Equal(new Vector2(2f, 0f), find.CenterPosition1());
+        Assert.Equal(new Vector2(2f, 0f), ((RectTransform)find.flag).anchoredPosition);
+    }
+
+    [Fact]
     public void Follow_CopiesOnlyTheAspectsOfItsFlags()
     {
         var target = Ui("Target", null, 30f, 40f, 50f, 60f);

@@ -57,17 +57,21 @@ public class FindCenter : MonoBehaviour
 
         List<List<Color>> pixline = new List<List<Color>>();
         List<Color> temp = new List<Color>();
-        for (int i = 0; i < tex.height; i++)
+        for (int i = 0; i < tex.width; i++)
         {
             temp.Add(Color.white);
         }
-        // Each row array is height long with the first width entries copied; width greater than
-        // height makes Array.Copy throw.
+        // Each row array is width long, filled with the row's pixels.
         for (int i = 0; i < tex.height; i++)
         {
             var _temp = temp.ToArray();
             System.Array.Copy(sourceColors, i * tex.width, _temp, 0, tex.width);
             pixline.Add(_temp.ToList());
+        }
+        // The grid is square in pixels, so a texture wider than tall gets transparent rows above it.
+        for (int i = tex.height; i < tex.width; i++)
+        {
+            pixline.Add(new List<Color>(new Color[tex.width]));
         }
 
         // Integer division: width 1024 with step 256 gives 4. A width under step gives 0, so every
@@ -118,7 +122,7 @@ public class FindCenter : MonoBehaviour
             {
                 int loop = 1;
                 // Grows a square ring around each opaque sample until one of the eight ring points
-                // is transparent.
+                // is transparent or the ring leaves the grid.
                 if (sampleCenterPoint[j][i].z > 0)
                 {
                     while (true)
@@ -132,7 +136,8 @@ public class FindCenter : MonoBehaviour
                         Vector3 v7 = sampleCenterPoint[j][i] + (1 * loop) * new Vector3(-1, -1, 0);
                         Vector3 v8 = sampleCenterPoint[j][i] + (1 * loop) * new Vector3(1, -1, 0);
 
-                        if (pixline[((int)v1.y) * perStepLength][((int)v1.x) * perStepLength].a *
+                        if (i < loop || j < loop || i + loop >= step || j + loop >= step ||
+                            pixline[((int)v1.y) * perStepLength][((int)v1.x) * perStepLength].a *
                             pixline[((int)v2.y) * perStepLength][((int)v2.x) * perStepLength].a *
                             pixline[((int)v3.y) * perStepLength][((int)v3.x) * perStepLength].a *
                             pixline[((int)v4.y) * perStepLength][((int)v4.x) * perStepLength].a *
@@ -166,7 +171,7 @@ public class FindCenter : MonoBehaviour
         });
 
         // The flag is placed in pixels by scaling the sample position by perStepLength.
-        flag.GetComponent<RectTransform>().anchoredPosition = new Vector2(max.x * perStepLength -  tex.width / 2, max.y * perStepLength -  tex.width / 2);
-        return new Vector2(max.x - tex.width / 2, max.y - tex.width / 2);
+        flag.GetComponent<RectTransform>().anchoredPosition = new Vector2(max.x * perStepLength -  tex.width / 2, max.y * perStepLength -  tex.height / 2);
+        return new Vector2(max.x * perStepLength - tex.width / 2, max.y * perStepLength - tex.height / 2);
     }
 }
