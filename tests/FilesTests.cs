@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -238,7 +239,9 @@ public class FilesTests
         Run("click Canvas/SaveXMLPanel/Root/No");
         Run("click Canvas/MenuTwo/Edit");
         Assert.Empty(PartOf("Body").Layers);
-        Done(NodeTree.Apply(saved));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { Done(NodeTree.Apply(saved)); } finally { CultureInfo.CurrentCulture = culture; }
         var again = new XDocument();
         NodeTree.GenerateXml(again);
         Assert.Equal(saved.ToString(), again.ToString());
@@ -251,6 +254,8 @@ public class FilesTests
         EnterEdit();
         AddLayers("Body", "A", "B");
         AddLayers("SleeveL", "C");
+        var two = new XDocument();
+        NodeTree.GenerateXml(two);
         Func<string, string, string> old = (part, image) => $"<part_{Hoodie}_{part}><Color><r>1</r><g>0.5</g><b>0.5</b><a>1</a></Color><Image>{image}</Image>" +
             "<anchoredPosition3D><x>10</x><y>20</y><z>0</z></anchoredPosition3D><sizeDelta><x>64</x><y>32</y></sizeDelta>" +
             $"<rotation><x>0</x><y>0</y><z>30</z></rotation><localScale><x>2</x><y>2</y><z>1</z></localScale></part_{Hoodie}_{part}>";
@@ -263,6 +268,20 @@ public class FilesTests
         Assert.Equal(("UP/old.png", new Vector2(10f, 20f), new Vector2(64f, 32f), new Vector3(2f, 2f, 1f)), (layer.TexPath, layer.AnchoredPosition, layer.SizeDelta, layer.Scale));
         Assert.Equal(30f, layer.EulerAngle.z, 3);
         Assert.False(body.Layers[1].gameObject.activeSelf || PartOf("SleeveL").Layers[0].gameObject.activeSelf);
+
+        // Applying the two layers again shows the hidden ones and takes the saved names.
+        foreach (var name in two.Descendants("name")) name.Value += "2";
+        Done(NodeTree.Apply(two));
+        Assert.Equal(new[] { "A2", "B2" }, body.LayerNames);
+        Assert.True(body.Layers[1].gameObject.activeSelf && PartOf("SleeveL").Layers[0].gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void NodeTree_ImagesThatDoNotLoad_LeaveTheirPartsBlank()
+    {
+        EnterEdit();
+        NodeTree.Init(1024, 1024, "UP", "NoSuchClothes");
+        Done(NodeTree.GenerateOriginalNodeTree(new[] { "Body" }, new[] { "NoSuchMask" }, null, 1024, 1024));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -40,7 +41,10 @@ public class UVMappingLayerNodeTree : MonoBehaviour
         
         rt_canvas.GetComponent<CanvasScaler>().referenceResolution = new Vector2(width, height);
 
-        // Each Init replaces the shared render texture, and the camera is pointed at the new one.
+        // Each Init releases the shared render texture and replaces it, and the camera is pointed at
+        // the new one.
+        if (Common.Instance.rtTex != null)
+            Common.Instance.rtTex.Release();
         Common.Instance.rtTex = new RenderTexture(width, height, 24, RenderTextureFormat.ARGB32)
         {
             name = "_MainTex"
@@ -196,10 +200,10 @@ public class UVMappingLayerNodeTree : MonoBehaviour
             // 颜色
 
             var color = partElement.Element("Color");
-            float r = float.Parse(color.Element("r").Value);
-            float g = float.Parse(color.Element("g").Value);
-            float b = float.Parse(color.Element("b").Value);
-            float a = float.Parse(color.Element("a").Value);
+            float r = float.Parse(color.Element("r").Value, CultureInfo.InvariantCulture);
+            float g = float.Parse(color.Element("g").Value, CultureInfo.InvariantCulture);
+            float b = float.Parse(color.Element("b").Value, CultureInfo.InvariantCulture);
+            float a = float.Parse(color.Element("a").Value, CultureInfo.InvariantCulture);
 
             part.Color = new Color(r, g, b, a);
 
@@ -248,11 +252,14 @@ public class UVMappingLayerNodeTree : MonoBehaviour
 
             Layer layer = null;
 
-            // Existing layers are overwritten by position, and new ones are appended only when the
-            // saved list is longer. Each new layer is Init-ed right after AddLayer.
+            // Existing layers are overwritten by position (shown again and renamed), and new ones
+            // are appended only when the saved list is longer. Each new layer is Init-ed right
+            // after AddLayer.
             if(i < part.Layers.Count)
             {
                 layer = part.Layers[i];
+                layer.gameObject.SetActive(true);
+                part.LayerNames[i] = lName;
             }
             else
             {
@@ -264,40 +271,40 @@ public class UVMappingLayerNodeTree : MonoBehaviour
             // anchoredPosition
 
             var ax = layerElement.Element("anchoredPosition");
-            float x = float.Parse(ax.Element("x").Value);
-            float y = float.Parse(ax.Element("y").Value);
+            float x = float.Parse(ax.Element("x").Value, CultureInfo.InvariantCulture);
+            float y = float.Parse(ax.Element("y").Value, CultureInfo.InvariantCulture);
             layer.AnchoredPosition = new Vector2(x, y);
 
             // sizeDelta
 
             var sd = layerElement.Element("sizeDelta");
-            x = float.Parse(sd.Element("x").Value);
-            y = float.Parse(sd.Element("y").Value);
+            x = float.Parse(sd.Element("x").Value, CultureInfo.InvariantCulture);
+            y = float.Parse(sd.Element("y").Value, CultureInfo.InvariantCulture);
             layer.SizeDelta = new Vector2(x, y);
 
             // rotation
 
             var ro = layerElement.Element("rotation");
-            x = float.Parse(ro.Element("x").Value);
-            y = float.Parse(ro.Element("y").Value);
-            var z = float.Parse(ro.Element("z").Value);
+            x = float.Parse(ro.Element("x").Value, CultureInfo.InvariantCulture);
+            y = float.Parse(ro.Element("y").Value, CultureInfo.InvariantCulture);
+            var z = float.Parse(ro.Element("z").Value, CultureInfo.InvariantCulture);
             layer.EulerAngle = new Vector3(x, y, z);
 
             // scale
 
             var sc = layerElement.Element("localScale");
-            x = float.Parse(sc.Element("x").Value);
-            y = float.Parse(sc.Element("y").Value);
-            z = float.Parse(sc.Element("z").Value);
+            x = float.Parse(sc.Element("x").Value, CultureInfo.InvariantCulture);
+            y = float.Parse(sc.Element("y").Value, CultureInfo.InvariantCulture);
+            z = float.Parse(sc.Element("z").Value, CultureInfo.InvariantCulture);
             layer.Scale = new Vector3(x, y, z);
 
             // color
 
             var color = layerElement.Element("color");
-            float r = float.Parse(color.Element("r").Value);
-            float g = float.Parse(color.Element("g").Value);
-            float b = float.Parse(color.Element("b").Value);
-            float a = float.Parse(color.Element("a").Value);
+            float r = float.Parse(color.Element("r").Value, CultureInfo.InvariantCulture);
+            float g = float.Parse(color.Element("g").Value, CultureInfo.InvariantCulture);
+            float b = float.Parse(color.Element("b").Value, CultureInfo.InvariantCulture);
+            float a = float.Parse(color.Element("a").Value, CultureInfo.InvariantCulture);
             layer.Color = new Color(r, g, b, a);
 
             layer.TexPath = img;
@@ -336,6 +343,7 @@ public class UVMappingLayerNodeTree : MonoBehaviour
             if (i < part.Layers.Count)
             {
                 layer = part.Layers[i];
+                layer.gameObject.SetActive(true);
             }
             else
             {
@@ -351,32 +359,32 @@ public class UVMappingLayerNodeTree : MonoBehaviour
             // anchoredPosition
 
             var ax = partElement.Element("anchoredPosition3D");
-            float x = float.Parse(ax.Element("x").Value);
-            float y = float.Parse(ax.Element("y").Value);
-            float z = float.Parse(ax.Element("z").Value);
+            float x = float.Parse(ax.Element("x").Value, CultureInfo.InvariantCulture);
+            float y = float.Parse(ax.Element("y").Value, CultureInfo.InvariantCulture);
+            float z = float.Parse(ax.Element("z").Value, CultureInfo.InvariantCulture);
             layer.AnchoredPosition = new Vector3(x, y, z);
 
             // sizeDelta
 
             var sd = partElement.Element("sizeDelta");
-            x = float.Parse(sd.Element("x").Value);
-            y = float.Parse(sd.Element("y").Value);
+            x = float.Parse(sd.Element("x").Value, CultureInfo.InvariantCulture);
+            y = float.Parse(sd.Element("y").Value, CultureInfo.InvariantCulture);
             layer.SizeDelta = new Vector2(x, y);
 
             // rotation
 
             var ro = partElement.Element("rotation");
-            x = float.Parse(ro.Element("x").Value);
-            y = float.Parse(ro.Element("y").Value);
-            z = float.Parse(ro.Element("z").Value);
+            x = float.Parse(ro.Element("x").Value, CultureInfo.InvariantCulture);
+            y = float.Parse(ro.Element("y").Value, CultureInfo.InvariantCulture);
+            z = float.Parse(ro.Element("z").Value, CultureInfo.InvariantCulture);
             layer.EulerAngle = new Vector3(x, y, z);
 
             // scale
 
             var sc = partElement.Element("localScale");
-            x = float.Parse(sc.Element("x").Value);
-            y = float.Parse(sc.Element("y").Value);
-            z = float.Parse(sc.Element("z").Value);
+            x = float.Parse(sc.Element("x").Value, CultureInfo.InvariantCulture);
+            y = float.Parse(sc.Element("y").Value, CultureInfo.InvariantCulture);
+            z = float.Parse(sc.Element("z").Value, CultureInfo.InvariantCulture);
             layer.Scale = new Vector3(x, y, z);
 
             layer.TexPath = img;
@@ -551,13 +559,13 @@ public class UVMappingLayerNodeTree : MonoBehaviour
             Sprite sprite = null;
 
             // A cached sprite is reused only when it is non-null. Otherwise it is loaded again and
-            // added under the same key.
+            // stored under the same key.
             if (spriteCache.ContainsKey(textureName) && spriteCache[textureName] != null)
                 sprite = spriteCache[textureName];
             else
             {
                 sprite = await LoaderManager.Instance.LoadSprite(textureName);
-                spriteCache.Add(textureName, sprite);
+                spriteCache[textureName] = sprite;
             }
 
             if (image)
