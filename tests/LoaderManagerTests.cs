@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -7,7 +8,7 @@ using Xunit;
 public class LoaderManagerTests
 {
     const string Clothes = @"[
- {""ID"":1,""Name"":""Tee(F)"",""Tag"":1,""Sex"":0,""SameStyle"":7,""StyleType"":1,""Position"":""0,0,0"",""Rotation"":""0,0,0""},
+ {""ID"":1,""Name"":""Tee(F)"",""Tag"":1,""Sex"":0,""SameStyle"":7,""StyleType"":1,""Position"":""0,1.5,0"",""Rotation"":""0,0,0""},
  {""ID"":2,""Name"":""Tee(F)"",""Tag"":1,""Sex"":0,""SameStyle"":7,""StyleType"":1,""Position"":""0,0,0"",""Rotation"":""0,0,0""},
  {""ID"":3,""Name"":""Tee(M)"",""Tag"":1,""Sex"":1,""SameStyle"":7,""StyleType"":1,""Position"":""0,0,0"",""Rotation"":""0,0,0""},
  {""ID"":4,""Name"":""Tee(M)"",""Tag"":1,""Sex"":1,""SameStyle"":7,""StyleType"":2,""Position"":""0,0,0"",""Rotation"":""0,0,0""},
@@ -33,6 +34,8 @@ public class LoaderManagerTests
         var log = new StringWriter();
         var output = Console.Out;
         Console.SetOut(log);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         try
         {
             Player.Install();
@@ -44,6 +47,7 @@ public class LoaderManagerTests
             var cartoon = styles.Find(s => s.Default.StyleType == StyleType.Cartoon);
             Assert.Equal(new[] { 10, 11 }, new[] { cartoon.femaleClothes.ID, cartoon.maleClothes.ID });
             Assert.Equal(1, cartoon.femaleClothes.CurrentSelectVersionIndex);
+            Assert.Equal(1.5f, cartoon.femaleClothes.Versions[0].Position.y);
             Assert.Null(styles.Find(s => s.Default.StyleType == StyleType.Western).femaleClothes);
             Assert.Contains("Found Error When Parse Config! ID:12", log.ToString());
             Assert.DoesNotContain("ID:10", log.ToString());
@@ -51,6 +55,7 @@ public class LoaderManagerTests
         finally
         {
             Console.SetOut(output);
+            CultureInfo.CurrentCulture = culture;
             Application.dataPath = shipped;
         }
     }

@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using SFB;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -242,8 +243,7 @@ public class LoaderManager
                 for (j = 0; j < styles[i].IDs.Length; j++)
                 {
                     // Find returns null for an ID missing from the clothes data; the property
-                    // access that follows then throws and is caught below, which leaves styleDatas
-                    // empty.
+                    // access that follows then throws, and the catch below logs it and throws it on.
                     styles[i].Versions[j] = clothesInfos.Find(clothesInfo => clothesInfo.ID == styles[i].IDs[j]);
                     // The first version is the reference; the check below logs every style whose
                     // versions disagree with it on name, tag, sex, same-style group or style type.
@@ -293,6 +293,7 @@ public class LoaderManager
         catch (Exception ex)
         {
             Log.warning(string.Format("CollectionStyleClothesesInfo found exception:{0} \r\n {1}", ex.Message, ex.StackTrace), false, Common.Instance.extMsg);
+            throw;
         }
         return styleDatas;
     }
@@ -315,8 +316,8 @@ public class LoaderManager
             bool springBone = array[i].Value<string>("Springbone") == "1" ? true : false;
             // Position and Rotation must each hold at least three comma-separated numbers, e.g.
             // "0,1.5,0"; fewer throws IndexOutOfRange.
-            var position = array[i].Value<string>("Position").Split(",").Select(x => Convert.ToSingle(x)).ToArray();
-            var rotation = array[i].Value<string>("Rotation").Split(",").Select(x => Single.Parse(x)).ToArray();
+            var position = array[i].Value<string>("Position").Split(",").Select(x => Convert.ToSingle(x, CultureInfo.InvariantCulture)).ToArray();
+            var rotation = array[i].Value<string>("Rotation").Split(",").Select(x => Single.Parse(x, CultureInfo.InvariantCulture)).ToArray();
             int sameStyle = array[i].Value<int>("SameStyle");
             int sex = array[i].Value<int>("Sex");
             int styleType = array[i].Value<int>("StyleType");
