@@ -141,6 +141,11 @@ public class EditModeTests
         Run($"toggle {Tools}Move on");
         Assert.Equal("Select a layer other than background to use this tool", Tip());
         Assert.False(IsOn(Tools + "Move"));
+        // After the list selects the background itself, picking a row again unselects it.
+        Run("click " + Layers + "List/#1");
+        Get<LayerList>(Layers + "List").SelectLayer(-1);
+        Run("click " + Layers + "List/#1");
+        Assert.Equal(("Dark", "LayerSelected"), (Get<Image>(Layers + "List/#0").overrideSprite.name, Get<Image>(Layers + "List/#1").overrideSprite.name));
     }
 
     [Fact]
@@ -179,6 +184,8 @@ public class EditModeTests
         Assert.Equal((0f, 30f), (first.EulerAngle.z, second.EulerAngle.z));
         Run("click " + Layers + "TitleBar/ResetPart");
         Assert.Equal(0f, second.EulerAngle.z);
+        Get<UVMappingLayerNodeTree>("UVMapping").Reset();
+        Assert.False(Part("SleeveL").Changed);
     }
 
     [Fact]
@@ -422,5 +429,9 @@ public class EditModeTests
         Assert.Equal(new Color(0.5f, 0f, 1f), picked);
         picker.colorCircle.OnDrag(new PointerEventData { position = centre + new Vector2(127f, -0.5f) });
         Near(new Color(0.25f, 0f, 0.5f), picked);
+        // A ring with neither a texture nor a sprite paints nothing.
+        AddImage(Ui("Ring", null, 0f, 0f, 10f, 10f)).gameObject.AddComponent<HueRing>();
+        Run("frames 1");
+        Assert.DoesNotContain("NullReferenceException", Log.ToString());
     }
 }

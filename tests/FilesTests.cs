@@ -193,6 +193,7 @@ public class FilesTests
         }
         SaveManager.Instance.ExportCover(Common.Instance.GlbCoverRT, Path.GetDirectoryName(Glb("Top", Hoodie, Hoodie)), Hoodie);
         new ModelExporter(Common.Instance.WholeModel.transform, "{}").Export(Common.ExportAhcirePath, "stray.glb", "NoSuchClothes");
+        File.WriteAllText(Path.Combine(Common.ExportAhcirePath, "noscene.glb"), "{\"asset\":{}}");
         Assert.Equal(new[] { Hoodie, "CT_SailorTop_F_01" }, Utils.FilterMenuDataFormExportedGlb(Tag.UP, StyleType.Cartoon, Sex.Female, "").Select(d => d.Item1.ResourceName).OrderBy(n => n));
 
         string chosen = null, panel = "Canvas/ChooseClothingPanel/Root/";
@@ -301,6 +302,7 @@ public class FilesTests
         Assert.Contains(name, json["extensionsUsed"].Values<string>());
         var extension = (DIYSpringBoneInfosExtension)new DIYSpringBoneInfosExtensionFactory().Deserialize(null, new JProperty(name, json["nodes"][0]["extensions"][name]));
         Assert.Equal(("Hips", 0.2f), (extension.infos.Single().rootBoneNames.Single(), extension.infos.Single().gravityPower));
+        Assert.Equal(extension.infos, ((DIYSpringBoneInfosExtension)extension.Clone(null)).infos);
 
         // SaveGLB and SaveXml ask where to write (cancelled: nothing written).
         var file = Path.Combine(Application.persistentDataPath, "saved.glb");

@@ -29,7 +29,7 @@ public class AlphaPicker : MonoBehaviour
     }
 
     /// <summary>
-    /// Any text that fails to parse becomes 0, and values above 100 are capped; 150 becomes 100,
+    /// Any text that fails to parse becomes 0, and values are kept within 0..100; 150 becomes 100,
     /// giving alpha 1.0.
     /// </summary>
     private void InputValueChanged(string valueString)
@@ -37,7 +37,7 @@ public class AlphaPicker : MonoBehaviour
         value = 0;
         int.TryParse(valueString, out value);
 
-        value = Math.Min(value, 100);
+        value = Math.Max(0, Math.Min(value, 100));
 
         // Writing back the clamped value replaces what the user typed, so the field always shows a
         // number from the parse.

@@ -21,11 +21,11 @@ public class DIYSpringBoneInfosExtension : IComponentExtension
         this.infos = x.infos;
     }
     /// <summary>
-    /// The clone starts with an empty infos array and does not copy the current entries.
+    /// The clone carries the same entries.
     /// </summary>
     public IExtension Clone(GLTFRoot root)
     {
-        return new DIYSpringBoneInfosExtension();
+        return new DIYSpringBoneInfosExtension() { infos = infos };
     }
 
     public JProperty Serialize()

@@ -33,8 +33,8 @@ public class HueRing : MonoBehaviour
         var img = transform.GetComponent<Image>();
         // A RawImage texture is used first, and the Image sprite's texture only as a fallback.
         _text = imag?.texture as Texture2D;
-        _text = _text ?? img?.sprite.texture;
-        _text.GetPixels();
+        _text = _text ?? img?.sprite?.texture;
+        _text?.GetPixels();
         int index = 0;
 
         if (_text)

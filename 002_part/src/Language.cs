@@ -26,8 +26,10 @@ public class Language
     {
         // Clears before loading, so calling Init again replaces the table.
         dic.Clear();
-        var jsonString = await Addressables.LoadAssetAsync<TextAsset>("DataUgcLanguage").Task;
+        var handle = Addressables.LoadAssetAsync<TextAsset>("DataUgcLanguage");
+        var jsonString = await handle.Task;
         var json = JsonConvert.DeserializeObject<List<LanguageItem>>(jsonString.text);
+        Addressables.Release(handle);
         json.ForEach(item =>
         {
             var idex = item.IDEX;

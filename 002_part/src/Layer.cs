@@ -157,17 +157,16 @@ public class Layer : MonoBehaviour
     public void Reset()
     {
         EulerAngle = Vector3.zero;
-        AnchoredPosition = Vector3.zero;
+        AnchoredPosition = OriAnchoredPosition;
         Scale = Vector3.one;
-        // Size is set to zero, which Changed still counts as changed unless the texture has zero
-        // size.
-        SizeDelta = new Vector2(0, 0);
         Color = Color.white;
 
         TexPath = OriTexPath;
         // The original texture is loaded again and wrapped in a centred sprite covering all of it.
         var texture2D = ResourcesLoader.Instance.LoadTexture2D(OriTexPath);
         Sprite = Sprite.Create(texture2D, new Rect(0, 0, texture2D.width, texture2D.height), Vector2.one / 2);
+        // The size is the texture's, which Changed counts as unchanged.
+        SizeDelta = new Vector2(texture2D.width, texture2D.height);
 
         // Turns off cursor and drag handling, so the layer cannot be dragged after a reset.
         SetCursor.enabled = false;

@@ -115,12 +115,12 @@ public class LayerList : MonoBehaviour
 
     public void SelectLayer(int index)
     {
-        // Unselects the previous item even when index is -1, but lastSelectItem keeps pointing at
-        // it.
+        // Unselects the previous item even when index is -1, which selects the template.
         lastSelectItem?.UnSelect();
 
         if (index == -1)
         {
+            lastSelectItem = template;
             template.Select();
             return;
         }

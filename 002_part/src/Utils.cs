@@ -136,12 +136,12 @@ public class Utils
         var data = File.ReadAllText(glbPath);
         // Lazily takes the text from scenes": up to the first "}], e.g.
         // "scenes":[{"nodes":[0],"name":"Shirt"}] yields [{"nodes":[0],"name":"Shirt"}]. Nothing
-        // in this method is caught, so read or parse errors reach the caller.
+        // in this method is caught, so read or parse errors reach the caller; no match gives "".
         Regex regex = new Regex(@"(?<=scenes\"":).*?(?<=\""}])");
         Match m = regex.Match(data);
 
         var jsonArray = JsonConvert.DeserializeObject<JArray>(m.Value, new JsonSerializerSettings() { CheckAdditionalContent = false });
-        if (jsonArray.Count > 0)
+        if (jsonArray?.Count > 0)
         {
             return jsonArray[0].Value<string>("name");
         }
