@@ -142,6 +142,11 @@ public class EditModeTests
         Run($"toggle {Tools}Move on");
         Assert.Equal("Select a layer other than background to use this tool", Tip());
         Assert.False(IsOn(Tools + "Move"));
+        // After the list selects the background itself, picking a row again unselects it.
+        Run("click " + Layers + "List/#1");
+        Get<LayerList>(Layers + "List").SelectLayer(-1);
+        Run("click " + Layers + "List/#1");
+        Assert.Equal(("Dark", "LayerSelected"), (Get<Image>(Layers + "List/#0").overrideSprite.name, Get<Image>(Layers + "List/#1").overrideSprite.name));
     }
 
     [Fact]
@@ -180,6 +185,8 @@ public class EditModeTests
         Assert.Equal((0f, 30f), (first.EulerAngle.z, second.EulerAngle.z));
         Run("click " + Layers + "TitleBar/ResetPart");
         Assert.Equal(0f, second.EulerAngle.z);
+        Get<UVMappingLayerNodeTree>("UVMapping").Reset();
+        Assert.False(Part("SleeveL").Changed);
     }
 
     [Fact]
@@ -347,6 +354,19 @@ public class EditModeTests
     }
 
     [Fact]
+    public void FindCenter1_TakesTheWidestOpaqueSample_InPixelsFromTheCentre_OfAWideTexture()
+    {
+        var texture = new Texture2D(16, 8);
+        texture.SetPixel(0, 0, Color.white);
+        for (int x = 8; x <= 12; x++) for (int y = 2; y <= 6; y++) texture.SetPixel(x, y, Color.white);
+        var find = Ui("Mask", null, 0f, 0f, 16f, 8f).AddComponent<FindCenter>();
+        find.gameObject.AddComponent<RawImage>().texture = texture;
+        (find.flag, find.step) = (Ui("Flag", null, 0f, 0f, 1f, 1f).transform, 8);
+        Assert.Equal(new Vector2(2f, 0f), find.CenterPosition1());
+        Assert.Equal(new Vector2(2f, 0f), ((RectTransform)find.flag).anchoredPosition);
+    }
+
+    [Fact]
     public void Follow_CopiesOnlyTheAspectsOfItsFlags()
     {
         var target = Ui("Target", null, 30f, 40f, 50f, 60f);
@@ -410,5 +430,9 @@ public class EditModeTests
         Assert.Equal(new Color(0.5f, 0f, 1f), picked);
         picker.colorCircle.OnDrag(new PointerEventData { position = centre + new Vector2(127f, -0.5f) });
         Near(new Color(0.25f, 0f, 0.5f), picked);
+        // A ring with neither a texture nor a sprite paints nothing.
+        AddImage(Ui("Ring", null, 0f, 0f, 10f, 10f)).gameObject.AddComponent<HueRing>();
+        Run("frames 1");
+        Assert.DoesNotContain("NullReferenceException", Log.ToString());
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -197,6 +198,7 @@ public class FilesTests
         }
         SaveManager.Instance.ExportCover(Common.Instance.GlbCoverRT, Path.GetDirectoryName(Glb("Top", Hoodie, Hoodie)), Hoodie);
         new ModelExporter(Common.Instance.WholeModel.transform, "{}").Export(Common.ExportAhcirePath, "stray.glb", "NoSuchClothes");
+        File.WriteAllText(Path.Combine(Common.ExportAhcirePath, "noscene.glb"), "{\"asset\":{}}");
         Assert.Equal(new[] { Hoodie, "CT_SailorTop_F_01" }, Utils.FilterMenuDataFormExportedGlb(Tag.UP, StyleType.Cartoon, Sex.Female, "").Select(d => d.Item1.ResourceName).OrderBy(n => n));
 
         string chosen = null, panel = "Canvas/ChooseClothingPanel/Root/";
@@ -243,7 +245,9 @@ public class FilesTests
         Run("click Canvas/SaveXMLPanel/Root/No");
         Run("click Canvas/MenuTwo/Edit");
         Assert.Empty(PartOf("Body").Layers);
-        Done(NodeTree.Apply(saved));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { Done(NodeTree.Apply(saved)); } finally { CultureInfo.CurrentCulture = culture; }
         var again = new XDocument();
         NodeTree.GenerateXml(again);
         Assert.Equal(saved.ToString(), again.ToString());
@@ -256,6 +260,8 @@ public class FilesTests
         EnterEdit();
         AddLayers("Body", "A", "B");
         AddLayers("SleeveL", "C");
+        var two = new XDocument();
+        NodeTree.GenerateXml(two);
         Func<string, string, string> old = (part, image) => $"<part_{Hoodie}_{part}><Color><r>1</r><g>0.5</g><b>0.5</b><a>1</a></Color><Image>{image}</Image>" +
             "<anchoredPosition3D><x>10</x><y>20</y><z>0</z></anchoredPosition3D><sizeDelta><x>64</x><y>32</y></sizeDelta>" +
             $"<rotation><x>0</x><y>0</y><z>30</z></rotation><localScale><x>2</x><y>2</y><z>1</z></localScale></part_{Hoodie}_{part}>";
@@ -268,6 +274,20 @@ public class FilesTests
         Assert.Equal(("UP/old.png", new Vector2(10f, 20f), new Vector2(64f, 32f), new Vector3(2f, 2f, 1f)), (layer.TexPath, layer.AnchoredPosition, layer.SizeDelta, layer.Scale));
         Assert.Equal(30f, layer.EulerAngle.z, 3);
         Assert.False(body.Layers[1].gameObject.activeSelf || PartOf("SleeveL").Layers[0].gameObject.activeSelf);
+
+        // Applying the two layers again shows the hidden ones and takes the saved names.
+        foreach (var name in two.Descendants("name")) name.Value += "2";
+        Done(NodeTree.Apply(two));
+        Assert.Equal(new[] { "A2", "B2" }, body.LayerNames);
+        Assert.True(body.Layers[1].gameObject.activeSelf && PartOf("SleeveL").Layers[0].gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void NodeTree_ImagesThatDoNotLoad_LeaveTheirPartsBlank()
+    {
+        EnterEdit();
+        NodeTree.Init(1024, 1024, "UP", "NoSuchClothes");
+        Done(NodeTree.GenerateOriginalNodeTree(new[] { "Body" }, new[] { "NoSuchMask" }, null, 1024, 1024));
     }
 
     [Fact]
@@ -287,6 +307,7 @@ public class FilesTests
         Assert.Contains(name, json["extensionsUsed"].Values<string>());
         var extension = (DIYSpringBoneInfosExtension)new DIYSpringBoneInfosExtensionFactory().Deserialize(null, new JProperty(name, json["nodes"][0]["extensions"][name]));
         Assert.Equal(("Hips", 0.2f), (extension.infos.Single().rootBoneNames.Single(), extension.infos.Single().gravityPower));
+        Assert.Equal(extension.infos, ((DIYSpringBoneInfosExtension)extension.Clone(null)).infos);
 
         // SaveGLB and SaveXml ask where to write (cancelled: nothing written).
         var file = Path.Combine(Application.persistentDataPath, "saved.glb");
