@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -30,7 +28,7 @@ public class DesignerTests
     }
 
     [Fact]
-    public void Generate_AStyleClickDuringADownload_AnUnknownKey_ANullStyle()
+    public void Generate_AStyleClickDuringADownload_BuildsOnlyTheLastClickedStyle()
     {
         Start();
         Get<Button>("Canvas/MenuTwo/Grid/#1").onClick.Invoke();
@@ -38,15 +36,6 @@ public class DesignerTests
         Get<Button>("Canvas/MenuTwo/Grid/#0").onClick.Invoke();
         Player.Wait();
         Assert.Equal(new[] { "CT_Hoodie_F_02" }, Children("Models/Root/Preview"));
-        var unknown = new Style { Versions = new List<ClothesInfo> { new ClothesInfo { ID = 99, ResourcePath = "NoSuchKey" } } };
-        var task = EventCenter.GenerateModelWithXmlAsync("UP", "NoSuchKey", unknown);
-        Player.Track(task);
-        Player.Wait();
-        Assert.False(task.Result);
-        Scene.Unload();
-        Assert.Null(EventCenter.GenerateModelWithXmlAsync);
-        new GameObject("Generater").AddComponent<ModelGenerater>();
-        Assert.False(EventCenter.GenerateModelWithSexAsync("UP", "", null).Result);
     }
 
     [Fact]

@@ -218,6 +218,10 @@ public class FilesTests
         Assert.Equal(Language.GetTips("NoResourceSelected"), LastTip());
         Run("click " + panel + "Close");
 
+        // Closed and shown again while the first refresh waits before an add: only the second one lists.
+        UIChooseClothingPanel.Instance.Show((path, info) => chosen = path, StyleType.Cartoon, Sex.Female, 1);
+        Player.Frames(4);
+        UIChooseClothingPanel.Instance.Close();
         Assert.Equal(new[] { Hoodie }, show(StyleType.Cartoon, Sex.Female, 1));
         Run("click " + panel + "Content/#0");
         Run("click " + panel + "Confirm");
