@@ -93,7 +93,6 @@ namespace DIYAvatar
 
             // Failure path for every load stage: removes the character from the pool, destroys it,
             // and reports null to the callback exactly once per failed stage.
-            Action failed = OnFailed;
             void OnFailed()
             {
                 GenerateRemove(character);
@@ -114,7 +113,6 @@ namespace DIYAvatar
             GenerateRemoveNull();
             m_generatingPool.Add(character);
 
-            Action<float> setOnProgress = SetOnProgress;
             void SetOnProgress(float progress)
             {
                 if (onProgress != null)
@@ -133,7 +131,7 @@ namespace DIYAvatar
                 // meanwhile; the chain then stops through the failure path.
                 if (asset == null || character == null)
                 {
-                    failed();
+                    OnFailed();
                     return;
                 }
 
@@ -162,7 +160,7 @@ namespace DIYAvatar
 
                 // Progress milestones: 0.02 after Editor, 0.07 after Body, 0.12 after Head; parts
                 // fill the remaining 0.88 up to 1.0.
-                setOnProgress(0.02f);
+                SetOnProgress(0.02f);
                 //加载Body资源
                 DIYAssetBundleManager.Instance.LoadAssetData(avatarData.Body, OnLoad_Body);
 
@@ -170,7 +168,7 @@ namespace DIYAvatar
                 {
                     if (bodyAsset == null || character == null)
                     {
-                        failed();
+                        OnFailed();
                         return;
                     }
 
@@ -179,7 +177,7 @@ namespace DIYAvatar
                     character.BuildBody(bodyGO);
                     editorRoot.AddStaticAsset(body);
 
-                    setOnProgress(0.07f);
+                    SetOnProgress(0.07f);
                     //加载头像资源
                     DIYAssetBundleManager.Instance.LoadAssetData(avatarData.Head, OnLoad_Head);
                 }
@@ -188,7 +186,7 @@ namespace DIYAvatar
                 {
                     if (head == null || character == null)
                     {
-                        failed();
+                        OnFailed();
                         return;
                     }
 
@@ -198,13 +196,13 @@ namespace DIYAvatar
                     character.SetPart(DIYPartType.Head, face.AssetsData.ID, headGO, info.AddType, info.Mutexes);
                     editorRoot.AddStaticAsset(face);
 
-                    setOnProgress(0.12f);
+                    SetOnProgress(0.12f);
                     //加载Part配置并且实例化Part资源
                     editorRoot.Apply(avatarData, OnLoad_Part, (float progress) =>
                     {
                         // Maps part progress 0..1 onto 0.12..1.0; for example 0.5 becomes 0.12 +
                         // 0.44 = 0.56.
-                        setOnProgress(0.12f + progress * 0.88f);
+                        SetOnProgress(0.12f + progress * 0.88f);
                     });
                     void OnLoad_Part(DIYEditorRoot root, bool result)
                     {
@@ -383,9 +381,9 @@ namespace DIYAvatar
                 if (asset != null)
                 {
                     var info = asset.AssetsData.Info;
-                    // The "0," prefix is passed along with the ID into EntityApply; this overload
+                    // The local "0," prefix is passed along with the ID into EntityApply; this overload
                     // reports false when the asset could not be loaded.
-                    character.EditorRoot.EntityApply(info.PartType, "0," + resID);
+                    character.EditorRoot.EntityApply(info.PartType, (int)DIYResType.Local + "," + resID);
                     result = true;
                 }
                 if (onCompleted != null)
