@@ -67,7 +67,7 @@ namespace DIYAvatar
 			public float HorizontalRangeDegreeInnerY_Min;
 			public float HorizontalRangeDegreeInnerY_Max;
 			public AnimationCurve HorizontalRangeDegreeInnerY_Curve;
-    	}
+		}
 
 		private bool m_isEditorInit = false;
 		private bool m_isEditorOn = false;
@@ -274,7 +274,7 @@ namespace DIYAvatar
 				{
 					if (onProgress != null)
 					{
-						float progress = (float)count / (float)totalCount;
+						float progress = (float)count / totalCount;
 						onProgress(progress);
 					}
 				}
@@ -533,8 +533,7 @@ namespace DIYAvatar
 			GetComponentsInChildren<T>(list);
 			foreach(T entity in list)
 			{
-				DIYEntityBase e = entity as DIYEntityBase;
-				datas.Add(e.GetData());
+				datas.Add(entity.GetData());
 			}
 		}
 
@@ -587,7 +586,7 @@ namespace DIYAvatar
 			{
 				VRMLookAtBoneApplyer bone = GetVRMLookAtBoneApplyer();
 				if (bone != null)
-    		{
+				{
 					bone.BeforeChange();
 				}
 			}
@@ -942,9 +941,9 @@ namespace DIYAvatar
 				{
 					if (refBoneName.Equals(refBone.name))
 					{
-						bone.localPosition = new Vector3(refBone.localPosition.x, refBone.localPosition.y, refBone.localPosition.z);
-						bone.localScale = new Vector3(refBone.localScale.x, refBone.localScale.y, refBone.localScale.z);
-						bone.localEulerAngles = new Vector3(refBone.localEulerAngles.x, refBone.localEulerAngles.y, refBone.localEulerAngles.z);
+						bone.localPosition = refBone.localPosition;
+						bone.localScale = refBone.localScale;
+						bone.localEulerAngles = refBone.localEulerAngles;
 					}
 				}
 			}
