@@ -495,7 +495,6 @@ namespace DIYAvatar
             foreach (System.Reflection.PropertyInfo property in properties)
             {
                 if (!property.CanRead || !property.CanWrite) continue;
-                if (!property.CanWrite) continue;
                 if (property.Name == "name") continue;
                 property.SetValue(copy, property.GetValue(original, null), null);
             }
