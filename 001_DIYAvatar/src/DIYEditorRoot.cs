@@ -900,25 +900,25 @@ namespace DIYAvatar
 			BuildAvatar();
 		}
 
-		private Coroutine m_FTAndBVCoroutine;
+		private Coroutine m_fitStandAndBuildCoroutine;
 		/// <summary>
 		/// Any pending run is stopped first, so only one end-of-frame pass is ever queued.
 		/// </summary>
-		private void StartCoroutineFTAndBV()
+		private void StartFitStandAndBuildCoroutine()
 		{
-			if (m_FTAndBVCoroutine != null)
+			if (m_fitStandAndBuildCoroutine != null)
 			{
-				StopCoroutine(m_FTAndBVCoroutine);
-				m_FTAndBVCoroutine = null;
+				StopCoroutine(m_fitStandAndBuildCoroutine);
+				m_fitStandAndBuildCoroutine = null;
 			}
-			m_FTAndBVCoroutine = StartCoroutine(EndFrameDoFittingStandAndBuildAvatar());
+			m_fitStandAndBuildCoroutine = StartCoroutine(EndFrameDoFittingStandAndBuildAvatar());
 		}
 		private IEnumerator EndFrameDoFittingStandAndBuildAvatar()
 		{
 			yield return new WaitForEndOfFrame();
 			FittingStand();
 			BuildAvatar();
-			m_FTAndBVCoroutine = null;
+			m_fitStandAndBuildCoroutine = null;
 		}
 
 		/// <summary>
