@@ -11,12 +11,12 @@ public class ActiveLogSDK : MonoBehaviour
 
 
         LogSDK.LogInitParam param = new LogSDK.LogInitParam();
-        param.project = "ugc-log";
-        param.logstore = "ugc-log-store";
-        param.endpoint = "us-east-1.log.aliyuncs.com";
-        param.topic = "ugc";
-        param.accesskeyId = "YOUR_ACCESS_KEY_ID";
-        param.accessKey = "YOUR_ACCESS_KEY_SECRET";
+        param.project = Common.project;
+        param.logstore = Common.logstore;
+        param.endpoint = Common.endpoint;
+        param.topic = Common.defaultTopic;
+        param.accesskeyId = Common.accesskeyId;
+        param.accessKey = Common.accessKey;
         LogSDK.Log.OnInit(param);
 
         Analyser.PrintPoint(Analyser.AnalysePoint.Launch);
