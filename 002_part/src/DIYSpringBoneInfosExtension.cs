@@ -16,9 +16,9 @@ public class DIYSpringBoneInfosExtension : IComponentExtension
 
 
     public DIYSpringBoneInfosExtension() { }
-    public DIYSpringBoneInfosExtension(DIYSpringBoneInfos x)
+    public DIYSpringBoneInfosExtension(DIYSpringBoneInfos springBoneInfos)
     {
-        this.infos = x.infos;
+        this.infos = springBoneInfos.infos;
     }
     /// <summary>
     /// The clone carries the same entries.
@@ -45,14 +45,14 @@ public class DIYSpringBoneInfosExtension : IComponentExtension
             string t = JsonConvert.SerializeObject(infos[i], settings);
             infosArray.Add(t);
         }
-        obj.Add(new JProperty("infos", infosArray));
+        obj.Add(new JProperty(DIYSpringBoneInfosExtensionFactory.infos, infosArray));
         return new JProperty(DIYSpringBoneInfosExtensionFactory.Extension_Name, obj);
     }
 
     public void Deserialize(GLTFRoot root, JProperty extensionToken)
     {
         List<DIYSpringBoneInfos.SpringBoneInfo> arrs = new List<DIYSpringBoneInfos.SpringBoneInfo>();
-        JArray infosA = extensionToken.Value["infos"] as JArray;
+        JArray infosA = extensionToken.Value[DIYSpringBoneInfosExtensionFactory.infos] as JArray;
         for (var i = 0; i < infosA.Count; i++)
         {
             var m= JsonConvert.DeserializeObject<DIYSpringBoneInfos.SpringBoneInfo>(infosA[i].ToString());
