@@ -27,8 +27,8 @@ public class Language
         // Clears before loading, so calling Init again replaces the table.
         dic.Clear();
         var handle = Addressables.LoadAssetAsync<TextAsset>("DataUgcLanguage");
-        var jsonString = await handle.Task;
-        var json = JsonConvert.DeserializeObject<List<LanguageItem>>(jsonString.text);
+        var languageAsset = await handle.Task;
+        var json = JsonConvert.DeserializeObject<List<LanguageItem>>(languageAsset.text);
         Addressables.Release(handle);
         json.ForEach(item =>
         {

@@ -9,7 +9,7 @@ public class RotatePicker : MonoBehaviour
     public Toggle toggle;
     public TMP_InputField zInput;
 
-    public delegate void ValueChanged(Vector3 color);
+    public delegate void ValueChanged(Vector3 eulerAngle);
     public ValueChanged OnValueChanged;
 
     private float z;

@@ -6,35 +6,35 @@ public class UIUploadRatePanel : UIPopBase<UIUploadRatePanel>
 {
     public Text tips;
     public Text rate;
-    string tex;
+    string rateText;
     public override void Init()
     {
         EventCenter.UploadProgress += UploadProgress;
-        rate.text = tex = "0%";
+        rate.text = rateText = "0%";
         base.Init();
     }
 
-    private void UploadProgress(float c,float t)
+    private void UploadProgress(float current,float total)
     {
         // Rounds the fraction to 2 decimals before scaling to percent. For example, 1.5 of 3 gives
         // 0.5, shown as 50%.
-        tex = $" {Math.Round(c/t,2)*100}%";
+        rateText = $" {Math.Round(current/total,2)*100}%";
     }
 
     private void Update()
     {
         // The label is only written on change; the progress event only stores the text, and Update
         // copies it to the label.
-        if (rate.text != tex)
+        if (rate.text != rateText)
         {
-            rate.text = tex;
+            rate.text = rateText;
         }
     }
 
     public void Show(string msg)
     {
         tips.text = msg;
-        rate.text = tex = "0%";
+        rate.text = rateText = "0%";
         base.Show();
     }
 
