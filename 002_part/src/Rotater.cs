@@ -40,7 +40,7 @@ public class Rotater : MonoBehaviour,IPointerDownHandler, IEventSystemHandler, I
         RectTransformUtility.ScreenPointToLocalPointInRectangle(caculateRectTransform, data.position, data.pressEventCamera, out localPointerPosition);
         // Points are measured in the calculator's rectangle; the angle between the start and
         // current pointer directions, around back, gives the change in z.
-        offsetToOriginal = Vector3.SignedAngle((Vector3)localPointerPosition, (Vector3)originalLocalPointerPosition, Vector3.back);
+        offsetToOriginal = Vector3.SignedAngle(localPointerPosition, originalLocalPointerPosition, Vector3.back);
         Vector3 rotationOffset = originalEulerAngles + Quaternion.AngleAxis(offsetToOriginal, Vector3.forward).eulerAngles;
         panelRectTransform.localRotation = Quaternion.Euler(rotationOffset);
         // Writes the new rotation to the layer and the picker during the drag; the frame is

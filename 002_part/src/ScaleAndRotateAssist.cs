@@ -67,7 +67,7 @@ public class ScaleAndRotateAssist : MonoBehaviour
     public void SetRectTransform(Quaternion quaternion)
     {
 
-        layer.GetComponent<Layer>().EulerAngle = quaternion.eulerAngles;
+        layer.EulerAngle = quaternion.eulerAngles;
         rotatePicker.SetRotate(quaternion.eulerAngles);
     }
 

@@ -20,7 +20,6 @@ public class UITips : UIPopBase<UITips>
 
     public override void Init()
     {
-        float now = Time.realtimeSinceStartup;
     }
 
 

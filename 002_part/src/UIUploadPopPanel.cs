@@ -12,7 +12,7 @@ public class UIUploadPopPanel : UIPopBase<UIUploadPopPanel>
 
     Action<bool> cb;
     /// <summary>
-    /// The shown code never assigns cancel, so OnCancel only closes the panel.
+    /// Nothing assigns cancel, so OnCancel only closes the panel.
     /// </summary>
     Action cancel;
 
