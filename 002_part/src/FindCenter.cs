@@ -27,8 +27,8 @@ public class FindCenter : MonoBehaviour
         int height = tex.height;
         int width = tex.width;
 
-        float sum_eli= 0;
-        float sum_elj = 0;
+        float sumX= 0;
+        float sumY = 0;
         float sumColor = 0;
         // Alpha-weighted centroid: column weights x, row weights y.
         for (int i = 0; i < height; i++)
@@ -36,18 +36,18 @@ public class FindCenter : MonoBehaviour
             for (int j = 0; j < width; j++)
             {
                 float thisColor = colors[i * width + j].a / 1;
-                sum_eli += thisColor * j;
-                sum_elj += thisColor * i;
+                sumX += thisColor * j;
+                sumY += thisColor * i;
                 sumColor += thisColor;
             }
         }
 
         // Fully transparent images give sumColor 0, so both values become NaN.
-        float ei_ = sum_eli / sumColor;
-        float ej_ = sum_elj / sumColor;
+        float centroidX = sumX / sumColor;
+        float centroidY = sumY / sumColor;
         // Example: 4x4 image, only the pixel at row 1, column 3 opaque → centroid (3, 1), returned
         // (1, -1).
-        return new Vector2(ei_ - width / 2, ej_ - height / 2);
+        return new Vector2(centroidX - width / 2, centroidY - height / 2);
     }
 
     public Vector2 CenterPosition1()

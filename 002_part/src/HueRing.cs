@@ -5,7 +5,7 @@ using UnityEngine.UI;
 public class HueRing : MonoBehaviour
 {
     // 放置texture
-    private Texture2D _text;
+    private Texture2D _texture;
     //外环大小
     private float RingLen = 0.3f;
     public float RINGLEN { get => RingLen; }
@@ -29,15 +29,15 @@ public class HueRing : MonoBehaviour
     {
         hueRect = transform.GetComponent<RectTransform>();
 
-        var imag = transform.GetComponent<RawImage>();
+        var rawImage = transform.GetComponent<RawImage>();
         var img = transform.GetComponent<Image>();
         // A RawImage texture is used first, and the Image sprite's texture only as a fallback.
-        _text = imag?.texture as Texture2D;
-        _text = _text ?? img?.sprite?.texture;
-        _text?.GetPixels();
+        _texture = rawImage?.texture as Texture2D;
+        _texture = _texture ?? img?.sprite?.texture;
+        _texture?.GetPixels();
         int index = 0;
 
-        if (_text)
+        if (_texture)
         {
             //导出透明rgba颜色
             var colorZero = new Color(0, 0, 0, 0);
@@ -51,19 +51,19 @@ public class HueRing : MonoBehaviour
             //设置一个空数组来存放得到的颜色值
             var setColors = new List<Color>();
             //得到中心坐标
-            var centerV3 = new Vector3(_text.width / 2, _text.height / 2, 0);
+            var centerV3 = new Vector3(_texture.width / 2, _texture.height / 2, 0);
 
             //移动矩阵
             var matri4x4 = Matrix4x4.Translate(Vector3.zero - centerV3);
 
             // Rows outer and columns inner, one entry per pixel in both branches, so the list fits
             // the row-by-row order SetPixels expects.
-            for (int i = 0; i < _text.height; i++)
+            for (int i = 0; i < _texture.height; i++)
             {
                 //4象限旋转角度改变,以中点为界限
-                pointStart = i <= _text.height / 2 ? 360 : 0;
+                pointStart = i <= _texture.height / 2 ? 360 : 0;
 
-                for (int j = 0; j < _text.width; j++)
+                for (int j = 0; j < _texture.width; j++)
                 {
                     //坐标进行改变转到中心点为原点的,也可以用向量减法
                     var vec3 = matri4x4.MultiplyPoint(new Vector3(j, i));
@@ -93,8 +93,8 @@ public class HueRing : MonoBehaviour
                 }
             }
             // SetPixels needs a readable texture, and Apply uploads the result.
-            _text.SetPixels(setColors.ToArray());
-            _text.Apply();
+            _texture.SetPixels(setColors.ToArray());
+            _texture.Apply();
         }
     }
 }

@@ -82,19 +82,19 @@ public class PngToGLB : MonoBehaviour
                 Debug.Log(_name);
                 // Matches by substring of the resource path, so the first entry whose path
                 // contains the texture name wins.
-                var stitemInfo = mds.Find(md => md.ResourcePath.Contains(_name));
+                var clothesInfo = mds.Find(md => md.ResourcePath.Contains(_name));
                 GameObject go;
                 // Spring-bone clothes use the prefab with the "_B" suffix; the Resources/ segment
                 // is stripped because Resources.LoadAll paths are relative to that folder.
-                if (stitemInfo.Springbone)
+                if (clothesInfo.Springbone)
                 {
-                    var m = Resources.LoadAll<GameObject>(Path.Combine(stitemInfo.ResourcePath, _name).Replace(@"Resources/", "") + "_B");
-                    go = MonoBehaviour.Instantiate((m as GameObject[])[0]);
+                    var m = Resources.LoadAll<GameObject>(Path.Combine(clothesInfo.ResourcePath, _name).Replace(@"Resources/", "") + "_B");
+                    go = MonoBehaviour.Instantiate(m[0]);
                 }
                 else
                 {
-                    var m = Resources.LoadAll<GameObject>(Path.Combine(stitemInfo.ResourcePath, _name).Replace(@"Resources/", ""));
-                    go = MonoBehaviour.Instantiate((m as GameObject[])[0]);
+                    var m = Resources.LoadAll<GameObject>(Path.Combine(clothesInfo.ResourcePath, _name).Replace(@"Resources/", ""));
+                    go = MonoBehaviour.Instantiate(m[0]);
                 }
 
                 go.transform.parent = this.root;
@@ -107,7 +107,7 @@ public class PngToGLB : MonoBehaviour
 
                 go.transform.GetComponentsInChildren<Renderer>()[0].sharedMaterial.SetTexture("_MainTex", texs[j] as Texture);
 
-                string configJsonPath = File.ReadAllText(Path.Combine(Application.dataPath, stitemInfo.ResourcePath, "info.json"));
+                string configJson = File.ReadAllText(Path.Combine(Application.dataPath, clothesInfo.ResourcePath, "info.json"));
 
                 // Rebuilds the folder under a Clothes directory two levels above the Assets
                 // folder, keeping the sub-path after "Clothes".
@@ -121,15 +121,15 @@ public class PngToGLB : MonoBehaviour
                     Directory.CreateDirectory(outPath);
                 }
                 Debug.Log($"outpath:{outPath}, name:{texs[j].name}");
-                var export = new CKUnityGLTF.ModelExporter(go.transform, configJsonPath);
+                var export = new CKUnityGLTF.ModelExporter(go.transform, configJson);
 
                 export.SaveGLB(outPath, texs[j].name);
 
-                screenshotCamera.transform.position = stitemInfo.Position;
-                screenshotCamera.transform.rotation = Quaternion.Euler(stitemInfo.Rotation);
+                screenshotCamera.transform.position = clothesInfo.Position;
+                screenshotCamera.transform.rotation = Quaternion.Euler(clothesInfo.Rotation);
 
-                mainCamera.transform.position = stitemInfo.Position;
-                mainCamera.transform.rotation = Quaternion.Euler(stitemInfo.Rotation);
+                mainCamera.transform.position = clothesInfo.Position;
+                mainCamera.transform.rotation = Quaternion.Euler(clothesInfo.Rotation);
 
                 // The short delay after Render gives the target texture time before the cover is
                 // saved from it.
