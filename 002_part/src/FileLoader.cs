@@ -37,8 +37,7 @@ public class FileLoader
 
     public string LoadXml(string _path)
     {
-        string xml = File.ReadAllText(_path);
-        return xml;
+        return File.ReadAllText(_path);
     }
 
     public void GetTexture()
