@@ -89,8 +89,8 @@ public class UVMappingLayerNodeTree : MonoBehaviour
         int i = 0;
         for (i = 0; i < modelParts.Length; i++)
         {
-            var textureName = modelParts[i];
-            string partName = "part_" + textureName;
+            var modelPart = modelParts[i];
+            string partName = "part_" + modelPart;
             
             Part part;
             Transform rt;
@@ -398,7 +398,7 @@ public class UVMappingLayerNodeTree : MonoBehaviour
 
     public void AO(bool show)
     {
-        // Only parts currently under uiEditorRoot are affected, including inactive ones, because
+        // Only the active parts currently under uiEditorRoot are affected, because
         // GetComponentsInChildren is called without includeInactive.
         uiEditorRoot.GetComponentsInChildren<Part>().ToList().ForEach(part =>
         {
@@ -537,8 +537,7 @@ public class UVMappingLayerNodeTree : MonoBehaviour
         GameObject go = rt.gameObject;
 
         RawImage image = go.AddComponent<RawImage>();
-        var m_Texture = await LoaderManager.Instance.LoadTexture2D(texPath);
-        image.texture = m_Texture;
+        image.texture = await LoaderManager.Instance.LoadTexture2D(texPath);
         image.raycastTarget = false;
 
         Mask mask = go.AddComponent<Mask>();
@@ -597,10 +596,10 @@ public class UVMappingLayerNodeTree : MonoBehaviour
 
         // Both halves of every cached pair are destroyed here. They are no longer children of a
         // group root that could remove them.
-        partCaches.ForEach(valueType =>
+        partCaches.ForEach(pair =>
         {
-            Destroy(valueType.Item1);
-            Destroy(valueType.Item2);
+            Destroy(pair.Item1);
+            Destroy(pair.Item2);
         });
 
         partCaches.Clear();
