@@ -109,8 +109,8 @@ public class Utils
 
                 using (StreamReader reader = new StreamReader(stream))
                 {
-                    var data = new JsonSerializerSettings() { CheckAdditionalContent = false };
-                    var jsonMap = JsonConvert.DeserializeObject<JObject>(reader.ReadToEnd(),data);
+                    var settings = new JsonSerializerSettings() { CheckAdditionalContent = false };
+                    var jsonMap = JsonConvert.DeserializeObject<JObject>(reader.ReadToEnd(),settings);
                     // A file without "scenes" throws here and ends in the catch, which returns "".
                     var scenes = JsonConvert.DeserializeObject<List<GLTF.Schema.GLTFChildOfRootProperty>>(jsonMap["scenes"].ToString());
                     if (scenes.Count > 0)
@@ -303,10 +303,10 @@ public class Utils
         {
             //检查并返回需要更新的hash值列表
             var catalogs = Addressables.CheckForCatalogUpdates();
-            var arr = await catalogs.Task;
-            if (arr.Count > 0)
+            var catalogIds = await catalogs.Task;
+            if (catalogIds.Count > 0)
             {
-                var locatorList = Addressables.UpdateCatalogs(arr);
+                var locatorList = Addressables.UpdateCatalogs(catalogIds);
                 var list = await locatorList.Task;//更新本地version.json
                 LogSDK.Log.log($"Updated {list.Count} Assets");
                 return true;
