@@ -151,8 +151,7 @@ public class UIUploadPanel : UIPopBase<UIUploadPanel>
 
     public void SetAsGlbCover(UIUploadItem item)
     {
-        var tex = item.cover.texture as Texture2D;
-        cover.texture = tex;
+        cover.texture = item.cover.texture as Texture2D;
         coverTips.SetActive(false);
         items.ForEach(b => b.UseAsAvatarCover = false);
         item.UseAsAvatarCover = true;
@@ -240,9 +239,9 @@ public class UIUploadPanel : UIPopBase<UIUploadPanel>
                                     // reported as finished files plus the fraction of the current
                                     // file, out of the file count. For example, half of the second
                                     // of 3 files gives 1.5 of 3.
-                                    var num = i * 1f;
-                                    var sum = _items.Count * 1f;
-                                    EventCenter.UploadProgress(current / (float)total + num, sum);
+                                    var filesDone = i * 1f;
+                                    var fileCount = _items.Count * 1f;
+                                    EventCenter.UploadProgress(current / (float)total + filesDone, fileCount);
                                 }, (error) =>
                                 {
                                     commonResult.errMeg += (error + "\r\n");
@@ -263,7 +262,7 @@ public class UIUploadPanel : UIPopBase<UIUploadPanel>
 
                             if (setting.Test)
                             {
-                                var glbPaths = _items.Select((item, path) => item.GLBPath).ToList();
+                                var glbPaths = _items.Select((item, index) => item.GLBPath).ToList();
                                 Check(glbPaths, remotePaths, sexs);
                             }
 
@@ -277,9 +276,9 @@ public class UIUploadPanel : UIPopBase<UIUploadPanel>
                             Texture2D t2D = new Texture2D(renderTexture.width, renderTexture.height);
                             t2D.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
                             t2D.Apply();
-                            var Pictures = t2D.EncodeToPNG();
+                            var coverPng = t2D.EncodeToPNG();
                             Destroy(t2D);
-                            var pResult = await UserData.Instance.UploadAvatarCover(Pictures, avatarName.text, gResult.avatarId);
+                            var pResult = await UserData.Instance.UploadAvatarCover(coverPng, avatarName.text, gResult.avatarId);
                             // Success requires both the resource save and the cover upload.
                             commonResult.success &= pResult.success;
                         }
@@ -389,14 +388,14 @@ public class UIUploadPanel : UIPopBase<UIUploadPanel>
     void RefreshCoverFlag()
     {
         var hasCover = false;
-        var sameStyle = new List<int>();
+        var styleTypes = new List<int>();
         for (int i = 0; i < items.Count; i++)
         {
             if (items[i].ClothesInfo != null)
             {
                 // Counts distinct StyleType values: two values show the "both" flag, and a single
-                // value of 1 or 2 shows the ACG or realistic flag.
-                sameStyle.Add((int)items[i].ClothesInfo.StyleType);
+                // Cartoon or Western value shows the ACG or realistic flag.
+                styleTypes.Add((int)items[i].ClothesInfo.StyleType);
             }
             if (items[i].UseAsAvatarCover)
             {
@@ -404,10 +403,10 @@ public class UIUploadPanel : UIPopBase<UIUploadPanel>
                 hasCover = items[i].HasCover;
             }
         }
-        sameStyle = sameStyle.Distinct().ToList();
-        flagBoth.SetActive(hasCover && sameStyle.Count == 2);
-        flagACG.SetActive(hasCover && sameStyle.Count == 1 && sameStyle[0] == 1);
-        flagRealistic.SetActive(hasCover && sameStyle.Count == 1 && sameStyle[0] == 2);
+        styleTypes = styleTypes.Distinct().ToList();
+        flagBoth.SetActive(hasCover && styleTypes.Count == 2);
+        flagACG.SetActive(hasCover && styleTypes.Count == 1 && styleTypes[0] == (int)StyleType.Cartoon);
+        flagRealistic.SetActive(hasCover && styleTypes.Count == 1 && styleTypes[0] == (int)StyleType.Western);
     }
     bool Check(List<string> _glbPaths,List<string> fileNames,List<string> sexs)
     {
