@@ -19,7 +19,7 @@ public class ClothesVersionMenu : MonoBehaviour
     private readonly List<VersionMenuItem> itemCache = new List<VersionMenuItem>();
     private string part;
     private Style style;
-    private Tweener t;
+    private Tweener moveTween;
 
     private void Awake()
     {
@@ -95,10 +95,10 @@ public class ClothesVersionMenu : MonoBehaviour
     /// </summary>
     public Tweener TweenLeft()
     {
-        if (t == null)
+        if (moveTween == null)
         {
-            t = root.transform.DOLocalMoveX(leftX, 0.5f).SetAutoKill(false).Pause();
+            moveTween = root.transform.DOLocalMoveX(leftX, 0.5f).SetAutoKill(false).Pause();
         }
-        return t;
+        return moveTween;
     }
 }

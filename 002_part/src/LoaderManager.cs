@@ -196,7 +196,7 @@ public class LoaderManager
     public async Task<List<ClothesStyle>> CollectionStyleClothesesInfo()
     {
         List<ClothesInfo> clothesInfos = await LoaderManager.Instance.CollectionClothesesInfo();
-        string resource;
+        string json;
         JArray array;
         int id;
         string icon;
@@ -216,9 +216,9 @@ public class LoaderManager
             // the config keyed to its own version.
             var handle_confg = Addressables.LoadAssetAsync<TextAsset>(Application.version);
 
-            resource = (await handle_confg.Task).text;
+            json = (await handle_confg.Task).text;
             Addressables.Release(handle_confg);
-            array = JsonConvert.DeserializeObject<JArray>(resource);
+            array = JsonConvert.DeserializeObject<JArray>(json);
             for (i = 0; i < array.Count; i++)
             {
                 id = array[i].Value<int>("ID");

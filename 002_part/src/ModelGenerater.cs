@@ -32,7 +32,7 @@ public class ModelGenerater : MonoBehaviour
 	private CancellationTokenSource source = new CancellationTokenSource();
 
 	private TaskCompletionSource<bool> completionSource = new TaskCompletionSource<bool>();
-	private Tweener t;
+	private Tweener moveTween;
 	private Style style;
 	private List<AsyncOperationHandle> loadHandles = new List<AsyncOperationHandle>();
 
@@ -189,7 +189,7 @@ public class ModelGenerater : MonoBehaviour
 
 			while (!downLoadHandle.IsDone)
 			{
-				DownloadStatus status = downLoadHandle.GetDownloadStatus();;
+				DownloadStatus status = downLoadHandle.GetDownloadStatus();
 				// Progress is reported each frame as bytes downloaded over total bytes.
 				EventCenter.UploadProgress(1f * status.DownloadedBytes, 1f * status.TotalBytes);
 				await Task.Yield();
@@ -242,14 +242,14 @@ public class ModelGenerater : MonoBehaviour
 		}
 	}
 
-	public async Task<bool> Load((string, string, CancellationToken) _obj)
+	public async Task<bool> Load((string, string, CancellationToken) request)
 	{
 		bool isSuccessed = false;
 
 		try
 		{
-			clothes = _obj.Item2;
-			part = _obj.Item1;
+			clothes = request.Item2;
+			part = request.Item1;
 
 			// An unknown resource key skips all loading and returns false.
 			if (Utils.AddressablesHasKey(style.CurrentSelectVersion.ResourceName))
@@ -282,12 +282,12 @@ public class ModelGenerater : MonoBehaviour
 
 				// Cancellation is checked only between awaits, so a preview model already made
 				// stays until the next ClearOldModel.
-				_obj.Item3.ThrowIfCancellationRequested();
+				request.Item3.ThrowIfCancellationRequested();
 
 				AsyncOperationHandle<GameObject> modelAHandle = Addressables.LoadAssetAsync<GameObject>(style.CurrentSelectVersion.ResourceName + "_A");
 				loadHandles.Add(modelAHandle);
 				GameObject modelAPrefab = await modelAHandle.Task;
-				_obj.Item3.ThrowIfCancellationRequested();
+				request.Item3.ThrowIfCancellationRequested();
 				GameObject modelA = Instantiate(modelAPrefab, partRoot);
 				modelA.name = modelA.name.Replace("(Clone)", "");
 				modelA.transform.localScale = Vector3.one;
@@ -303,7 +303,7 @@ public class ModelGenerater : MonoBehaviour
 					AsyncOperationHandle<GameObject> modelBHandle = Addressables.LoadAssetAsync<GameObject>(style.CurrentSelectVersion.ResourceName + "_B");
 					loadHandles.Add(modelBHandle);
 					GameObject modelBPrefab = await modelBHandle.Task;
-					_obj.Item3.ThrowIfCancellationRequested();
+					request.Item3.ThrowIfCancellationRequested();
 					GameObject modelB = Instantiate(modelBPrefab, exportRoot);
 					modelB.name = modelB.name.Replace("(Clone)", "");
 					modelB.transform.localScale = Vector3.one;
@@ -412,12 +412,12 @@ public class ModelGenerater : MonoBehaviour
 	{
 		// The tween is built once, paused and never auto-killed, so it can be replayed in both
 		// directions.
-		if (t == null)
+		if (moveTween == null)
 		{
-			t = root.transform.DOLocalMoveX(-5.5f, 0.5f).SetAutoKill(false).Pause();
+			moveTween = root.transform.DOLocalMoveX(-5.5f, 0.5f).SetAutoKill(false).Pause();
 		}
 
-		return t;
+		return moveTween;
 	}
 
 	/// <summary>
@@ -425,7 +425,7 @@ public class ModelGenerater : MonoBehaviour
 	/// </summary>
 	public void TweenRight()
 	{
-		// Throws if TweenLeft has never been called, as t is still null.
-		t.PlayBackwards();
+		// Throws if TweenLeft has never been called, as moveTween is still null.
+		moveTween.PlayBackwards();
 	}
 }

@@ -130,8 +130,8 @@ public class Part : MonoBehaviour
         // Local coordinates are scaled to texture pixels and shifted by half the texture, so local
         // zero maps to the texture centre. With rect width 200, texture width 100 and local x 40,
         // this gives 40 / 2 + 50 = 70.
-        int x = (int)((float)localPosition.x / (rectTransform.sizeDelta.x / tex.width) + tex.width / 2);
-        int y = (int)((float)localPosition.y / (rectTransform.sizeDelta.y / tex.height) + tex.height / 2);
+        int x = (int)(localPosition.x / (rectTransform.sizeDelta.x / tex.width) + tex.width / 2);
+        int y = (int)(localPosition.y / (rectTransform.sizeDelta.y / tex.height) + tex.height / 2);
 
         // Only a click on a non-transparent mask pixel selects this part. The part name is passed
         // without its "part_" prefix.
