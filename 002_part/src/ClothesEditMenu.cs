@@ -280,7 +280,6 @@ public class ClothesEditMenu : MonoBehaviour
                     //glb 导出管理
                     Action<string> OperateGlbExportAction = (glbName) =>
                     {
-                        string glbFold = Enum.GetName(typeof(Tag), currentStyle.Default.CurrentSelectVersion.Tag);
                         string holderPath = "";
                         // The version tag picks the holder folder. Any other tag leaves holderPath
                         // empty, and Path.Combine skips that segment, so files land one level
@@ -758,7 +757,7 @@ public class ClothesEditMenu : MonoBehaviour
             this.part,
             this.clothes,
             curSelectPart.LayerNames,
-            curSelectPart.Layers.Select(layerList => layerList.GetComponent<Image>().sprite.texture).ToList()
+            curSelectPart.Layers.Select(layer => layer.GetComponent<Image>().sprite.texture).ToList()
             );
 
 
@@ -810,7 +809,7 @@ public class ClothesEditMenu : MonoBehaviour
         nodeTree.ClearNodeTree();
         //切换至编辑的时候才生成
         await nodeTree.GenerateOriginalNodeTree(
-            modelGenerater.Parts.Select((f,name)=>f.name).ToArray(), 
+            modelGenerater.Parts.Select((f,index)=>f.name).ToArray(), 
             modelGenerater.PartImages.ToArray(), 
             modelGenerater.OriTexture, 
             modelGenerater.OriTexture.width, 
@@ -912,12 +911,11 @@ public class ClothesEditMenu : MonoBehaviour
                     this.part,
                     this.clothes,
                     curSelectPart.LayerNames,
-                    curSelectPart.Layers.Select(layerList => layerList.GetComponent<Image>().sprite.texture).ToList()
+                    curSelectPart.Layers.Select(layer => layer.GetComponent<Image>().sprite.texture).ToList()
                     );
 
                 layerList.SelectLayer(curSelectPart.LayerIndex);
-                int index = curSelectPart.LayerIndex;
-                deleteLayerBtn.interactable = index == -1 ? false : true;
+                deleteLayerBtn.interactable = curSelectPart.LayerIndex == -1 ? false : true;
 
                 // Without notify, so the handlers do not run. The pickers and the assist are
                 // hidden explicitly below instead.
@@ -956,12 +954,11 @@ public class ClothesEditMenu : MonoBehaviour
             this.part,
             this.clothes,
             curSelectPart.LayerNames,
-            curSelectPart.Layers.Select(layerList => layerList.GetComponent<Image>().sprite.texture).ToList()
+            curSelectPart.Layers.Select(layer => layer.GetComponent<Image>().sprite.texture).ToList()
             );
 
         layerList.SelectLayer(curSelectPart.LayerIndex);
-        int index = curSelectPart.LayerIndex;
-        deleteLayerBtn.interactable = index == -1 ? false : true;
+        deleteLayerBtn.interactable = curSelectPart.LayerIndex == -1 ? false : true;
 
         tog_alpha.SetIsOnWithoutNotify(false);
         tog_color.SetIsOnWithoutNotify(false);
