@@ -146,29 +146,29 @@ public class UIManager : MonoBehaviour
             // and it is null if that family was removed.
             CurrentStyle = Common.Instance.ClothesStyles.Find(style => style.Default.StyleType == styleType && style.Default.Tag == tag && style.Default.SameStyle == sameStyle);
 
-            bool isSame = false;
+            bool isRemoved = false;
 
             if (CurrentStyle == null)
             {
-                isSame = true;
+                isRemoved = true;
                 // As a fallback it takes the first style with the same type and tag, which throws
                 // if that whole tag has gone, and the catch then logs it and returns false.
                 CurrentStyle = Common.Instance.ClothesStyles.FindAll(style => style.Default.StyleType == styleType && style.Default.Tag == tag)[0];
             }
             else
-                isSame = false;
+                isRemoved = false;
 
-            var test3 = CurrentStyle.Default.IDs.ToList();
-            var index = test3.IndexOf(id);
+            var versionIds = CurrentStyle.Default.IDs.ToList();
+            var index = versionIds.IndexOf(id);
             // If the previous version ID no longer exists, this selects the last version, for
             // example index 2 when Versions holds 3 entries.
             CurrentStyle.Default.CurrentSelectVersionIndex = index >= 0 ? index : CurrentStyle.Default.Versions.Count - 1;
-            Debug.Log($"ClothesRemoved TEST:{isSame}{index < 0}");
+            Debug.Log($"ClothesRemoved TEST:{isRemoved}{index < 0}");
             // The removed-selection tip is shown when either the style family or the specific
             // version disappeared.
-            isSame = isSame || index < 0;
+            isRemoved = isRemoved || index < 0;
 
-            if (isSame)
+            if (isRemoved)
                 UIPopBase<UITips>.Instance.Show(Language.GetTips("CurrentlySelectedRemoved"));
 
             EventCenter.MenuTwoItemClick(tag.ToString(), CurrentStyle);
