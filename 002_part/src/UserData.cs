@@ -106,8 +106,8 @@ public class UserData
                 }
                 else
                 {
-                    var data = (result as JContainer)["message"];
-                    UIPopBase<UITips>.Instance.Show(data.ToString());
+                    var message = (result as JContainer)["message"];
+                    UIPopBase<UITips>.Instance.Show(message.ToString());
                 }
             }
             else
@@ -557,9 +557,9 @@ public class UserData
 
             // Temporary credentials need the session token as well as the key pair; without it, S3
             // rejects the signature.
-            var basicCredentials = new SessionAWSCredentials(s3Credentials.accessKey, s3Credentials.secret, s3Credentials.token);
+            var sessionCredentials = new SessionAWSCredentials(s3Credentials.accessKey, s3Credentials.secret, s3Credentials.token);
 
-            using var client = new AmazonS3Client(basicCredentials, Amazon.RegionEndpoint.USEast1);
+            using var client = new AmazonS3Client(sessionCredentials, Amazon.RegionEndpoint.USEast1);
 
             InitiateMultipartUploadRequest initiateMultipartUploadRequest = new InitiateMultipartUploadRequest
             {
@@ -648,9 +648,9 @@ public class UserData
         try
         {
 
-            var basicCredentials = new SessionAWSCredentials(s3Credentials.accessKey, s3Credentials.secret, s3Credentials.token);
+            var sessionCredentials = new SessionAWSCredentials(s3Credentials.accessKey, s3Credentials.secret, s3Credentials.token);
 
-            using var client = new AmazonS3Client(basicCredentials, Amazon.RegionEndpoint.USEast1);
+            using var client = new AmazonS3Client(sessionCredentials, Amazon.RegionEndpoint.USEast1);
             GetObjectRequest request = new GetObjectRequest
             {
                 BucketName = s3Credentials.bucket,
