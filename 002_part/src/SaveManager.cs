@@ -211,7 +211,6 @@ public class SaveManager
         {
             // Tags other than UP, DOWN and MID leave fenLei empty, and Path.Combine then skips
             // that segment.
-            var tag = Enum.GetName(typeof(Tag), clothesInfo.Tag);
             string fenLei = "";
             switch (clothesInfo.Tag)
             {
