@@ -27,7 +27,7 @@ public class FilesTests
 
     static UVMappingLayerNodeTree NodeTree => Find("UVMapping").GetComponent<UVMappingLayerNodeTree>();
 
-    static string Archive(string name) => Path.Combine(Common.ExportAhcirePath, name + ".xml");
+    static string Archive(string name) => Path.Combine(Common.ExportArchivePath, name + ".xml");
 
     static ClothesInfo Info(string resource) => Utils.GetClothesInfoByResourceName(resource);
 
@@ -197,8 +197,8 @@ public class FilesTests
             Assert.True(Export(resource, resource));
         }
         SaveManager.Instance.ExportCover(Common.Instance.GlbCoverRT, Path.GetDirectoryName(Glb("Top", Hoodie, Hoodie)), Hoodie);
-        new ModelExporter(Common.Instance.WholeModel.transform, "{}").Export(Common.ExportAhcirePath, "stray.glb", "NoSuchClothes");
-        File.WriteAllText(Path.Combine(Common.ExportAhcirePath, "noscene.glb"), "{\"asset\":{}}");
+        new ModelExporter(Common.Instance.WholeModel.transform, "{}").Export(Common.ExportArchivePath, "stray.glb", "NoSuchClothes");
+        File.WriteAllText(Path.Combine(Common.ExportArchivePath, "noscene.glb"), "{\"asset\":{}}");
         Assert.Equal(new[] { Hoodie, "CT_SailorTop_F_01" }, Utils.FilterMenuDataFormExportedGlb(Tag.UP, StyleType.Cartoon, Sex.Female, "").Select(d => d.Item1.ResourceName).OrderBy(n => n));
 
         string chosen = null, panel = "Canvas/ChooseClothingPanel/Root/";

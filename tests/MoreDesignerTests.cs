@@ -65,7 +65,7 @@ public class MoreDesignerTests
         Assert.Equal((true, false), (Active(Save), quit));
         Run($"type {Save}/Name before-quit");
         Run($"click {Save}/{answer}");
-        Assert.Equal((answer != "Cancel", answer == "Yes", false), (quit, File.Exists(Path.Combine(Common.ExportAhcirePath, "before-quit.xml")), Active(Save)));
+        Assert.Equal((answer != "Cancel", answer == "Yes", false), (quit, File.Exists(Path.Combine(Common.ExportArchivePath, "before-quit.xml")), Active(Save)));
         // Once the quit went through, another goes straight on.
         Run("quit");
         Assert.Equal(answer == "Cancel", Active(Save));

@@ -160,7 +160,7 @@ public class ClothesEditMenu : MonoBehaviour
                     UIPopBase<UISaveXMLPanel>.Instance.Close();
 
                 };
-                if (File.Exists(Path.Combine(Common.ExportAhcirePath, xmlName + ".xml")))
+                if (File.Exists(Path.Combine(Common.ExportArchivePath, xmlName + ".xml")))
                 {
                     UIPopBase<UIPopPanel>.Instance.Show((c) =>
                     {

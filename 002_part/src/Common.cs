@@ -173,7 +173,7 @@ public class Common
 
 		public static string ExportFileRootPathSufFix = "UserResources";
 
-		public static string ExportAhcirePath
+		public static string ExportArchivePath
 		{
 				// With a root of "/data" this gives "/data/UserResources/Archive", using the
 				// platform's path separator.

@@ -80,7 +80,7 @@ public class SaveManager
             // An empty name returns false without writing anything.
             if (!string.IsNullOrEmpty(nameWithoutSuffix))
             {
-                var directory = Common.ExportAhcirePath;
+                var directory = Common.ExportArchivePath;
                 if (!Directory.Exists(directory))
                 {
                     Directory.CreateDirectory(directory);

@@ -309,7 +309,7 @@ public class UIManager : MonoBehaviour
         {
             // If a file with this name already exists, the user must confirm the overwrite before
             // saving.
-            if (File.Exists(Path.Combine(Common.ExportAhcirePath, xmlName + ".xml")))
+            if (File.Exists(Path.Combine(Common.ExportArchivePath, xmlName + ".xml")))
             {
                 UIPopBase<UIPopPanel>.Instance.Show(b =>
                 {
@@ -421,7 +421,7 @@ public class UIManager : MonoBehaviour
                                 UIPopBase<UISaveXMLPanel>.Instance.Close();
                             }
                         };
-                        if (File.Exists(Path.Combine(Common.ExportAhcirePath, xmlName + ".xml")))
+                        if (File.Exists(Path.Combine(Common.ExportArchivePath, xmlName + ".xml")))
                         {
                             UIPopBase<UIPopPanel>.Instance.Show(c =>
                             {
@@ -554,7 +554,7 @@ public class UIManager : MonoBehaviour
         };
         Action<string> OverrideAction = (xmlName) =>
         {
-            if (File.Exists(Path.Combine(Common.ExportAhcirePath, xmlName + ".xml")))
+            if (File.Exists(Path.Combine(Common.ExportArchivePath, xmlName + ".xml")))
             {
                 UIPopBase<UIPopPanel>.Instance.Show(b =>
                 {
@@ -711,7 +711,7 @@ public class UIManager : MonoBehaviour
         };
         Func<string, Task> OverrideAction = async (xmlName) =>
         {
-            if (File.Exists(Path.Combine(Common.ExportAhcirePath, xmlName + ".xml")))
+            if (File.Exists(Path.Combine(Common.ExportArchivePath, xmlName + ".xml")))
             {
                 UIPopBase<UIPopPanel>.Instance.Show(async b =>
                 {
